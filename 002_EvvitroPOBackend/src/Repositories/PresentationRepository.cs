@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace Evvitro.PO.Backend.Repositories
+{
+    public class PresentationRepository
+    {
+        /// <summary>
+        /// Returns the raw response string whatever the HTTP status code is.
+        /// </summary>
+        public async Task<string> GetPresentationsByProduct(string productId)
+        {
+            try
+            {
+                var ctoken = Security.AES.GetEncryptedLoginText(Evvitro.PO.Backend.Context.User.UserName, Evvitro.PO.Backend.Context.User.Password);
+                var responseHttp = await Evvitro.PO.Backend.Context.Client.PostAsync("ProductionOrderApp/GetPresentationsByProduct", new FormUrlEncodedContent(new[] {
+                    new KeyValuePair<string, string>("t", ctoken),
+                    new KeyValuePair<string, string>("productId", productId)
+                    }));
+                return await responseHttp.Content.ReadAsStringAsync();
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+    }
+}
