@@ -36,7 +36,7 @@ namespace Cete.Dynamic.Generator
         
         
         public enum align { Center, Right, Left, Justify, FullJustify };
-        public enum fonts { Arial, ArialBold, ArialBoldOblique, HelveticaBoldOblique, Helvetica, HelveticaBold, HelveticaNarrow, HelveticaNarrowBold, HelveticaNarrowOblique, L3OF9, ClanOTNarrowBook, ClanOTNarrowBold }
+        public enum fonts { Arial, ArialBold, ArialBoldOblique, HelveticaBoldOblique, Helvetica, HelveticaBold, HelveticaNarrow, HelveticaNarrowBold, HelveticaNarrowOblique, L3OF9, ClanOTNarrowBook, ClanOTNarrowBold, HelveticaOblique }
         public enum verticalAlign { Top, Bottom, Center }
         
         private string _Id = string.Empty;
@@ -284,6 +284,9 @@ namespace Cete.Dynamic.Generator
                     break;
                 case fonts.HelveticaBold:
                     label.Font = Font.HelveticaBold;
+                    break;
+                case fonts.HelveticaOblique:
+                    label.Font = Font.HelveticaOblique;
                     break;
                 case fonts.ClanOTNarrowBook:
                     // A new OpenTypeFont is built from the embedded .otf file on every call, so

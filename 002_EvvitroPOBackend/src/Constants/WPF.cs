@@ -290,7 +290,17 @@ namespace Evvitro.PO.Backend.Constants
         public enum Window
         {
             Transfers = 1, 
-            ProductionOrders = 2
+            ProductionOrders = 2,
+            InputsByTransfer = 3,
+            TransferReceived = 4,
+            /// <summary>
+            /// Screens that close themselves when they open the voucher; the viewer reopens the
+            /// transfers list on close.
+            /// </summary>
+            SubProductTransferHistory = 5,
+            Transferencias = SubProductTransferHistory,
+            AddTransfer = SubProductTransferHistory,
+            ProductionOrderHistory = 6
         }
     }
 }

@@ -21,7 +21,13 @@ namespace Evvitro.PO.Backend.Constants
             IsViewing = 1,
             IsEditing = 2,
             IsClosing = 3,
-            IsPDF = 4
+            IsPDF = 4,
+            Show = IsViewing,
+            DeleteProductionOrder = IsViewing,
+            Edit = IsEditing,
+            EditProductionOrder = IsEditing,
+            Close = IsClosing,
+            DeleteCloseProductionOrder = IsClosing
         }
 
         /// <summary>

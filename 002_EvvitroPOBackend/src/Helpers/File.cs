@@ -24,6 +24,7 @@ namespace Evvitro.PO.Backend.Helpers
                 try
                 {
                     var pInfo = new ProcessStartInfo();
+                    pInfo.UseShellExecute = true;
                     pInfo.Verb = "PrintTo";
                     pInfo.Arguments = Configuration.Printer;
                     pInfo.FileName = stream.Name;

@@ -1,0 +1,8 @@
+// Replacement of the commercial PDF library's image data type; 001 names it only as a parameter.
+namespace ceTe.DynamicPDF.Imaging
+{
+    public abstract class ImageData
+    {
+        internal abstract byte[] GetBytes();
+    }
+}
