@@ -221,6 +221,7 @@ namespace Evvitro.PO.GUI
                 // The file is opened through its shell association and not through the configured
                 // reader path, which is only checked for existence.
                 ProcessStartInfo processInfo = new ProcessStartInfo(filePath);
+                processInfo.UseShellExecute = true;
                 printPDF.StartInfo = processInfo;
                 printPDF.Start();
                 printPDF.EnableRaisingEvents = true;

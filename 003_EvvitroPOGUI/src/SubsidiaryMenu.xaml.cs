@@ -9,6 +9,7 @@ using Evvitro.PO.Backend.Entities;
 using Evvitro.PO.Backend.Repositories;
 using RALVEVEL.Common;
 using RALVEVEL.Common.Windows;
+using ExceptionManagement = RALVEVEL.Common.ExceptionManagement;
 
 namespace Evvitro.PO.GUI
 {

@@ -9,7 +9,7 @@ using Evvitro.PO.Backend.Entities;
 using Evvitro.PO.Backend.Entities.Transfers;
 using System.Media;
 using System.IO;
-using Evvitro.PO.GUI.WarehouseWindowUC;
+using Body = Evvitro.PO.Backend.Entities.Inventory.Body;
 
 namespace Evvitro.PO.GUI
 {

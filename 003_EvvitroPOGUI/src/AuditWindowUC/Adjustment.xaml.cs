@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Context;
 using Evvitro.PO.Backend.Entities;
 using Evvitro.PO.Backend.Entities.Inventory;
 using Evvitro.PO.Backend.Repositories;
@@ -123,7 +123,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Util.SetInformationTopBar(TopBar, User.Name, Subsidiary.Name);
+            Util.SetInformationTopBar(TopBar, Backend.Context.User.Name, Backend.Context.Subsidiary.Name);
             IsWarehouseSelected = false;
             IsProductSelected = false;
             IsAdjustmentType = false;
@@ -298,7 +298,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string jsonContent = await productRepository.GetProductsBySubsidiary(Subsidiary.Id.ToString());
+                string jsonContent = await productRepository.GetProductsBySubsidiary(Backend.Context.Subsidiary.Id.ToString());
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
                 var jObjec = JObject.Parse(jsonContent);
@@ -327,7 +327,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string jsonContent = await inventoryRepository.GetWarehousesBySubsidiary(Subsidiary.Id.ToString());
+                string jsonContent = await inventoryRepository.GetWarehousesBySubsidiary(Backend.Context.Subsidiary.Id.ToString());
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
                 var jObjec = JObject.Parse(jsonContent);
@@ -525,7 +525,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 string jsonContent = await inventoryRepository.MakeAdjustment(
-                                                                                            Subsidiary.Id.ToString(),
+                                                                                            Backend.Context.Subsidiary.Id.ToString(),
                                                                                             txtComment.Text.Trim(),
                                                                                             cbAdjustmentType.SelectedValue.ToString(),
                                                                                             cbProduct.SelectedValue.ToString(),
@@ -570,7 +570,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 string jsonContent = await inventoryRepository.IsMoreHigherCost(
-                                                                                            Subsidiary.Id.ToString(),
+                                                                                            Backend.Context.Subsidiary.Id.ToString(),
                                                                                             cbProduct.SelectedValue.ToString(),
                                                                                             UnitOfMeasureId.ToString(),
                                                                                             cbWarehouse.SelectedValue.ToString(),

@@ -6,6 +6,8 @@ using System.Windows.Controls;
 
 namespace Evvitro.PO.GUI.ConfigurationUC
 {
+    using Configuration = Evvitro.PO.Backend.Configuration;
+
     /// <summary>
     /// Lógica de interacción para PrinterUC.xaml
     /// </summary>

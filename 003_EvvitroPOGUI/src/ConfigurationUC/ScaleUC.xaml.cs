@@ -4,13 +4,13 @@ using System.Windows.Controls;
 
 using RALVEVEL.Common.Windows;
 using RALVEVEL.Common.ExceptionManagement;
-using Evvitro.PO.GUI.Windows;
 using Evvitro.PO.Backend;
-using Evvitro.PO.GUI.ProductionUC;
 using Microsoft.Win32;
 
 namespace Evvitro.PO.GUI.ConfigurationUC
 {
+    using Configuration = Evvitro.PO.Backend.Configuration;
+
     /// <summary>
     /// Interaction logic for ScaleUC.xaml
     /// </summary>

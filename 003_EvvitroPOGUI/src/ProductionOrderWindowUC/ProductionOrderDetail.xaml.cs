@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Evvitro.PO.Backend.Entities.ProductionOrders;
-using Evvitro.PO.Backend.Constants.Web;
+using static Evvitro.PO.Backend.Constants.Web;
 using Evvitro.PO.Backend.Repositories;
 using RALVEVEL.Common.Windows;
 using Newtonsoft.Json.Linq;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using Evvitro.PO.Backend.Entities.ProductionOrders;
 using Evvitro.PO.Backend.Repositories;
 using System.Windows;
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Context;
 using Microsoft.Win32;
 using System.Windows.Controls;
 using RALVEVEL.Common.ExceptionManagement;
@@ -86,7 +86,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
         {
             try
             {
-                Util.SetInformationTopBar(TopBar, User.Name, Subsidiary.Name);
+                Util.SetInformationTopBar(TopBar, Backend.Context.User.Name, Backend.Context.Subsidiary.Name);
                 ItemList = new List<Item>();
                 SubProductsSuggested = new List<SubProduct>();
                 GetWarehouses();
@@ -104,7 +104,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string result = await inventoryRepository.GetWarehousesBySubsidiary(Subsidiary.Id.ToString());
+                string result = await inventoryRepository.GetWarehousesBySubsidiary(Backend.Context.Subsidiary.Id.ToString());
                 // The spinner is stopped before parsing, so a bad response still leaves the window
                 // usable. The catch block stops it again in case the await itself threw.
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
@@ -342,7 +342,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 // The date is sent as yyyy-MM-dd. IsChecked.ToString() sends "True" or "False" for
                 // the deep-search flag.
-                string result = await productionOrderRepository.SaveProductionOrderSuggested(Subsidiary.Id.ToString(),
+                string result = await productionOrderRepository.SaveProductionOrderSuggested(Backend.Context.Subsidiary.Id.ToString(),
                                                                                            cbWarehouse.SelectedValue.ToString(),
                                                                                            Convert.ToDateTime(dpProductionDate.SelectedDate).ToString("yyyy-MM-dd"),
                                                                                            "3",
@@ -565,7 +565,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 string result = await productionOrderRepository.ExportProductionOrderSuggested(
-                                                                                                 Subsidiary.Name,
+                                                                                                 Backend.Context.Subsidiary.Name,
                                                                                                  Convert.ToDateTime(dpProductionDate.SelectedDate).ToString("yyyy-MM-dd"),
                                                                                                  cbWarehouse.Text,
                                                                                                  SubsidiaryNamesSelected,

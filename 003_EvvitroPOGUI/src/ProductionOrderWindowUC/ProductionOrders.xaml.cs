@@ -1,7 +1,7 @@
 using RALVEVEL.Common;
 using Common = RALVEVEL.Common;
-using Evvitro.PO.Backend.Constants.Web;
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Constants.Web;
+using static Evvitro.PO.Backend.Context;
 using Evvitro.PO.Backend.Entities;
 using Evvitro.PO.Backend.Entities.ProductionOrders;
 using Evvitro.PO.Backend.Repositories;
@@ -86,13 +86,13 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
         {
             try
             {
-                Util.SetInformationTopBar(TopBar, User.Name, Subsidiary.Name);
+                Util.SetInformationTopBar(TopBar, Backend.Context.User.Name, Backend.Context.Subsidiary.Name);
 
                 if (ProductionOrderFilters == null)
                 {
                     ProductionOrderFilters = new ProductionOrderFilters
                     {
-                        SubsidiaryId = Subsidiary.Id.ToString(),
+                        SubsidiaryId = Backend.Context.Subsidiary.Id.ToString(),
                         StartDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1),
                         EndDate = DateTime.Now,
                         WarehouseId = "0",
@@ -179,7 +179,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string stream = await inventoryRepository.GetWarehousesBySubsidiary(Subsidiary.Id.ToString());
+                string stream = await inventoryRepository.GetWarehousesBySubsidiary(Backend.Context.Subsidiary.Id.ToString());
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
                 JObject jsonStream = JObject.Parse(stream);
                 if (jsonStream["MessageType"].ToString() == "1")
@@ -392,7 +392,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
             try
             {
                 var productionOrder = (sender as FrameworkElement).DataContext as ProductionOrder;
-                ValidateAndCancelProductionOrder(Subsidiary.Id.ToString(), productionOrder.Id.ToString());
+                ValidateAndCancelProductionOrder(Backend.Context.Subsidiary.Id.ToString(), productionOrder.Id.ToString());
             }
             catch (Exception ex)
             {

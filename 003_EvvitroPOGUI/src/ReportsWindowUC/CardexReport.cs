@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Microsoft.Win32;
 
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Context;
 using Evvitro.PO.Backend.Entities;
 using Evvitro.PO.Backend.Entities.Inventory;
 using Evvitro.PO.Backend.Repositories;
@@ -77,7 +77,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Util.SetInformationTopBar(TopBar, User.Name, Subsidiary.Name);
+            Util.SetInformationTopBar(TopBar, Backend.Context.User.Name, Backend.Context.Subsidiary.Name);
 
             // Only the month and year of DateTime.Now are kept, so the start is midnight of day 1
             // while the end keeps the current time of day.
@@ -102,7 +102,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
                 // The spinner is ended before the response is parsed. Parsing or deserialization
                 // failures are handled in the catch block, which ends the spinner again.
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string responseDepartment = await inventoryRepository.GetDepartmentsBySubsidiary(Subsidiary.Id.ToString());
+                string responseDepartment = await inventoryRepository.GetDepartmentsBySubsidiary(Backend.Context.Subsidiary.Id.ToString());
                 Util.EndLoadingSpinner(gridMain, loadingSpinner, null);
 
                 JObject jObject = JObject.Parse(responseDepartment);
@@ -168,7 +168,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 // Dates are sent as yyyy-MM-dd, so the time of day set in Window_Loaded does not
                 // reach the server.
-                string responseBytes = await inventoryRepository.ExportCardexReport(Subsidiary.Id.ToString(), txtProductName.Text.Trim(), cbDepartment.SelectedValue.ToString(),
+                string responseBytes = await inventoryRepository.ExportCardexReport(Backend.Context.Subsidiary.Id.ToString(), txtProductName.Text.Trim(), cbDepartment.SelectedValue.ToString(),
                                                                                     Convert.ToDateTime(dpStartDate.SelectedDate).ToString("yyyy-MM-dd"), Convert.ToDateTime(dpEndDate.SelectedDate).ToString("yyyy-MM-dd"));
                 Util.EndLoadingSpinner(gridMain, loadingSpinner, null);
                 JObject jObject = JObject.Parse(responseBytes);

@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Microsoft.Win32;
 
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Context;
 using Evvitro.PO.Backend.Entities;
 using Evvitro.PO.Backend.Entities.Inventory;
 using Evvitro.PO.Backend.Repositories;
@@ -92,7 +92,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Util.SetInformationTopBar(TopBar, User.Name, Subsidiary.Name);
+            Util.SetInformationTopBar(TopBar, Backend.Context.User.Name, Backend.Context.Subsidiary.Name);
 
             this.SetPage(1);
             this.TotalPages = 1;
@@ -115,7 +115,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string responseWarehouse = await inventoryRepository.GetWarehousesBySubsidiary(Subsidiary.Id.ToString());
+                string responseWarehouse = await inventoryRepository.GetWarehousesBySubsidiary(Backend.Context.Subsidiary.Id.ToString());
                 Util.EndLoadingSpinner(gridMain, loadingSpinner, null);
 
                 JObject jObject = JObject.Parse(responseWarehouse);
@@ -144,7 +144,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string responseDepartment = await inventoryRepository.GetDepartmentsBySubsidiary(Subsidiary.Id.ToString());
+                string responseDepartment = await inventoryRepository.GetDepartmentsBySubsidiary(Backend.Context.Subsidiary.Id.ToString());
                 Util.EndLoadingSpinner(gridMain, loadingSpinner, null);
 
                 JObject jObject = JObject.Parse(responseDepartment);
@@ -181,7 +181,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 // SelectedValue.ToString() needs every combo to have a selection. Before the
                 // combos are filled this throws, and the exception goes to the catch below.
-                JObject jObject = JObject.Parse(await inventoryRepository.GetReportInventoryByBatchBySubsidiary(PageSelected.ToString(), cbPageSize.SelectedValue.ToString(), Subsidiary.Id.ToString(),
+                JObject jObject = JObject.Parse(await inventoryRepository.GetReportInventoryByBatchBySubsidiary(PageSelected.ToString(), cbPageSize.SelectedValue.ToString(), Backend.Context.Subsidiary.Id.ToString(),
                                                                                                                   txtProduct.Text.Trim(), cbWarehouse.SelectedValue.ToString(), cbDepartment.SelectedValue.ToString(),
                                                                                                                   txtBatch.Text.Trim(), Convert.ToBoolean(chkIsShowExistingProducts.IsChecked).ToString()));
                 if (jObject["MessageType"].ToString() == "1")
@@ -267,7 +267,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string responseBytes = await inventoryRepository.ExportReportInventoryByBatchBySubsidiary(Subsidiary.Id.ToString(), txtProduct.Text.Trim(), cbWarehouse.SelectedValue.ToString(), cbDepartment.SelectedValue.ToString(),
+                string responseBytes = await inventoryRepository.ExportReportInventoryByBatchBySubsidiary(Backend.Context.Subsidiary.Id.ToString(), txtProduct.Text.Trim(), cbWarehouse.SelectedValue.ToString(), cbDepartment.SelectedValue.ToString(),
                                                                                                           txtBatch.Text.Trim(), Convert.ToBoolean(chkIsShowExistingProducts.IsChecked).ToString());
                 Util.EndLoadingSpinner(gridMain, loadingSpinner, null);
                 JObject jObject = JObject.Parse(responseBytes);

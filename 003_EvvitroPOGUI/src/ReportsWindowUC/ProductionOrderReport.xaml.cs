@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Context;
 using Evvitro.PO.Backend.Entities;
 using RALVEVEL.Common;
 using RALVEVEL.Common.ExceptionManagement;
@@ -11,7 +11,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Windows.Input;
 using Microsoft.Win32;
-using RALVEVEL.Common.LoginWindowUC;
 using Evvitro.PO.Backend.Entities.Inventory;
 
 namespace Evvitro.PO.GUI.ReportsWindowUC
@@ -52,7 +51,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
         #region Events
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Util.SetInformationTopBar(TopBar, User.Name, Subsidiary.Name);
+            Util.SetInformationTopBar(TopBar, Backend.Context.User.Name, Backend.Context.Subsidiary.Name);
             // The default range runs from the first day of the current month to now, for example
             // the 1st through today.
             dpStartDate.SelectedDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
@@ -78,7 +77,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
 
                 // The reply is a JSON envelope whose MessageType of "1" marks success; any other
                 // value carries a text in Message that is shown as a warning.
-                string inventoryJsonBytes = await inventoryRepository.GetWarehousesBySubsidiary(Subsidiary.Id.ToString());
+                string inventoryJsonBytes = await inventoryRepository.GetWarehousesBySubsidiary(Backend.Context.Subsidiary.Id.ToString());
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
                 JObject result = JObject.Parse(inventoryJsonBytes);
@@ -125,7 +124,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
                 // Dates are sent as yyyy-MM-dd so the server gets a fixed format whatever the
                 // desktop culture is.
                 string inventoryJsonBytes = await inventoryRepository.GetReportProductionOrderSubProduct(PageSelected.ToString(), cbPageSize.SelectedValue.ToString(),
-                        Subsidiary.Id.ToString(), cbWarehouse.SelectedValue.ToString(), txtProduct.Text.Trim(), Convert.ToDateTime(dpStartDate.SelectedDate).ToString("yyyy-MM-dd"),
+                        Backend.Context.Subsidiary.Id.ToString(), cbWarehouse.SelectedValue.ToString(), txtProduct.Text.Trim(), Convert.ToDateTime(dpStartDate.SelectedDate).ToString("yyyy-MM-dd"),
                         Convert.ToDateTime(dpEndDate.SelectedDate).ToString("yyyy-MM-dd"));
 
                 JObject result = JObject.Parse(inventoryJsonBytes);
@@ -250,7 +249,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
 
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
 
-                string inventoryJsonBytes = await inventoryRepository.ExportReportProductionOrderSubProduct(Subsidiary.Id.ToString(), cbWarehouse.SelectedValue.ToString(), txtProduct.Text.Trim(),
+                string inventoryJsonBytes = await inventoryRepository.ExportReportProductionOrderSubProduct(Backend.Context.Subsidiary.Id.ToString(), cbWarehouse.SelectedValue.ToString(), txtProduct.Text.Trim(),
                         Convert.ToDateTime(dpStartDate.SelectedDate).ToString("yyyy-MM-dd"), Convert.ToDateTime(dpEndDate.SelectedDate).ToString("yyyy-MM-dd"));
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);

@@ -12,8 +12,6 @@ using Evvitro.PO.Backend.Repositories;
 using RALVEVEL.Common.ExceptionManagement;
 using RALVEVEL.Common;
 using Evvitro.PO.Backend;
-using Evvitro.PO.Backend.Responses;
-using Evvitro.PO.Backend.Requests;
 using Evvitro.PO.Backend.Constants;
 using Evvitro.PO.Backend.Entities;
 

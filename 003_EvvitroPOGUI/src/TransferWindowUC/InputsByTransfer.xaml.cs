@@ -6,8 +6,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using RALVEVEL.Common;
-using Evvitro.PO.Backend.Constants.WPF;
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Context;
 using Evvitro.PO.Backend.Entities;
 using Evvitro.PO.Backend.Entities.Inventory;
 using Evvitro.PO.Backend.Entities.Transfers;
@@ -100,7 +99,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
         {
             try
             {
-                Util.SetInformationTopBar(TopBar, User.Name, Subsidiary.Name);
+                Util.SetInformationTopBar(TopBar, Backend.Context.User.Name, Backend.Context.Subsidiary.Name);
 
                 // Defaults apply only when no filters were handed in. A detail window given this
                 // object can pass it back, so returning keeps the user's search. For example,
@@ -140,7 +139,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string resultJobject = await transferRepository.GetTargetSubsidiariesBySourceSubsidiary(Subsidiary.Id, false, false);//Request to WEB API
+                string resultJobject = await transferRepository.GetTargetSubsidiariesBySourceSubsidiary(Backend.Context.Subsidiary.Id, false, false);//Request to WEB API
                 Util.EndLoadingSpinner(gridMain, loadingSpinner, null);
                 JObject objectJson = JObject.Parse(resultJobject);
                 if (objectJson["MessageType"].ToString() == "1")
@@ -272,7 +271,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 // Dates are sent as yyyy-MM-dd without a time part. The page, page size and filter
                 // ids travel as strings.
-                string resultJobject = await transferRepository.GetTransfersReceived(this.PageSelected.ToString(), cbPageSize.SelectedValue.ToString(), Subsidiary.Id.ToString(), InputsByTransferFilters.StartDate.ToString("yyyy-MM-dd"), InputsByTransferFilters.EndDate.ToString("yyyy-MM-dd"), InputsByTransferFilters.Reference, InputsByTransferFilters.TransferStatusId, InputsByTransferFilters.SubsidiarySourceId, InputsByTransferFilters.WarehouseSourceId);//Request to WEB API
+                string resultJobject = await transferRepository.GetTransfersReceived(this.PageSelected.ToString(), cbPageSize.SelectedValue.ToString(), Backend.Context.Subsidiary.Id.ToString(), InputsByTransferFilters.StartDate.ToString("yyyy-MM-dd"), InputsByTransferFilters.EndDate.ToString("yyyy-MM-dd"), InputsByTransferFilters.Reference, InputsByTransferFilters.TransferStatusId, InputsByTransferFilters.SubsidiarySourceId, InputsByTransferFilters.WarehouseSourceId);//Request to WEB API
                 JObject objectJson = JObject.Parse(resultJobject);
                 if (objectJson["MessageType"].ToString() == "1")
                 {
@@ -509,7 +508,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             try
             {
                 Transfer transfer = (sender as FrameworkElement).DataContext as Transfer;
-                ExportTransferPDF(Subsidiary.Id.ToString(), transfer.Id.ToString());
+                ExportTransferPDF(Backend.Context.Subsidiary.Id.ToString(), transfer.Id.ToString());
             }
             catch (Exception exception)
             {
@@ -553,7 +552,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             try
             {
                 Transfer transfer = (sender as FrameworkElement).DataContext as Transfer;
-                ExportTransferXLS(Subsidiary.Id.ToString(), transfer.Id.ToString(), transfer.Reference);
+                ExportTransferXLS(Backend.Context.Subsidiary.Id.ToString(), transfer.Id.ToString(), transfer.Reference);
             }
             catch (Exception exception)
             {

@@ -12,6 +12,7 @@ using Evvitro.PO.Backend.Entities.ElectronicInvoice;
 using Evvitro.PO.Backend.Entities.Inventory;
 using Evvitro.PO.Backend.Entities.Transfers;
 using ExceptionManagement = RALVEVEL.Common.ExceptionManagement;
+using Body = Evvitro.PO.Backend.Entities.Inventory.Body;
 
 namespace Evvitro.PO.GUI.TransferWindowUC
 {

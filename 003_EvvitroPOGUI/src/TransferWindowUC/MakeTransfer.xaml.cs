@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Evvitro.PO.Backend;
-using Evvitro.PO.Backend.Constants.WPF;
 using Evvitro.PO.Backend.Entities;
 using Evvitro.PO.Backend.Entities.Inventory;
 using Evvitro.PO.Backend.Entities.ProductionOrders;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Windows;
 using RALVEVEL.Common.ExceptionManagement;
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Context;
 using System.Windows.Controls;
 using RALVEVEL.Common;
 using Evvitro.PO.Backend.Entities.ProductionOrders;

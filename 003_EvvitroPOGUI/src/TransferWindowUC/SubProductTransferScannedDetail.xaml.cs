@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using RALVEVEL.Common.ExceptionManagement;
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Context;
 using System.Windows.Controls;
 using RALVEVEL.Common;
 using Evvitro.PO.Backend.Entities.ProductionOrders;

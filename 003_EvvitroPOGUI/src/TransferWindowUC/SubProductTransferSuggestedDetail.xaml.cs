@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using RALVEVEL.Common.Controls;
 using RALVEVEL.Common.ExceptionManagement;
 using Evvitro.PO.Backend.Entities;
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Context;
 using Evvitro.PO.Backend.Models.Inventory;
 using Evvitro.PO.Backend.Repositories;
 using Evvitro.PO.Backend.Entities.ProductionOrders;
@@ -97,7 +97,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
         {
             try
             {
-                Util.SetInformationTopBar(this.TopBar, User.Name, Subsidiary.Name);
+                Util.SetInformationTopBar(this.TopBar, Backend.Context.User.Name, Backend.Context.Subsidiary.Name);
 
                 this.lbName.Content = this._SubProductTransfer.Name;
                 this.lbQuantity.Content = this._SubProductTransfer.QuantityFormat;

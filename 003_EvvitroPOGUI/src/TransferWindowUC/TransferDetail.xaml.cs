@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using RALVEVEL.Common;
 using RALVEVEL.Common.ExceptionManagement;
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Context;
 using Evvitro.PO.Backend.Repositories;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -64,7 +64,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
         {
             try
             {
-                Util.SetInformationTopBar(this.TopBar, User.Name, Subsidiary.Name);
+                Util.SetInformationTopBar(this.TopBar, Backend.Context.User.Name, Backend.Context.Subsidiary.Name);
 
                 // A new list on each load keeps a reload from adding to groups left from an
                 // earlier one.

@@ -4,7 +4,7 @@ using System.Windows;
 using RALVEVEL.Common.Windows;
 using RALVEVEL.Common.Controls;
 using RALVEVEL.Common.ExceptionManagement;
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Context;
 using Evvitro.PO.Backend.Entities.ProductionOrders;
 using Evvitro.PO.Backend.Models.Inventory;
 using Evvitro.PO.Backend.Entities.Transfers;

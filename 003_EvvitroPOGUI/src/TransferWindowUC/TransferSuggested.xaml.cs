@@ -11,7 +11,6 @@ using RALVEVEL.Common;
 using RALVEVEL.Common.ExceptionManagement;
 using RALVEVEL.Common.Windows;
 using Evvitro.PO.Backend;
-using Evvitro.PO.Backend.Constants.WPF;
 using static Evvitro.PO.Backend.Context;
 using Evvitro.PO.Backend.Entities;
 using Evvitro.PO.Backend.Entities.Inventory;
@@ -140,7 +139,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
         {
             try
             {
-                Util.SetInformationTopBar(TopBar, User.Name, Subsidiary.Name);
+                Util.SetInformationTopBar(TopBar, Context.User.Name, Context.Subsidiary.Name);
 
                 SubProductsTransfer = new List<SubProductTransfer>();
                 SubProductsTransferDraft = new List<SubProductTransfer>();
@@ -177,7 +176,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 // The spinner is ended both after the await and in the catch, because the call or
                 // the parse can throw before the normal end is reached.
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                var result = await inventoryRepository.GetWarehousesBySubsidiary(Subsidiary.Id.ToString());
+                var result = await inventoryRepository.GetWarehousesBySubsidiary(Context.Subsidiary.Id.ToString());
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
 
                 JObject message = JObject.Parse(result);
@@ -203,7 +202,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                var result = await transferRepository.GetTargetSubsidiariesBySourceSubsidiary(Subsidiary.Id, false, true);
+                var result = await transferRepository.GetTargetSubsidiariesBySourceSubsidiary(Context.Subsidiary.Id, false, true);
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
 
                 JObject message = JObject.Parse(result);
@@ -255,7 +254,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                var result = await transferRepository.IssueElectronicInvoice(Subsidiary.Id.ToString());
+                var result = await transferRepository.IssueElectronicInvoice(Context.Subsidiary.Id.ToString());
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
 
                 JObject message = JObject.Parse(result);
@@ -321,7 +320,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 // TransferFilters comes from the opening screen and is read here without a null
                 // check, so it must be set before a draft is opened.
-                var result = await transferRepository.GetTransferDraft(Subsidiary.Id.ToString(),
+                var result = await transferRepository.GetTransferDraft(Context.Subsidiary.Id.ToString(),
                                                    TransferFilters.StartDate.ToString("yyyy-MM-dd"),
                                                    TransferFilters.EndDate.ToString("yyyy-MM-dd"),
                     string.Join(",", stats));
@@ -340,7 +339,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     {
                         if(listTransferPending.Count == 0)
                         {
-                            ExportTransferPDF(Subsidiary.Id.ToString(), transferId);
+                            ExportTransferPDF(Context.Subsidiary.Id.ToString(), transferId);
                         }
                         else
                         {
@@ -641,11 +640,11 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     // 2.5 = 5.5.
                     bool? result = new Message_Window("Estás seguro que deseas realizar la transferencia de " +
                                                           SubProductsTransfer.Sum(c => c.Quantity).ToString() + " productos desde la sucursal " +
-                                                          Subsidiary.Name + " a la sucursal " +
+                                                          Context.Subsidiary.Name + " a la sucursal " +
                                                           cbSubsidiaryDestination.SelectedItem.ToString() +
                                                           $" ? {Environment.NewLine + Environment.NewLine}" +
                                                           "El movimiento quedará registrado con el usuario " +
-                                                          User.Name + " , con fecha de: " + DateTime.Now.Date.ToString("yyyy-MM-dd"),
+                                                          Context.User.Name + " , con fecha de: " + DateTime.Now.Date.ToString("yyyy-MM-dd"),
                                                           RALVEVEL.Common.Windows.MessageType.Question,
                                                           parent)
                     { Height = 350, Width = 600 }.ShowDialog();
@@ -669,7 +668,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 // The five "0" arguments are sent as fixed values.
-                var result = await transferRepository.TransferInventory(Subsidiary.Id.ToString(),
+                var result = await transferRepository.TransferInventory(Context.Subsidiary.Id.ToString(),
                                                                         cbWarehouseSource.SelectedValue.ToString(),
                                                                         cbSubsidiaryDestination.SelectedValue.ToString(),
                                                                         cbWarehouseDestination.SelectedValue.ToString(),
@@ -716,7 +715,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     // With more drafts, the list is refreshed so the next draft can be opened.
                     if (TransferDraftId == 0 || (listTransferPending != null && listTransferPending.Count == 1))
                     {
-                        ExportTransferPDF(Subsidiary.Id.ToString(), message["Id"].ToString());
+                        ExportTransferPDF(Context.Subsidiary.Id.ToString(), message["Id"].ToString());
                     }
                     else if (listTransferPending != null && listTransferPending.Count > 1)
                     {
@@ -1300,7 +1299,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 }
 
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                var result = await transferRepository.ExportTransferSuggested(Subsidiary.Name,
+                var result = await transferRepository.ExportTransferSuggested(Context.Subsidiary.Name,
                                                                               cbWarehouseSource.Text,
                                                                               cbSubsidiaryDestination.Text,
                                                                               cbWarehouseDestination.Text,
@@ -1376,7 +1375,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 var result = await transferRepository.ValidateStockByProducts(JsonConvert.SerializeObject(SubProductsTransfer),
                                                                               cbWarehouseSource.SelectedValue.ToString(),
-                                                                              Subsidiary.Id.ToString(),
+                                                                              Context.Subsidiary.Id.ToString(),
                                                                               cbSubsidiaryDestination.SelectedValue.ToString());
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
                 JObject message = JObject.Parse(result);
@@ -1513,7 +1512,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 var result = await transferRepository.SaveTransferInventory(TransferDraftId.ToString(),
-                                                                        Subsidiary.Id.ToString(),
+                                                                        Context.Subsidiary.Id.ToString(),
                                                                         cbWarehouseSource.SelectedValue.ToString(),
                                                                         cbSubsidiaryDestination.SelectedValue.ToString(),
                                                                         cbWarehouseDestination.SelectedValue.ToString(),

@@ -1,7 +1,7 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Evvitro.PO.Backend.Context;
+using static Evvitro.PO.Backend.Context;
 using Evvitro.PO.Backend.Entities.Inventory;
 using Evvitro.PO.Backend.Entities.Transfers;
 using Evvitro.PO.Backend.Repositories;

@@ -59,7 +59,7 @@ namespace Evvitro.PO.GUI.WindowUC {
         /// ids fall back to AllowPartialLoadPO, which picks QuantityToProduce over
         /// QuantityProduced.
         /// </summary>
-        public EditQuantity(DetailBatch subProductBatch, MessageType messageType, Window parent, bool allowPartialLoadPO, UtilWindowUC.WindowId windowId) {
+        public EditQuantity(DetailBatch subProductBatch, MessageType messageType, Window parent, bool allowPartialLoadPO = false, UtilWindowUC.WindowId windowId = 0) {
             InitializeComponent();
             _SubProductBatch = subProductBatch;
             IsFromProductDetail = true;

@@ -22,7 +22,7 @@ namespace RALVEVEL.Common
         /// OperationDate keeps only today's local date. A call at 18:40 stores midnight of that
         /// day.
         /// </summary>
-        public static void SetInformationTopBar(TopBarUC topBar, string userName, string subsidiaryName)
+        public static void SetInformationTopBar(TopBarUC topBar, string userName = "", string subsidiaryName = "")
         {
             topBar.UserName = userName;
             topBar.SubsidiaryName = subsidiaryName;
