@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Server
+{
+    public static class Transfers
+    {
+        public static void Register(Dictionary<string, Handler> handlers)
+        {
+        }
+    }
+}
