@@ -4,6 +4,7 @@ using Evvitro.PO.Backend;
 using Evvitro.PO.Backend.Entities;
 using Evvitro.PO.Backend.Repositories;
 using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json.Linq;
 
 namespace Evvitro.PO.Tests
 {
@@ -30,6 +31,13 @@ namespace Evvitro.PO.Tests
                 throw new InvalidOperationException("Sign-in refused");
             users.FillUserAccess(json);
             Context.Subsidiary = new Subsidiary { Id = branchId, Name = branchName };
+        }
+
+        /// <summary>Stock as Adjustment reads it: of one batch, or of every batch when batch is "".</summary>
+        protected static async Task<decimal> Stock(long productId, long warehouseId, string batch = "")
+        {
+            JObject answer = JObject.Parse(await new InventoryRepository().GetCurrentInventoryByProductAndWarehouse(productId.ToString(), warehouseId.ToString(), batch));
+            return (decimal)answer["Stock"];
         }
 
         public void Dispose()
