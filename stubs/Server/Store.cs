@@ -304,6 +304,13 @@ namespace Server
             return Stock.Where(s => s.WarehouseId == warehouseId && s.ProductId == productId && (batch == null || string.Equals(s.Batch, batch, StringComparison.OrdinalIgnoreCase))).Sum(s => s.Quantity);
         }
 
+        /// <summary>Unit cost of one batch of a warehouse, or the product's cost where it holds none.</summary>
+        public decimal StockRowCost(long warehouseId, long productId, string batch)
+        {
+            StockRow row = Stock.FirstOrDefault(s => s.WarehouseId == warehouseId && s.ProductId == productId && string.Equals(s.Batch, batch ?? "", StringComparison.OrdinalIgnoreCase));
+            return row != null ? row.UnitCost : CostOf(productId, warehouseId);
+        }
+
         public decimal CostOf(long productId, long warehouseId = 0)
         {
             StockRow row = Stock.FirstOrDefault(s => s.ProductId == productId && (warehouseId == 0 || s.WarehouseId == warehouseId) && s.Quantity > 0);
