@@ -148,7 +148,7 @@ namespace Server
             long target = r.Long("targetSubsidiaryId");
             DateTime start = r.Date("startDate").Date, end = r.Date("endDate").Date;
             return s.Transfers.Where(t => t.SourceSubsidiaryId == r.Long("subsidiaryId") && t.Status != Transfers.Cancelled && (target == 0 || t.TargetSubsidiaryId == target)
-                    && t.TransferDate.Date >= start && t.TransferDate.Date <= end && string.Format("{0}-{1}-{2}", t.SourceWarehouseId, t.TargetWarehouseId, t.Id).Contains(r["reference"].Trim()))
+                    && t.TransferDate.Date >= start && t.TransferDate.Date <= end && Transfers.Reference(t).Contains(r["reference"].Trim()))
                 .OrderBy(t => t.TransferDate).ThenBy(t => t.Id)
                 .SelectMany(t => t.Lines.Select(l => new { Transfer = t, Line = l, Product = s.Product(l.ProductId) }))
                 .Where(x => Matches(x.Product, r["product"].Trim()))
@@ -162,7 +162,7 @@ namespace Server
                         t.Id, t.SourceWarehouseId, SourceWarehouseName = s.Warehouse(t.SourceWarehouseId)?.Name, t.TargetWarehouseId, TargetWarehouseName = s.Warehouse(t.TargetWarehouseId)?.Name,
                         t.SourceSubsidiaryId, SourceSubsidiaryName = s.Subsidiary(t.SourceSubsidiaryId)?.Name, TargetSubsidiaryId = (int)t.TargetSubsidiaryId, TargetSubsidiaryName = s.Subsidiary(t.TargetSubsidiaryId)?.Name,
                         t.TransferDate, x.Product.InternalCode, x.Product.Name, UnitOfMeasure = s.PresentationName(x.Product.Id, x.Line.PresentationId), x.Line.Batch, x.Line.Quantity,
-                        AcceptedQuantity = accepted, Difference = x.Line.Quantity - accepted, Reference = string.Format("{0}-{1}-{2}", t.SourceWarehouseId, t.TargetWarehouseId, t.Id)
+                        AcceptedQuantity = accepted, Difference = x.Line.Quantity - accepted, Reference = Transfers.Reference(t)
                     };
                 }).ToList();
         }

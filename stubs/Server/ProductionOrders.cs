@@ -69,10 +69,12 @@ namespace Server
             };
         }
 
+        private static ProductionOrder Find(Request r, string key) => r.Store.ProductionOrders.FirstOrDefault(o => o.Id == r.Long(key));
+
         private static object GetProductionOrder(Request r)
         {
             Store s = r.Store;
-            ProductionOrder o = s.ProductionOrders.FirstOrDefault(p => p.Id == r.Long("ProductionOrderId"));
+            ProductionOrder o = Find(r, "ProductionOrderId");
             if (o == null)
                 return Reply.Fail("La orden de producción no existe.");
             JObject order = Header(s, o);
@@ -208,7 +210,7 @@ namespace Server
 
         private static ProductionOrder PendingOrder(Request r, out object refusal)
         {
-            ProductionOrder order = r.Store.ProductionOrders.FirstOrDefault(o => o.Id == r.Long("productionOrderId"));
+            ProductionOrder order = Find(r, "productionOrderId");
             refusal = order == null ? Reply.Fail("La orden de producción no existe.")
                 : order.ProductionOrderStatusId != Pending ? Reply.Fail(string.Format("La orden de producción {0} ya no está pendiente.", order.Id)) : null;
             return order;
@@ -287,11 +289,15 @@ namespace Server
         private static object DownloadProductionOrderPdf(Request r)
         {
             Store s = r.Store;
-            ProductionOrder o = s.ProductionOrders.FirstOrDefault(p => p.Id == r.Long("productionOrderId"));
+            ProductionOrder o = Find(r, "productionOrderId");
             if (o == null)
                 return Reply.Fail("La orden de producción no existe.");
             JObject h = Header(s, o);
-            var rows = o.SubProducts.Select(p => s.Product(p.SubProductId)).Zip(o.SubProducts, (p, l) => new[] { p.InternalCode, p.Name, p.UnitOfMeasure, l.Quantity.ToString("0.##"), l.QuantityProduced.ToString("0.##") }).ToList();
+            var rows = o.SubProducts.Select(l =>
+            {
+                Product p = s.Product(l.SubProductId);
+                return new[] { p.InternalCode, p.Name, p.UnitOfMeasure, l.Quantity.ToString("0.##"), l.QuantityProduced.ToString("0.##") };
+            }).ToList();
             rows.Add(new[] { "", "Ingredientes", "", "Requerido", "Existencia" });
             rows.AddRange(Requirements(s, o.SubProducts.Select(p => (p.SubProductId, p.Quantity)), o.IsSearchDeep).Select(n =>
                 new[] { s.Product(n.Key).InternalCode, s.Product(n.Key).Name, s.Product(n.Key).UnitOfMeasure, n.Value.ToString("0.####"), s.StockOf(o.WarehouseId, n.Key).ToString("0.##") }));
@@ -317,8 +323,8 @@ namespace Server
         private static object ExportProductionOrderBatchDetailReport(Request r)
         {
             Store s = r.Store;
-            ProductionOrder o = s.ProductionOrders.FirstOrDefault(p => p.Id == r.Long("productionOrderId") && p.SubsidiaryId == r.Long("subsidiaryId"));
-            if (o == null)
+            ProductionOrder o = Find(r, "productionOrderId");
+            if (o == null || o.SubsidiaryId != r.Long("subsidiaryId"))
                 return Reply.Fail("La orden de producción no existe.");
             return Reply.Sheet(new[] { "Código", "Producto", "Lote", "Cantidad", "Usuario", "Fecha" },
                 o.SubProducts.SelectMany(p => p.Batches.Select(b => new object[] { s.Product(p.SubProductId).InternalCode, s.Product(p.SubProductId).Name, b.Batch, b.QuantityProduced, b.UserName, b.OperationDate.ToString("yyyy-MM-dd HH:mm") })));

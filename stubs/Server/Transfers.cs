@@ -266,7 +266,7 @@ namespace Server
         #endregion
 
         #region Consulta
-        private static string Reference(Transfer t) => string.Format("{0}-{1}-{2}", t.SourceWarehouseId, t.TargetWarehouseId, t.Id);
+        public static string Reference(Transfer t) => string.Format("{0}-{1}-{2}", t.SourceWarehouseId, t.TargetWarehouseId, t.Id);
 
         private static string StatusName(short status) => status switch { 1 => "En proceso", 2 => "Rechazada", 3 => "Exitosa", 4 => "Cancelada", 5 => "Aceptada con devoluciones", _ => "" };
 
