@@ -465,16 +465,19 @@ namespace Server
             return json;
         }
 
+        /// <summary>A return of the branch that sent the transfer.</summary>
+        private static Devolution FindDevolution(Request r) => r.Store.Devolutions.FirstOrDefault(x => x.Id == r.Long("devolutionId") && TransferOf(r.Store, x).SourceSubsidiaryId == r.Long("subsidiaryId"));
+
         private static Devolution OpenDevolution(Request r, out object refusal)
         {
-            Devolution d = r.Store.Devolutions.FirstOrDefault(x => x.Id == r.Long("devolutionId") && TransferOf(r.Store, x).SourceSubsidiaryId == r.Long("subsidiaryId"));
+            Devolution d = FindDevolution(r);
             refusal = d == null ? Reply.Fail("La devolución no existe en la sucursal.") : d.Status != InProcess ? Reply.Fail(string.Format("La devolución {0} ya fue atendida.", d.Id)) : null;
             return d;
         }
 
         private static object GetDevolutionById(Request r)
         {
-            Devolution d = r.Store.Devolutions.FirstOrDefault(x => x.Id == r.Long("devolutionId") && TransferOf(r.Store, x).SourceSubsidiaryId == r.Long("subsidiaryId"));
+            Devolution d = FindDevolution(r);
             if (d == null)
                 return Reply.Fail("La devolución no existe en la sucursal.");
             return Reply.Ok(new { Devolution = Devolution(r.Store, d), DevolutionDate = d.DevolutionDate.ToString("yyyy-MM-dd") });

@@ -16,13 +16,12 @@ namespace Evvitro.PO.Tests
     public class InventoryTests : ServerTest
     {
         private readonly InventoryRepository repository = new InventoryRepository();
-        private static readonly string Today = DateTime.Today.ToString("yyyy-MM-dd");
 
         private static string Text(JObject answer) => System.Text.Encoding.UTF8.GetString(JsonConvert.DeserializeObject<byte[]>(answer["FileStream"].ToString()));
 
         private async Task<JObject> Adjust(string type, string product, string presentation, string reason, string quantity, string unitCost, string batch = "")
         {
-            return JObject.Parse(await repository.MakeAdjustment("1", "Conteo", type, product, presentation, "1", reason, quantity, unitCost, Today, batch));
+            return JObject.Parse(await repository.MakeAdjustment("1", "Conteo", type, product, presentation, "1", reason, quantity, unitCost, TransferTests.Today, batch));
         }
 
         [Fact]
@@ -133,7 +132,7 @@ namespace Evvitro.PO.Tests
             await Adjust("1", "104", "1004", "1", "1", "88");
             await TransferTests.Send(await TransferTests.Grid(("MANTE", "", 4)));
 
-            string cardex = Text(JObject.Parse(await repository.ExportCardexReport("1", "mantequilla", "1", Today, Today)));
+            string cardex = Text(JObject.Parse(await repository.ExportCardexReport("1", "mantequilla", "1", TransferTests.Today, TransferTests.Today)));
             string november = Text(JObject.Parse(await repository.ExportCardexReport("1", "mantequilla", "0", "2026-11-01", "2026-11-30")));
 
             string[] lines = cardex.Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
