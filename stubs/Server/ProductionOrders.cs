@@ -198,7 +198,7 @@ namespace Server
             {
                 Id = s.NextId(s.ProductionOrders, o => o.Id), SubsidiaryId = r.Long("subsidiaryId"), ProductionOrderTypeId = (byte)r.Long("productionOrderTypeId"),
                 ProductionOrderStatusId = Pending, ProductionDate = r.Date("productionDate"), WarehouseId = warehouseOut, IsSearchDeep = r.Bool("isSearchDeep"),
-                WarehouseInputId = s.WarehousesOf(r.Long("subsidiaryId")).FirstOrDefault(w => w != warehouseOut),
+                WarehouseInputId = s.WarehousesOf(r.Long("subsidiaryId")).FirstOrDefault(w => w != warehouseOut, warehouseOut),
                 CreatedBy = r.User.Name, SubProducts = OrderLines(r)
             };
             if (order.SubProducts.Count == 0)
@@ -211,8 +211,8 @@ namespace Server
         private static ProductionOrder PendingOrder(Request r, out object refusal)
         {
             ProductionOrder order = Find(r, "productionOrderId");
-            refusal = order == null ? Reply.Fail("La orden de producción no existe.")
-                : order.ProductionOrderStatusId != Pending ? Reply.Fail(string.Format("La orden de producción {0} ya no está pendiente.", order.Id)) : null;
+            refusal = order == null ? Reply.Fail("La orden de producción no existe.", 3)
+                : order.ProductionOrderStatusId != Pending ? Reply.Fail(string.Format("La orden de producción {0} ya no está pendiente.", order.Id), 3) : null;
             return order;
         }
 
@@ -255,6 +255,9 @@ namespace Server
             ProductionOrder order = PendingOrder(r, out object refusal);
             if (refusal != null)
                 return refusal;
+            var warehouses = s.WarehousesOf(order.SubsidiaryId).ToList();
+            if (!warehouses.Contains(r.Long("warehouseId")) || !warehouses.Contains(r.Long("warehouseInputId")))
+                return Reply.Fail("Seleccione los almacenes de salida y de entrada de la sucursal de la orden.", 3);
             bool partial = r.Bool("isPartialLoad");
             var batches = Batches(SubProductTokens(r, "jsonXmlInfoSubProducts")).Select(b =>
             {

@@ -157,6 +157,24 @@ namespace Evvitro.PO.Tests
         }
 
         [Fact]
+        public async Task J11_CloseOfAnOrderNoLongerPendingOrIntoNoWarehouse_IsRefusedWithItsMessage()
+        {
+            await SignIn();
+            decimal flourBefore = await Stock(101, 2);
+            ProductionOrder pending = await Order(901);
+            pending.WarehouseInputId = 0;
+
+            JObject closed = JObject.Parse(await Load(await Order(903), true, (203, "B071", 20)));
+            JObject noWarehouse = JObject.Parse(await Load(pending, false, (202, "C121", 10)));
+
+            Assert.Equal("3", closed["MessageType"].ToString());
+            Assert.Contains("903", closed["Message"].ToString());
+            Assert.Equal("3", noWarehouse["MessageType"].ToString());
+            Assert.Equal(flourBefore, await Stock(101, 2));
+            Assert.Equal(0, (await Order(901)).SubProducts.Sum(p => p.QuantityProduced));
+        }
+
+        [Fact]
         public async Task J12_SuggestionForChosenBranches_SavedAsType3_AndExported()
         {
             await SignIn();
