@@ -115,6 +115,7 @@ namespace Server
         {
             isShort = false;
             var checkedLines = (JArray)lines.DeepClone();
+            var taken = new Dictionary<(long, string), decimal>();
             foreach (JObject line in checkedLines.Children<JObject>())
             {
                 long productId = (long)line["SubProductId"];
@@ -122,12 +123,18 @@ namespace Server
                 foreach (JObject batch in line["Batches"]?.Children<JObject>() ?? Enumerable.Empty<JObject>())
                 {
                     decimal units = (decimal)batch["QuantityProduced"] * ((decimal?)batch["Units"] ?? 1);
-                    decimal stock = s.StockOf(warehouseId, productId, (string)batch["Batch"] ?? "");
-                    batch["StockCurrent"] = stock;
+                    string batchName = ((string)batch["Batch"] ?? "").Trim();
+                    decimal stock = s.StockOf(warehouseId, productId, batchName);
+                    // Earlier lines of the same product and batch take their part first, as the send adds them up:
+                    // the stock left for this one is what the client checks its units against.
+                    var key = (productId, batchName.ToLowerInvariant());
+                    decimal left = Math.Max(0, stock - taken.GetValueOrDefault(key));
+                    taken[key] = taken.GetValueOrDefault(key) + units;
+                    batch["StockCurrent"] = left;
                     batch["IsTransferHasBeenSent"] = true;
-                    batch["StatusStock"] = stock < units ? "Falta inventario" : "";
+                    batch["StatusStock"] = left < units ? "Falta inventario" : "";
                     batch["TotalCost"] = units * cost;
-                    isShort |= stock < units;
+                    isShort |= left < units;
                     total += units * cost;
                 }
                 line["IsTransferHasBeenSent"] = true;
@@ -300,7 +307,7 @@ namespace Server
             {
                 l.Id, l.Quantity, l.ProductId, ProductName = p.Name, l.PresentationId, PresentationName = s.PresentationName(p.Id, l.PresentationId), l.TotalCost,
                 l.TotalCostWithProfitMargin, TotalDiscount = 0, ProductTypeId = (short)p.ProductTypeId, p.UnitOfMeasureId, p.InternalCode, l.Batch,
-                BarCodePresentation = p.Presentations.FirstOrDefault(x => x.Id == l.PresentationId)?.Barcode ?? ""
+                BarCodePresentation = p.Presentations.FirstOrDefault(x => x.Id == l.PresentationId)?.Barcode
             };
         }
 

@@ -120,7 +120,7 @@ namespace Evvitro.PO.Tests
         public async Task J15_ShortStockIsRefusedWithTheLinesFlagged()
         {
             await SignIn();
-            var grid = await Grid(("CONCH", "L001", 150), ("CONCH", "L009", 1), ("HARIN", "", 5));
+            var grid = await Grid(("CONCH", "L001", 150), ("CONCH", "L009", 1), ("HARIN", "", 5), ("MANTE", "", 15), ("7501000000042", "", 9));
 
             JObject check = JObject.Parse(await Repository.ValidateStockByProducts(JsonConvert.SerializeObject(grid), "1", "1", "2"));
             JObject refused = await Send(grid);
@@ -130,6 +130,9 @@ namespace Evvitro.PO.Tests
             Assert.Equal("2", refused["MessageType"].ToString());
             Assert.True(flagged.Single(l => l.InternalCode == "CONCH").IsNotEnoughInventory);
             Assert.False(flagged.Single(l => l.InternalCode == "HARIN").IsNotEnoughInventory);
+            // 15 kg loose and 9 boxes of 10 kg of the 100 kg of butter: the boxes go over.
+            Assert.Equal(new[] { false, true }, validated.Where(l => l.InternalCode == "MANTE").Select(l => l.IsNotEnoughInventory));
+            Assert.Equal(new[] { false, true }, flagged.Where(l => l.InternalCode == "MANTE").Select(l => l.IsNotEnoughInventory));
             Assert.Equal(200, validated.Single(l => l.InternalCode == "CONCH").Batches.Single(b => b.Batch == "L001").StockCurrent);
             Assert.Equal(0, validated.Single(l => l.InternalCode == "CONCH").Batches.Single(b => b.Batch == "L009").StockCurrent);
             Assert.Equal(200, await Stock(202, 1, "L001"));

@@ -541,7 +541,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     // The presentation barcode is tried before the internal code. Each lookup
                     // takes the first match, so if two rows share a code, the later row cannot be
                     // scanned.
-                    subProductTransfer = this.SubProductsTransfer.Where(c => c.BarCodePresentation.ToLower() == barCode.ToLower()).FirstOrDefault();
+                    subProductTransfer = this.SubProductsTransfer.Where(c => c.BarCodePresentation?.ToLower() == barCode.ToLower()).FirstOrDefault();
                     if (subProductTransfer == null)
                         subProductTransfer = this.SubProductsTransfer.Where(c => barCode.ToLower() == c.InternalCode.ToLower() && c.ItemSelected.Id == 0).FirstOrDefault();
                 }

@@ -659,11 +659,11 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     Util.ShowWarning(response["Message"].ToString(), parent);
 
                     #region
-                    // A new transfer, or the last pending draft, goes straight to the PDF. The PDF
+                    // A new transfer (a draft saved here loads no pending list), or the last pending draft, goes straight to the PDF. The PDF
                     // window then closes this one. When several drafts were pending, the list is
                     // reloaded first, so the next draft can be worked on or the PDF shown if none
                     // remain.
-                    if (TransferDraftId == 0 || (listTransferPending != null && listTransferPending.Count == 1))
+                    if (TransferDraftId == 0 || listTransferPending == null || listTransferPending.Count == 1)
                     {
                         ExportTransferPDF(Context.Subsidiary.Id.ToString(), response["Id"].ToString());
                     }

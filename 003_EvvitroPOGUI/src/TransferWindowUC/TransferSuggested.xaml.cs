@@ -711,9 +711,9 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     
                     Util.ShowWarning((string)message["Message"], parent);
 
-                    // One pending draft, or none, means the PDF of the saved transfer is shown.
+                    // One pending draft, or none (no pending list loaded), means the PDF of the saved transfer is shown.
                     // With more drafts, the list is refreshed so the next draft can be opened.
-                    if (TransferDraftId == 0 || (listTransferPending != null && listTransferPending.Count == 1))
+                    if (TransferDraftId == 0 || listTransferPending == null || listTransferPending.Count == 1)
                     {
                         ExportTransferPDF(Context.Subsidiary.Id.ToString(), message["Id"].ToString());
                     }
