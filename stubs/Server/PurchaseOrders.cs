@@ -77,7 +77,7 @@ namespace Server
                     return new
                     {
                         l.Id, UMName = p.UnitOfMeasure, l.ProductId, ProductName = p.Name, PresentationName = s.PresentationName(p.Id, l.PresentationId), l.PresentationId,
-                        PresentationContent = s.ContentOf(p.Id, l.PresentationId), Stock = s.StockOf(o.WarehouseId, p.Id), l.Quantity, UnitCostOrigen = l.UnitCost, l.UnitCost,
+                        PresentationContent = s.ContentOf(p.Id, l.PresentationId), Stock = s.StockOf(o.WarehouseId, p.Id), l.Quantity, QuantityInUM = l.AcceptedQuantity, UnitCostOrigen = l.UnitCost, l.UnitCost,
                         p.InternalCode, Barcode = p.Presentations.FirstOrDefault(x => x.Id == l.PresentationId)?.Barcode ?? p.InternalCode
                     };
                 }),
@@ -119,8 +119,7 @@ namespace Server
             foreach (Line line in lines)
                 foreach (StockRow part in s.Consume(r.Now, source, line.ProductId, line.Quantity * line.Content, "Orden de compra " + order.Id))
                     s.Move(r.Now, order.WarehouseId, line.ProductId, part.Batch, part.Quantity, part.UnitCost, "Orden de compra " + order.Id);
-            order.Status = Successful;
-            order.ReceiverUserName = r.User.Name;
+            Received(r, order, lines);
             return Reply.Ok(message: string.Format("Se realizó la transferencia de la orden de compra {0}.", order.Id));
         }
 
@@ -131,11 +130,20 @@ namespace Server
             if (refusal != null)
                 return refusal;
             DateTime date = Parse.Date(r["_realDate"]) ?? r.Now;
-            foreach (Line line in Bodies(r))
+            List<Line> lines = Bodies(r);
+            foreach (Line line in lines)
                 r.Store.Move(date, r.Long("_warehouseId"), line.ProductId, "", line.Quantity * line.Content, line.UnitCost / Math.Max(line.Content, 1), "Compra " + order.Id);
+            Received(r, order, lines);
+            return Reply.Ok(message: string.Format("Se recibió la mercancía de la orden de compra {0}.", order.Id));
+        }
+
+        /// <summary>Each order line keeps what the bodies booked of its product and presentation; the order is received.</summary>
+        private static void Received(Request r, PurchaseOrder order, List<Line> lines)
+        {
+            foreach (Line line in order.Lines)
+                line.AcceptedQuantity = lines.Where(l => l.ProductId == line.ProductId && l.PresentationId == line.PresentationId).Sum(l => l.Quantity);
             order.Status = Successful;
             order.ReceiverUserName = r.User.Name;
-            return Reply.Ok(message: string.Format("Se recibió la mercancía de la orden de compra {0}.", order.Id));
         }
 
         private static object ChangeStatus(Request r, long id, short status, string message)

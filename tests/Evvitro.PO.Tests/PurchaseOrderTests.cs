@@ -126,6 +126,16 @@ namespace Evvitro.PO.Tests
             Assert.Contains("Harinas del Bajío", text);
             Assert.Contains("Azúcar refinada", text);
             Assert.Contains(4600m.ToString("C"), text);
+            Assert.Equal(0, oc.Order.PurchaseOrderDetails[0].QuantityInUM);
+
+            await orders.AddProducFromPurchaseOrderSupplier(oc.Order.SubsidiaryId.ToString(), oc.Order.Id.ToString(), oc.Order.SupplierId.ToString(),
+                oc.Order.WarehouseId.ToString(), DateTime.Now.ToString(), Bodies(oc));
+            stream = new MemoryStream();
+            new PdfGenerator().GeneratePDF(ref stream, (await orders.GetReceivedOrdersDetail(601, 1)).Order, 0);
+            string received = string.Join(" ", PurchaseOrderPdfTests.PagesText(stream.ToArray()));
+            // Ordered, received and difference of each line.
+            Assert.Contains("10 10 0", received);
+            Assert.Contains("2 2 0", received);
         }
     }
 }

@@ -177,7 +177,7 @@ namespace Evvitro.PO.Backend.Repositories
                     PresentationId = (int)jod["PresentationId"],
                     PresentationContent = (decimal)jod["PresentationContent"],
                     Stock = (decimal)jod["Stock"],
-                    QuantityInUM = decimal.Zero,
+                    QuantityInUM = (decimal)jod["QuantityInUM"],
                     Quantity = (decimal)jod["Quantity"],
                     UnitCostOrigen = (decimal)jod["UnitCostOrigen"],
                     UnitCost = (decimal)jod["UnitCost"],

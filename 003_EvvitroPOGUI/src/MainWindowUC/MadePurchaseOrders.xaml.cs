@@ -77,13 +77,12 @@ namespace Evvitro.PO.GUI.MainWindowUC
             LoadGrid();
         }
         /// <summary>
-        /// Filtering runs on the server here. The order-number argument is always passed empty. The
-        /// dates are sent as culture-formatted strings, and a cleared DatePicker sends an empty
+        /// Filtering runs on the server here. The dates are sent as culture-formatted strings, and a cleared DatePicker sends an empty
         /// string. As an async void method, its exceptions never reach the caller.
         /// </summary>
         async void LoadGrid()
         {
-            var Orders = await OrderRepository.GetMadeOrders("", ((State)cbState.SelectedItem).Key.ToString(),dpStartDate.SelectedDate.ToString(),dpEndDate.SelectedDate.ToString());
+            var Orders = await OrderRepository.GetMadeOrders(txtOrderNumber.Text, ((State)cbState.SelectedItem).Key.ToString(),dpStartDate.SelectedDate.ToString(),dpEndDate.SelectedDate.ToString());
             // Order is the lookup list used by the Consultar and Imprimir buttons, so it must
             // match what the grid shows.
             Order = Orders;
