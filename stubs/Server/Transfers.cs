@@ -30,7 +30,7 @@ namespace Server
                 Reply.Ok(new { infoPresentationProducts = r.Store.Products.SelectMany(p => p.Presentations.Where(x => !string.IsNullOrEmpty(x.Barcode)).Select(x => Line(r.Store, p, x))) });
             handlers["ProductionOrderApp/GetProductByBarCode"] = GetProductByBarCode;
             handlers["ProductionOrderApp/GetProductPresentationToTransfer"] = GetProductPresentationToTransfer;
-            handlers["ProductionOrderApp/ValidateStockByProducts"] = r => Reply.Ok(new { subProductTransfer = CheckStock(r.Store, r.Json("jsonXmlInfoProducts"), r.Long("warehouseId"), 0, out _) });
+            handlers["ProductionOrderApp/ValidateStockByProducts"] = r => Reply.Ok(new { subProductTransfer = CheckStock(r.Store, r.Json("jsonXmlInfoProducts"), r.Long("warehouseId"), 0) });
             handlers["ProductionOrderApp/GetTransfersSuggested"] = GetTransfersSuggested;
             handlers["ProductionOrderApp/SaveTransferInventory"] = SaveTransferInventory;
             handlers["ProductionOrderApp/GetTransferDraft"] = GetTransferDraft;
@@ -108,12 +108,11 @@ namespace Server
 
         #region Armado y envío
         /// <summary>
-        /// The lines as sent, each marked as checked, with its batches' stock in base units and its
-        /// cost; short tells whether a batch lacks stock.
+        /// The lines as sent, each marked as checked, with the stock left for each batch in base units
+        /// and its cost.
         /// </summary>
-        private static JArray CheckStock(Store s, JToken lines, long warehouseId, decimal profitMargin, out bool isShort)
+        private static JArray CheckStock(Store s, JToken lines, long warehouseId, decimal profitMargin)
         {
-            isShort = false;
             var checkedLines = (JArray)lines.DeepClone();
             var taken = new Dictionary<(long, string), decimal>();
             foreach (JObject line in checkedLines.Children<JObject>())
@@ -128,13 +127,12 @@ namespace Server
                     // Earlier lines of the same product and batch take their part first, as the send adds them up:
                     // the stock left for this one is what the client checks its units against.
                     var key = (productId, batchName.ToLowerInvariant());
-                    decimal left = Math.Max(0, stock - taken.GetValueOrDefault(key));
-                    taken[key] = taken.GetValueOrDefault(key) + units;
+                    decimal before = taken.GetValueOrDefault(key), left = Math.Max(0, stock - before);
+                    taken[key] = before + units;
                     batch["StockCurrent"] = left;
                     batch["IsTransferHasBeenSent"] = true;
                     batch["StatusStock"] = left < units ? "Falta inventario" : "";
                     batch["TotalCost"] = units * cost;
-                    isShort |= left < units;
                     total += units * cost;
                 }
                 line["IsTransferHasBeenSent"] = true;
@@ -234,7 +232,7 @@ namespace Server
                 return Reply.Fail("La transferencia no tiene productos.", 3);
             if (bodies.GroupBy(l => (l.ProductId, l.Batch.ToLower())).Any(g => s.StockOf(source, g.Key.ProductId, g.First().Batch) < g.Sum(l => l.Quantity * l.Content)))
                 return Reply.Fail("No existe suficiente inventario en algún(os) producto(s).", 2,
-                    new { subProductTransfer = CheckStock(s, r.Json("jsonXmlInfoProducts"), source, margin, out _) });
+                    new { subProductTransfer = CheckStock(s, r.Json("jsonXmlInfoProducts"), source, margin) });
             var transfer = new Transfer
             {
                 Id = s.NextId(s.Transfers, t => t.Id), SourceSubsidiaryId = r.Long("subsidiaryIdSource"), SourceWarehouseId = source, TargetSubsidiaryId = r.Long("subsidiaryIdDestination"),
