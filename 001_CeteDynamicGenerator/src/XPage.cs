@@ -50,8 +50,8 @@ namespace Cete.Dynamic.Generator
         }
         private XNode ConvertXmlNode2XNode(XmlNode input)
         {
-            XDocument doc = new XDocument(input.OuterXml);
-            return doc.Document.Parent;
+            XDocument doc = XDocument.Parse(input.OuterXml);
+            return doc.Root;
         }
         /// <summary>
         /// Returns all child nodes, including text and comments, not only elements. The sequence is

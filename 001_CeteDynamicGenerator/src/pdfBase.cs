@@ -4,6 +4,7 @@ using System.Text;
 using System.Xml.Linq;
 using System.Configuration;
 using System.IO;
+using System.Globalization;
 using ceTe.DynamicPDF.Text;
 using ceTe.DynamicPDF;
 using ceTe.DynamicPDF.PageElements;
@@ -219,10 +220,11 @@ namespace Cete.Dynamic.Generator
                         break;
                     }
                 }
+                // Neither lookup matched: the original exception goes on to the caller.
+                if (tr == null)
+                    throw;
             }
 
-            // If neither lookup matched, tr is still null here and this line throws
-            // NullReferenceException.
             texto = tr.ReadToEnd();
             tr.Close();
             tr = null;
@@ -410,9 +412,8 @@ namespace Cete.Dynamic.Generator
 
         /// <summary>
         /// Copies one attribute into the matching field. Names are case-sensitive, and unknown
-        /// attributes are ignored. Numeric values go through Convert.ToSingle, which uses the
-        /// current culture, so "1.5" can fail or be read differently where the comma is the decimal
-        /// separator.
+        /// attributes are ignored. Numeric values are read with the invariant culture, as the
+        /// templates write them ("1.5"), whatever the current culture.
         /// </summary>
         private void SetLinqValuesExtracted(XAttribute at)
         {
@@ -432,42 +433,40 @@ namespace Cete.Dynamic.Generator
                     _fontColor = at.Value;
                     break;
                 case "font":
-                    // Unlike the other fields, _fontName is not reset in clearValues. A label with
-                    // no font attribute therefore uses the font of the last element that set one.
                     _fontName = this.fontSelector(at.Value);
                     break;
                 case "fontSize":
-                    _fontSize = Convert.ToSingle(at.Value);
+                    _fontSize = Convert.ToSingle(at.Value, CultureInfo.InvariantCulture);
                     break;
                 case "height":
-                    _Height = Convert.ToSingle(at.Value);
+                    _Height = Convert.ToSingle(at.Value, CultureInfo.InvariantCulture);
                     break;
                 case "text":
                     _Texto = at.Value;
                     break;
                 case "width":
-                    _Width = Convert.ToSingle(at.Value);
+                    _Width = Convert.ToSingle(at.Value, CultureInfo.InvariantCulture);
                     break;
                 case "x":
-                    _X = Convert.ToSingle(at.Value);
+                    _X = Convert.ToSingle(at.Value, CultureInfo.InvariantCulture);
                     break;
                 case "x1":
-                    _X1 = Convert.ToSingle(at.Value);
+                    _X1 = Convert.ToSingle(at.Value, CultureInfo.InvariantCulture);
                     break;
                 case "x2":
-                    _X2 = Convert.ToSingle(at.Value);
+                    _X2 = Convert.ToSingle(at.Value, CultureInfo.InvariantCulture);
                     break;
                 case "y":
-                    _Y = Convert.ToSingle(at.Value);
+                    _Y = Convert.ToSingle(at.Value, CultureInfo.InvariantCulture);
                     break;
                 case "y1":
-                    _Y1 = Convert.ToSingle(at.Value);
+                    _Y1 = Convert.ToSingle(at.Value, CultureInfo.InvariantCulture);
                     break;
                 case "y2":
-                    _Y2 = Convert.ToSingle(at.Value);
+                    _Y2 = Convert.ToSingle(at.Value, CultureInfo.InvariantCulture);
                     break;
                 case "borderWidth":
-                    _borderWidth = Convert.ToSingle(at.Value);
+                    _borderWidth = Convert.ToSingle(at.Value, CultureInfo.InvariantCulture);
                     break;
                 case "path":
                     _imagePath =at.Value;
@@ -477,7 +476,7 @@ namespace Cete.Dynamic.Generator
                     break;
 
                 case "cornerRadius":
-                    _cornerRadius = Convert.ToSingle(at.Value);
+                    _cornerRadius = Convert.ToSingle(at.Value, CultureInfo.InvariantCulture);
                     break;
                 case "borderColor":
                     _BorderColor = at.Value;
@@ -502,8 +501,7 @@ namespace Cete.Dynamic.Generator
 
         }
         /// <summary>
-        /// Resets the parsed fields so values from one element do not reach the next. _fontName is
-        /// not reset here.
+        /// Resets the parsed fields so values from one element do not reach the next.
         /// </summary>
         private void clearValues()
         {
@@ -518,7 +516,7 @@ namespace Cete.Dynamic.Generator
             this._Y = 0;
             this._Texto = string.Empty;
             this._fontSize = 0;
-
+            this._fontName = fonts.Arial;
             this._fontColor = string.Empty;
             this._borderWidth = 0;
             this._imagePath = string.Empty;

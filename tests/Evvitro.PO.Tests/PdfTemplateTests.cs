@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -55,6 +56,26 @@ namespace Evvitro.PO.Tests
                 Assert.InRange(bottom, 196, 204);
             if (vAlign == "center")
                 Assert.InRange((top + bottom) / 2, 148, 160);
+        }
+
+        [Fact]
+        public void J7_LabelWithoutFontOrInACommaCulture_KeepsItsOwnFontAndBox()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Word[] words = Draw("<label x=\"108.5\" y=\"108\" width=\"80\" height=\"20\" font=\"HelveticaBold\" fontSize=\"10\" text=\"negrita\" />"
+                    + "<label x=\"208.5\" y=\"108\" width=\"80\" height=\"20\" fontSize=\"10\" text=\"normal\" />");
+                Assert.Equal(new[] { "negrita", "normal" }, words.Select(w => w.Text));
+                Assert.InRange(words[0].BoundingBox.Left, 104, 106);
+                Assert.InRange(words[1].BoundingBox.Left, 204, 206);
+                Assert.NotEqual(words[0].Letters[0].FontName, words[1].Letters[0].FontName);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -57,6 +57,20 @@ namespace Evvitro.PO.Tests
             Assert.Contains(1234.5m.ToString("C"), text);
         }
 
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        public void J7_LineWithoutProductName_IsPrintedWithTheOthers(short status)
+        {
+            PurchaseOrder po = Order(status, 2);
+            po.PurchaseOrderDetails[0].ProductName = null;
+
+            string text = string.Join(" ", PagesText(Generate(po, 0)));
+
+            Assert.Contains("HAR1", text);
+            Assert.Contains("Azúcar refinada 2", text);
+        }
+
         [Fact]
         public void J7_ReceivedLayoutWithManyRows_BreaksPagesAndKeepsTheTotal()
         {

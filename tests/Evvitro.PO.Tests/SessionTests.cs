@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Evvitro.PO.Backend;
 using Evvitro.PO.Backend.Repositories;
@@ -67,6 +68,15 @@ namespace Evvitro.PO.Tests
             Assert.Equal(7, Context.PO_StartPositionBatch);
             Assert.False(Context.AllowPartialLoadPO);
             Assert.True(Context.PO_IncludeQtyInBarCode);
+        }
+
+        [Fact]
+        public async Task J3_SettingsAnsweredWithAnHttpError_Throw()
+        {
+            await SignIn();
+            Context.SetServer(Context.Server + "sin-ruta/");
+
+            await Assert.ThrowsAsync<HttpRequestException>(() => new ConfigurationRepository().GetConfiguration("1"));
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Evvitro.PO.Backend.Entities;
 using Evvitro.PO.Backend.Entities.Inventory;
 using Evvitro.PO.Backend.Entities.ProductionOrders;
 using Evvitro.PO.Backend.Entities.Transfers;
+using Evvitro.PO.Backend.Models.Inventory;
 using Evvitro.PO.Backend.Repositories;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -136,6 +137,19 @@ namespace Evvitro.PO.Tests
             Assert.Equal(200, validated.Single(l => l.InternalCode == "CONCH").Batches.Single(b => b.Batch == "L001").StockCurrent);
             Assert.Equal(0, validated.Single(l => l.InternalCode == "CONCH").Batches.Single(b => b.Batch == "L009").StockCurrent);
             Assert.Equal(200, await Stock(202, 1, "L001"));
+        }
+
+        [Fact]
+        public void J15_CostWithoutBatch_WhenStockRunsShort_CostsTheStockThereIs()
+        {
+            var line = new SubProductTransfer { SubProductId = 7, Units = 2 };
+            line.Batches.Add(new DetailBatch { Batch = "", QuantityProduced = 5 });
+            var stock = new List<Input> { new Input { Quantity = 4, UnitCost = 3 } };
+
+            new TransferService().CalculationTotalCostWithoutBatch(stock, 7, new List<MatrixInputsByProduct>(), new List<SubProductTransfer> { line });
+
+            Assert.Equal(12, line.TotalCost);
+            Assert.Equal(0, stock[0].Quantity);
         }
 
         [Fact]

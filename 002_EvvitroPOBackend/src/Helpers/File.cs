@@ -12,9 +12,9 @@ namespace Evvitro.PO.Backend.Helpers
         private Font printFont;
         public void WriteFile(byte [] byteArray)
         {
-            // The file name is built from the timestamp to the second, so two calls within the
-            // same second overwrite the same file.
-            using (var stream = new FileStream(AppDomain.CurrentDomain.BaseDirectory + DateTime.Now.ToString("yyyyMMdd HHmmss") + ".pdf", System.IO.FileMode.Create, FileAccess.Write))
+            // The file name is the timestamp to the second and a Guid, so two calls within the
+            // same second write two files.
+            using (var stream = new FileStream(AppDomain.CurrentDomain.BaseDirectory + DateTime.Now.ToString("yyyyMMdd HHmmss") + " " + Guid.NewGuid().ToString("N") + ".pdf", System.IO.FileMode.Create, FileAccess.Write))
             {
                 stream.Write(byteArray, 0, byteArray.Length);
                 stream.Close();
@@ -30,7 +30,7 @@ namespace Evvitro.PO.Backend.Helpers
                     pInfo.FileName = stream.Name;
                     pInfo.CreateNoWindow = true;
                     pInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    var p = new Process();
+                    using var p = new Process();
                     p.StartInfo = pInfo;
                     p.Start();
                     // The process is given a fixed 5 seconds to spool the job before it is closed

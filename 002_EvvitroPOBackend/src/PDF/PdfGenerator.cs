@@ -107,7 +107,7 @@ namespace Evvitro.PO.Backend.PDF
                     // Long product names wrap inside their label, so the row advance grows with
                     // length: a 45-character name adds (45 / 10) * 5 = 20 points before the fixed
                     // 15-point step, giving 35 in all. Names under 20 characters only get the 15.
-                    if (POD.ProductName.Length >= 20)
+                    if (POD.ProductName != null && POD.ProductName.Length >= 20)
                         y += (POD.ProductName.Length / 10) * 5;
                     y += 15;
                     // Runs after y has advanced. A row that starts just above endBody may
@@ -124,7 +124,7 @@ namespace Evvitro.PO.Backend.PDF
                 this.AddLabel((POD.PresentationName == null ? "" : POD.PresentationName), 340, y, 59.25F, 120, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Left, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
                 this.AddLabel((POD.UnitCostOrigen.ToString("C") == null ? "" : POD.UnitCostOrigen.ToString("C")), 410, y, 87, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Center, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
                 this.AddLabel((POD.Amount.ToString("C") == null ? "" : POD.Amount.ToString("C")), 530, y, 54, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Center, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                if (POD.ProductName.Length >= 20)
+                if (POD.ProductName != null && POD.ProductName.Length >= 20)
                     y += (POD.ProductName.Length / 10) * 5;
                 y += 15;
                 CheckAddNewBodyPage(ref pdfPage, endBody, startBody, po, orderType);
@@ -239,14 +239,14 @@ namespace Evvitro.PO.Backend.PDF
                     xElement.Attribute("textColor").Value = this.primaryColor;
                 }
                 // Template coordinates are relative. Each y, y1 and y2 is shifted by positionY so
-                // the same template can be placed at any height. The value is parsed with
-                // invariant culture but written back with the current culture.
+                // the same template can be placed at any height. The value is parsed and written
+                // back with invariant culture, as pdfBase reads it.
                 if (xElement.Attribute("y") != null)
-                    xElement.Attribute("y").Value = ((positionY + float.Parse(xElement.Attribute("y").Value, CultureInfo.InvariantCulture.NumberFormat))).ToString();
+                    xElement.Attribute("y").Value = ((positionY + float.Parse(xElement.Attribute("y").Value, CultureInfo.InvariantCulture.NumberFormat))).ToString(CultureInfo.InvariantCulture);
                 if (xElement.Attribute("y1") != null)
-                    xElement.Attribute("y1").Value = ((positionY + float.Parse(xElement.Attribute("y1").Value, CultureInfo.InvariantCulture.NumberFormat))).ToString();
+                    xElement.Attribute("y1").Value = ((positionY + float.Parse(xElement.Attribute("y1").Value, CultureInfo.InvariantCulture.NumberFormat))).ToString(CultureInfo.InvariantCulture);
                 if (xElement.Attribute("y2") != null)
-                    xElement.Attribute("y2").Value = ((positionY + float.Parse(xElement.Attribute("y2").Value, CultureInfo.InvariantCulture.NumberFormat))).ToString();
+                    xElement.Attribute("y2").Value = ((positionY + float.Parse(xElement.Attribute("y2").Value, CultureInfo.InvariantCulture.NumberFormat))).ToString(CultureInfo.InvariantCulture);
                 base.PrintBaseElement(xElement, pdfPage);
             }
         }

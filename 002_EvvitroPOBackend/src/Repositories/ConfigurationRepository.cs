@@ -23,8 +23,8 @@ namespace Evvitro.PO.Backend.Repositories
                     new KeyValuePair<string, string>("subsidiaryId", subsidiaryId)
             }.ToArray());
                 HttpResponseMessage response = await Context.Client.PostAsync("ProductionOrderApp/GetConfiguration", queryString);
-                // The response body is returned whatever the HTTP status, so callers receive error
-                // text as if it were configuration.
+                // An HTTP error status throws, so callers never read an error body as configuration.
+                response.EnsureSuccessStatusCode();
                 return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)

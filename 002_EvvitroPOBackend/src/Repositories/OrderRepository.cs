@@ -119,15 +119,12 @@ namespace Evvitro.PO.Backend.Repositories
             var result = new PurchaseOrderComplete();
             JObject jsonResultObject = JObject.Parse(jsonResult);
             var OrderJson = jsonResultObject["PurchaseOrder"];
-            // WarehouseId is cast through int here, while the list parser casts it through long. A
-            // warehouse id above 2,147,483,647 parses in the list but throws OverflowException in
-            // this method.
             var Order = new Entities.PurchaseOrder
             {
                 Id = (int)OrderJson["Id"],
                 SubsidiaryId = (int)OrderJson["SubsidiaryId"],
                 SubsidiaryName = (string)OrderJson["SubsidiaryName"],
-                WarehouseId = (int)OrderJson["WarehouseId"],
+                WarehouseId = (long)OrderJson["WarehouseId"],
                 WarehouseName = (string)OrderJson["WarehouseName"],
                 TargetSubsidiaryId = (int)OrderJson["TargetSubsidiaryId"],
                 TargetSubsidiaryName = (string)OrderJson["TargetSubsidiaryName"],

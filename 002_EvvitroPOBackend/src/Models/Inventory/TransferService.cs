@@ -58,9 +58,8 @@ namespace Evvitro.PO.Backend.Models.Inventory
                             // Consuming walks the entries in order. Take 10 needed against entries
                             // of 4 at 3.00 and 8 at 5.00: the first gives 12.00 and leaves 6
                             // needed, the second gives 30.00 and keeps 2, for a total of 42.00. If
-                            // stock runs out before the need is met, inputIndex passes the end and
-                            // the indexer throws.
-                            while (toConsumeWithoutBatchQty > 0)
+                            // stock runs out before the need is met, only the stock there is costs.
+                            while (toConsumeWithoutBatchQty > 0 && inputIndex < inputsQty.Count)
                             {
                                 if (inputsQty[inputIndex].Quantity >= toConsumeWithoutBatchQty)
                                 {
