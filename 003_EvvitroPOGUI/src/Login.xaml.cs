@@ -78,14 +78,13 @@ namespace Evvitro.PO.GUI {
         #region Core login methods
         private void txtPassword_KeyDown(object sender, KeyEventArgs e) {
             if (e.Key.Equals(Key.Return)) {
-                ValidLogin();
+                btnLogin_Click(sender, e);
             }
         }
 
         /// <summary>
         /// Async void, so every failure must be caught here: empty user or password, a failed
-        /// request, or a rejected login all end in one error dialog. An exception from the request
-        /// skips EndLoadingSpinner.
+        /// request, or a rejected login all end in one error dialog, with the spinner ended.
         /// </summary>
         public async void ValidLogin() {
             try {
@@ -103,6 +102,7 @@ namespace Evvitro.PO.GUI {
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
                 VerifyLogin(jsonResult);
             } catch (Exception ex) {
+                Util.EndLoadingSpinner(gridMain, loadingSpinner);
                 Message_Window informationWindow = new Message_Window(String.Format(ExceptionManagement.Publish(ex, null).Message), MessageType.Error, parent);
                 informationWindow.ShowDialog();
             }

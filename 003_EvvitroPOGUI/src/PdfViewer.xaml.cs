@@ -151,8 +151,7 @@ namespace Evvitro.PO.GUI
         }
 
         /// <summary>
-        /// Write failures are published and not rethrown, so the user gets no message when saving
-        /// fails.
+        /// Write failures are published and shown to the user, not rethrown.
         /// </summary>
         public void ByteArrayToFile(string fileName, byte[] byteArray)
         {
@@ -165,7 +164,7 @@ namespace Evvitro.PO.GUI
             }
             catch (Exception e)
             {
-                ExceptionManagement.Publish(e);
+                Util.ShowWarning(ExceptionManagement.Publish(e).Message, parent);
             }
         }
 
@@ -216,7 +215,7 @@ namespace Evvitro.PO.GUI
 
                 File.WriteAllBytes(filePath, file);
 
-                Process printPDF = new Process();
+                using Process printPDF = new Process();
 
                 // The file is opened through its shell association and not through the configured
                 // reader path, which is only checked for existence.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -57,6 +58,9 @@ namespace Evvitro.PO.GUI
             }
             set { _configurationRepository = value; }
         }
+
+        /// <summary>The settings request of the branch last chosen; true once they are stored.</summary>
+        private Task<bool> configurationLoad;
 
         public SubsidiaryMenu()
         {
@@ -122,7 +126,7 @@ namespace Evvitro.PO.GUI
 
         /// <summary>
         /// async void: Window_Loaded's catch sees only exceptions thrown before the await on
-        /// GetUserSubsidiary.
+        /// GetUserSubsidiary, so a failed request is shown here.
         /// </summary>
         public async void FillSubsidiaryDDL()
         {
@@ -131,7 +135,16 @@ namespace Evvitro.PO.GUI
             // The spinner covers gridMain while branches load. EndLoadingSpinner is also called
             // from the error paths so a failure does not leave it showing.
             Util.StartLoadingSpinner(gridMain, loadingSpinner);
-            subsidiaries = await subsidiaryRepository.GetUserSubsidiary();
+            try
+            {
+                subsidiaries = await subsidiaryRepository.GetUserSubsidiary();
+            }
+            catch (Exception ex)
+            {
+                Util.EndLoadingSpinner(gridMain, loadingSpinner);
+                Util.ShowWarning(ExceptionManagement.ExceptionManagement.Publish(ex).Message, parent);
+                return;
+            }
             Util.EndLoadingSpinner(gridMain, loadingSpinner);
 
             // Items are KeyValuePair<long, string>, so Key holds the branch Id and Value holds the
@@ -172,10 +185,10 @@ namespace Evvitro.PO.GUI
             }
             else
             {
-                // IndexOf compares the pair by both Id and Name. If the stored name differs from
-                // the list entry, the result is -1 and nothing is selected.
+                // The branch is matched by its Id alone, so a renamed branch is still selected. An
+                // Id that is not in the list leaves nothing selected.
                 if (Context.Subsidiary.Id != 0)
-                    cbSubsidiary.SelectedIndex = cbSubsidiary.Items.IndexOf(new KeyValuePair<long, string>(Context.Subsidiary.Id, Context.Subsidiary.Name));
+                    cbSubsidiary.SelectedValue = Context.Subsidiary.Id;
                 else
                     cbSubsidiary.SelectedIndex = 0;
             }
@@ -183,11 +196,12 @@ namespace Evvitro.PO.GUI
 
         public void UpdateSelectedSubsidiary()
         {
+            // With no branch selected, as with an empty list or a failed match, the callers' catch
+            // shows this and the main window does not open.
+            if (cbSubsidiary.SelectedItem == null)
+                throw new ExceptionManagement.BLException("Debe seleccionar una sucursal, favor de revisar.");
             try
             {
-                // A null SelectedItem, as with an empty list or a failed match, makes this
-                // unboxing throw. The catch below shows a warning and does not rethrow, so callers
-                // still go on to open the main window.
                 long subsidiaryId = ((KeyValuePair<long, string>)cbSubsidiary.SelectedItem).Key;
                 string subsidiaryName = ((KeyValuePair<long, string>)cbSubsidiary.SelectedItem).Value.ToString();
                 UpdateSubsidiary(subsidiaryId, subsidiaryName);                
@@ -205,7 +219,7 @@ namespace Evvitro.PO.GUI
             {
                 // A new Subsidiary replaces the one in the Context, holding only Id and Name.
                 Context.Subsidiary = new Backend.Entities.Subsidiary() { Id = subsidiaryId, Name = subsidiaryName };
-                GetConfiguration();
+                configurationLoad = GetConfiguration();
             }
             catch (Exception ex)
             {
@@ -214,26 +228,26 @@ namespace Evvitro.PO.GUI
         }
 
         /// <summary>
-        /// async void: the caller resumes at the first await, so UpdateSubsidiary returns and
-        /// OpenMainWindow can run before any settings below are stored. Errors after that point
-        /// reach only this method's own catch.
+        /// The caller resumes at the first await, so UpdateSubsidiary returns before any settings
+        /// below are stored; OpenMainWindow waits for the result. Errors after that point reach
+        /// only this method's own catch, and the result is then false.
         /// </summary>
-        private async void GetConfiguration()
+        private async Task<bool> GetConfiguration()
         {
             try
             {
                 string response = await configurationRepository.GetConfiguration(Context.Subsidiary.Id.ToString());
                 Newtonsoft.Json.Linq.JObject jObject = Newtonsoft.Json.Linq.JObject.Parse(response);
 
-                // Settings are applied only when MessageType is "1". Otherwise the Context keeps
-                // the barcode and transfer values it already had, which may belong to the branch
-                // chosen before.
+                // Settings are applied only when MessageType is "1". Otherwise the server's message
+                // is shown, and the main window does not open with the barcode and transfer values
+                // of the branch chosen before.
                 if (jObject["MessageType"].ToString() == "1")
                 {
                     Context.PO_PrefixBarCode = jObject["po_PrefixBarCode"].ToString();
                     // An empty field becomes 0, and "12" becomes 12. Text that is not a number, or
                     // a value outside -32768..32767, throws. The catch then leaves this field and
-                    // every later one unchanged, while earlier fields are already written.
+                    // every later one unchanged, and the main window does not open.
                     Context.PO_StartPositionInternalCode = jObject["po_StartPositionInternalCode"].ToString() == "" ? Convert.ToInt16(0) : Convert.ToInt16(jObject["po_StartPositionInternalCode"].ToString());
                     Context.PO_LengthInternalCode = jObject["po_LengthInternalCode"].ToString() == "" ? Convert.ToInt16(0) : Convert.ToInt16(jObject["po_LengthInternalCode"].ToString());
                     Context.PO_StartPositionBatch = jObject["po_StartPositionBatch"].ToString() == "" ? Convert.ToInt16(0) : Convert.ToInt16(jObject["po_StartPositionBatch"].ToString());
@@ -245,13 +259,16 @@ namespace Evvitro.PO.GUI
                     Context.PO_IncludeQtyInBarCode = jObject["po_IncludeQtyInBarCode"].ToString() == "" ? false : Convert.ToBoolean(jObject["po_IncludeQtyInBarCode"].ToString());
                     Context.PO_StartPositionQtyInBarCode = jObject["po_StartPositionQtyInBarCode"].ToString() == "" ? Convert.ToInt16(0) : Convert.ToInt16(jObject["po_StartPositionQtyInBarCode"].ToString());
                     Context.PO_LengthQtyInBarCode = jObject["po_LengthQtyInBarCode"].ToString() == "" ? Convert.ToInt16(0) : Convert.ToInt16(jObject["po_LengthQtyInBarCode"].ToString());
+                    return true;
                 }
+                Util.ShowWarning(jObject["Message"].ToString(), parent);
             }
             catch (Exception ex)
             {
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
                 Util.ShowWarning(ExceptionManagement.ExceptionManagement.Publish(ex).Message, parent);
             }
+            return false;
         }
 
         public void LogOut()
@@ -262,8 +279,13 @@ namespace Evvitro.PO.GUI
             this.Close();
         }
 
-        public void OpenMainWindow()
+        /// <summary>
+        /// Opens the main window once the chosen branch's settings are stored.
+        /// </summary>
+        public async void OpenMainWindow()
         {
+            if (configurationLoad == null || !await configurationLoad)
+                return;
             MainWindow mainWindow = new MainWindow();
             mainWindow.Show();
             this.Close();

@@ -150,7 +150,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                 return;
             }
 
-            if (Convert.ToByte(cbReason.SelectedValue) == 0)
+            if (Convert.ToInt64(cbReason.SelectedValue) == 0)
             {
                 Util.ShowWarning("Debe seleccionar un motivo, favor de revisar.", parent);
                 return;

@@ -113,7 +113,7 @@ namespace Evvitro.PO.GUI.ConfigurationUC
             // just saved.
             Configuration.LoadConfiguration();
 
-            new RALVEVEL.Common.Windows.Message_Window("Se guardaron las configuraciones.", RALVEVEL.Common.Windows.MessageType.Error, parent).ShowDialog();
+            new RALVEVEL.Common.Windows.Message_Window("Se guardaron las configuraciones.", RALVEVEL.Common.Windows.MessageType.Information, parent).ShowDialog();
         }
     }
 }

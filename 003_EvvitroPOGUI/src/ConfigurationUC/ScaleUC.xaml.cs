@@ -105,7 +105,7 @@ namespace Evvitro.PO.GUI.ConfigurationUC
             Configuration.UpdateConfiguration(Configuration.ConfigurationName.ScaleComand, txtComand.Text);
             // Reloads only after all seven writes succeed.
             Configuration.LoadConfiguration();
-            Message_Window msg = new Message_Window("Se guardaron las configuraciones.", MessageType.Error, parent);
+            Message_Window msg = new Message_Window("Se guardaron las configuraciones.", MessageType.Information, parent);
             msg.ShowDialog();
         }
     }

@@ -92,18 +92,27 @@ namespace Evvitro.PO.GUI.MainWindowUC
         #region Methods
         /// <summary>
         /// The call is async void, so a failure in GetReceivedOrdersDetail is never seen by the
-        /// constructor. OC stays null until the fetch completes.
+        /// constructor: it is shown here. OC stays null until the fetch completes.
         /// </summary>
         async void LoadGrid()
         {
-            OC = await OrderRepository.GetReceivedOrdersDetail(Order.Id, Order.WarehouseId);
-            // The grid and the labels are replaced with the fetched order, overwriting the values
-            // the constructor set from the order that was passed in.
-            dgMassiveInventory.ItemsSource = OC.Order.PurchaseOrderDetails;
-            LblCreator.Content = OC.Order.IssuerUserName;
-            LblDate.Content = OC.Order.PurchaseOrderDate.ToShortDateString();
-            LblOrder.Content = OC.Order.Reference;
-            LblSubsidiary.Content = OC.Order.SubsidiaryName;
+            try
+            {
+                OC = await OrderRepository.GetReceivedOrdersDetail(Order.Id, Order.WarehouseId);
+                // The grid and the labels are replaced with the fetched order, overwriting the values
+                // the constructor set from the order that was passed in.
+                dgMassiveInventory.ItemsSource = OC.Order.PurchaseOrderDetails;
+                LblCreator.Content = OC.Order.IssuerUserName;
+                LblDate.Content = OC.Order.PurchaseOrderDate.ToShortDateString();
+                LblOrder.Content = OC.Order.Reference;
+                LblSubsidiary.Content = OC.Order.SubsidiaryName;
+            }
+            catch (Exception ex)
+            {
+                ExceptionManagement.Publish(ex);
+                Message_Window MW1 = new Message_Window(string.Format(ex.Message), MessageType.Error, parent);
+                MW1.ShowDialog();
+            }
         }
         #endregion
 
@@ -133,19 +142,26 @@ namespace Evvitro.PO.GUI.MainWindowUC
 
         private async void BtnRefuse_Click(object sender, RoutedEventArgs e)
         {
-            Message_Window MW1 = new Message_Window("Estás seguro que deseas cancelar la orden de compra?", MessageType.Warning,parent);
-
-            if (MW1.ShowDialog() == true)
+            try
             {
-                // Cancelling sends the target subsidiary together with the order id. The screen
-                // returns to the list only when result.type is 1.
-                Result result = await OrderRepository.DeletePurchaseOrder_Partial(OC.Order.TargetSubsidiaryId.ToString(),OC.Order.Id.ToString());
+                Message_Window MW1 = new Message_Window("Estás seguro que deseas cancelar la orden de compra?", MessageType.Warning,parent);
 
-                System.Windows.MessageBox.Show(result.mesage, "Mensaje");
-                if (result.type == 1)
+                if (MW1.ShowDialog() == true)
                 {
-                    Main.OpenMadePurchaseOrders();
+                    // Cancelling sends the target subsidiary together with the order id. The screen
+                    // returns to the list only when result.type is 1.
+                    Result result = await OrderRepository.DeletePurchaseOrder_Partial(OC.Order.TargetSubsidiaryId.ToString(),OC.Order.Id.ToString());
+
+                    System.Windows.MessageBox.Show(result.mesage, "Mensaje");
+                    if (result.type == 1)
+                    {
+                        Main.OpenMadePurchaseOrders();
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message, "Mensaje");
             }
         }
 
@@ -155,88 +171,100 @@ namespace Evvitro.PO.GUI.MainWindowUC
         }
 
         /// <summary>
-        /// Before LoadGrid has finished, OC is still null, so a click here throws. Nothing in this
-        /// handler catches the exception.
+        /// Before LoadGrid has finished, OC is still null, so a click here throws; the catch below
+        /// shows the exception message.
         /// </summary>
         private async void btnTransfer_Click(object sender, RoutedEventArgs e)
         {
-            Message_Window MW1 = new Message_Window("" +
-                "Estás seguro que deseas realizar la transferencia de " + OC.Order.PurchaseOrderDetails.Count() + " productos desde la sucursal " + OC.Order.SubsidiaryName + " a la sucursal " + OC.Order.TargetSubsidiaryName + "? " +
-                "El movimiento quedará registrado con el usuario " + OC.Order.IssuerUserName + ", con fecha de: " + DateTime.Now.ToString() +
-                "\nAl realizar la transferencia se emitirá una factura electrónica.",
-                MessageType.Warning, parent);
-            if (MW1.ShowDialog() == true)
+            try
             {
-                string products = "";
-                bool complete = true;
-                foreach (var product in OC.Order.PurchaseOrderDetails)
+                Message_Window MW1 = new Message_Window("" +
+                    "Estás seguro que deseas realizar la transferencia de " + OC.Order.PurchaseOrderDetails.Count() + " productos desde la sucursal " + OC.Order.SubsidiaryName + " a la sucursal " + OC.Order.TargetSubsidiaryName + "? " +
+                    "El movimiento quedará registrado con el usuario " + OC.Order.IssuerUserName + ", con fecha de: " + DateTime.Now.ToString() +
+                    "\nAl realizar la transferencia se emitirá una factura electrónica.",
+                    MessageType.Warning, parent);
+                if (MW1.ShowDialog() == true)
                 {
-                    // Each product becomes one record of '!'-separated fields, and records end
-                    // with '|'. AddProducFromPurchaseOrderSupplier receives these fields by
-                    // position, so the order and the count of separators must stay exactly as they
-                    // are.
-                    products = products
-                             + product.Quantity + "! !"
-                             + product.UnitCost + "!"
-                             + product.Amount + "!0!0!"
-                             + product.UnitOfMeasureId + "!" + product.ProductId + "!" + product.PresentationId + "!" + product.PurchaseOrderId + "! ! !" + DateTime.Now.ToString() + "!" + product.PresentationContent + "|";
-                    // The string is still built for every product; only an item that has not been
-                    // scanned blocks the transfer. An empty detail list leaves complete true and
-                    // sends an empty string.
-                    if (product.Indicted == false) complete = false;
-                }
-                if (!complete) System.Windows.MessageBox.Show("Faltan artículos por ingresar", "Mensaje");
-                else
-                {
-                    Result result = await OrderRepository.AddProducFromPurchaseOrderSupplier(OC.Order.SubsidiaryId.ToString(), OC.Order.Id.ToString(), OC.Order.SupplierId.ToString(), OC.Order.WarehouseId.ToString(), DateTime.Now.ToString(), products);
-                    System.Windows.MessageBox.Show(result.mesage, "Mensaje");
-                    if (result.type == 1)
+                    string products = "";
+                    bool complete = true;
+                    foreach (var product in OC.Order.PurchaseOrderDetails)
                     {
-                        // Generar PO en PDF y abrirlo
-                        MemoryStream ms = new MemoryStream();
-                        PdfGenerator pdf = new PdfGenerator();
-                        PurchaseOrder O = OC.Order;
-                        // The PDF mode argument is 0 on this screen and 1 on the received-orders
-                        // screen.
-                        pdf.GeneratePDF(ref ms, O, 0);
-                        File.WriteFile(ms.ToArray());
+                        // Each product becomes one record of '!'-separated fields, and records end
+                        // with '|'. AddProducFromPurchaseOrderSupplier receives these fields by
+                        // position, so the order and the count of separators must stay exactly as they
+                        // are.
+                        products = products
+                                 + product.Quantity + "! !"
+                                 + product.UnitCost + "!"
+                                 + product.Amount + "!0!0!"
+                                 + product.UnitOfMeasureId + "!" + product.ProductId + "!" + product.PresentationId + "!" + product.PurchaseOrderId + "! ! !" + DateTime.Now.ToString() + "!" + product.PresentationContent + "|";
+                        // The string is still built for every product; only an item that has not been
+                        // scanned blocks the transfer. An empty detail list leaves complete true and
+                        // sends an empty string.
+                        if (product.Indicted == false) complete = false;
+                    }
+                    if (!complete) System.Windows.MessageBox.Show("Faltan artículos por ingresar", "Mensaje");
+                    else
+                    {
+                        Result result = await OrderRepository.AddProducFromPurchaseOrderSupplier(OC.Order.SubsidiaryId.ToString(), OC.Order.Id.ToString(), OC.Order.SupplierId.ToString(), OC.Order.WarehouseId.ToString(), DateTime.Now.ToString(), products);
+                        System.Windows.MessageBox.Show(result.mesage, "Mensaje");
+                        if (result.type == 1)
+                        {
+                            // Generar PO en PDF y abrirlo
+                            MemoryStream ms = new MemoryStream();
+                            PdfGenerator pdf = new PdfGenerator();
+                            PurchaseOrder O = OC.Order;
+                            // The PDF mode argument is 0 on this screen and 1 on the received-orders
+                            // screen.
+                            pdf.GeneratePDF(ref ms, O, 0);
+                            File.WriteFile(ms.ToArray());
 
-                        Main.OpenMadePurchaseOrders();
+                            Main.OpenMadePurchaseOrders();
+                        }
                     }
                 }
             }
-            
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message, "Mensaje");
+            }
         }
 
         /// <summary>
-        /// Nothing happens until the text reaches 12 characters. Every later keystroke at 12 or
-        /// more characters runs the match again, with txtQuantity already reset to empty, so the
-        /// quantity falls back to 1.
+        /// Nothing happens until the text reaches 12 characters and the order detail has loaded.
+        /// Every later keystroke at 12 or more characters runs the match again, with txtQuantity
+        /// reset to empty after a match, so the quantity falls back to 1.
         /// </summary>
         private void txtBarcode_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (txtBarcode.Text.Length >= 12)
+            if (txtBarcode.Text.Length >= 12 && OC != null)
             {
+                bool found = false;
                 // Escribir cantidad y barcode
                 foreach(var P in OC.Order.PurchaseOrderDetails)
                 {
                     // Every detail line with this barcode gets the same quantity, not just the
-                    // first one found. A barcode with no match changes nothing, yet the quantity
-                    // box is still cleared.
+                    // first one found. A barcode with no match changes nothing and keeps the
+                    // quantity box.
                     if( P.Barcode == txtBarcode.Text)
                     {
                         if(txtQuantity.Text == "") txtQuantity.Text = "1";
-                        // The text is parsed with the current culture. Non-numeric text throws
-                        // here, and the handler has no catch around it.
-                        P.QuantityInUM = decimal.Parse(txtQuantity.Text);
+                        // The text is parsed with the current culture; non-numeric text is refused.
+                        if (!decimal.TryParse(txtQuantity.Text, out decimal quantity))
+                        {
+                            System.Windows.MessageBox.Show("La cantidad no es válida.", "Mensaje");
+                            return;
+                        }
+                        P.QuantityInUM = quantity;
                         P.Indicted = true;
+                        found = true;
                     }
                 }
                 // Recargar lista
                 dgMassiveInventory.ItemsSource = null;
                 dgMassiveInventory.ItemsSource = OC.Order.PurchaseOrderDetails;
                 // Formatear campos a iniciales
-                txtQuantity.Text = "";
+                if (found) txtQuantity.Text = "";
             }
         }
         #endregion

@@ -92,12 +92,21 @@ namespace Evvitro.PO.GUI.MainWindowUC
         #region Methods
         async void LoadGrid()
         {
-            OC = await OrderRepository.GetReceivedOrdersDetail(Order.Id, Order.WarehouseId);
-            dgMassiveInventory.ItemsSource = OC.Order.PurchaseOrderDetails;
-            LblCreator.Content = OC.Order.IssuerUserName;
-            LblDate.Content = OC.Order.PurchaseOrderDate.ToShortDateString();
-            LblOrder.Content = OC.Order.Reference;
-            LblSubsidiary.Content = OC.Order.SubsidiaryName;
+            try
+            {
+                OC = await OrderRepository.GetReceivedOrdersDetail(Order.Id, Order.WarehouseId);
+                dgMassiveInventory.ItemsSource = OC.Order.PurchaseOrderDetails;
+                LblCreator.Content = OC.Order.IssuerUserName;
+                LblDate.Content = OC.Order.PurchaseOrderDate.ToShortDateString();
+                LblOrder.Content = OC.Order.Reference;
+                LblSubsidiary.Content = OC.Order.SubsidiaryName;
+            }
+            catch (Exception ex)
+            {
+                ExceptionManagement.Publish(ex);
+                Message_Window MW1 = new Message_Window(string.Format(ex.Message), MessageType.Error, parent);
+                MW1.ShowDialog();
+            }
         }
         #endregion
 
@@ -128,21 +137,28 @@ namespace Evvitro.PO.GUI.MainWindowUC
 
         private async void BtnRefuse_Click(object sender, RoutedEventArgs e)
         {
-            Message_Window MW1 = new Message_Window("Estás seguro que deseas rechazar la orden de compra?", MessageType.Warning,parent);
-
-            if (MW1.ShowDialog() == true)
+            try
             {
-                // Rejecting calls PurchaseOrderConfirmation_Partial with the target subsidiary and
-                // the order id. The screen returns to the received list only when result.type is
-                // 1.
-                Result result = await OrderRepository.PurchaseOrderConfirmation_Partial(OC.Order.TargetSubsidiaryId.ToString(),OC.Order.Id.ToString());
+                Message_Window MW1 = new Message_Window("Estás seguro que deseas rechazar la orden de compra?", MessageType.Warning,parent);
 
-                System.Windows.MessageBox.Show(result.mesage, "Mensaje");
-
-                if (result.type == 1)
+                if (MW1.ShowDialog() == true)
                 {
-                    Main.OpenReceivedPurchaseOrders();
+                    // Rejecting calls PurchaseOrderConfirmation_Partial with the target subsidiary and
+                    // the order id. The screen returns to the received list only when result.type is
+                    // 1.
+                    Result result = await OrderRepository.PurchaseOrderConfirmation_Partial(OC.Order.TargetSubsidiaryId.ToString(),OC.Order.Id.ToString());
+
+                    System.Windows.MessageBox.Show(result.mesage, "Mensaje");
+
+                    if (result.type == 1)
+                    {
+                        Main.OpenReceivedPurchaseOrders();
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message, "Mensaje");
             }
         }
 
@@ -232,29 +248,36 @@ namespace Evvitro.PO.GUI.MainWindowUC
 
         private void txtBarcode_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Nothing happens until the text reaches 12 characters. Each further keystroke matches
-            // again with an empty quantity, which becomes 1.
-            if (txtBarcode.Text.Length >= 12)
+            // Nothing happens until the text reaches 12 characters and the order detail has loaded.
+            // Each further keystroke after a match matches again with an empty quantity, which
+            // becomes 1.
+            if (txtBarcode.Text.Length >= 12 && OC != null)
             {
+                bool found = false;
                 // Escribir cantidad y barcode
                 foreach (var P in OC.Order.PurchaseOrderDetails)
                 {
                     // Every detail line with a matching barcode gets the same quantity. When
-                    // nothing matches, the quantity box is still cleared.
+                    // nothing matches, the quantity box is kept.
                     if (P.Barcode == txtBarcode.Text)
                     {
                         if (txtQuantity.Text == "") txtQuantity.Text = "1";
-                        // The text is parsed with the current culture. Non-numeric input throws,
-                        // and this handler has no catch.
-                        P.QuantityInUM = decimal.Parse(txtQuantity.Text);
+                        // The text is parsed with the current culture; non-numeric input is refused.
+                        if (!decimal.TryParse(txtQuantity.Text, out decimal quantity))
+                        {
+                            System.Windows.MessageBox.Show("La cantidad no es válida.", "Mensaje");
+                            return;
+                        }
+                        P.QuantityInUM = quantity;
                         P.Indicted = true;
+                        found = true;
                     }
                 }
                 // Recargar lista
                 dgMassiveInventory.ItemsSource = null;
                 dgMassiveInventory.ItemsSource = OC.Order.PurchaseOrderDetails;
                 // Formatear campos a iniciales
-                txtQuantity.Text = "";
+                if (found) txtQuantity.Text = "";
             }
         }
         #endregion

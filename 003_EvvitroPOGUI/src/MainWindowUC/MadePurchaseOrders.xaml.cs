@@ -78,15 +78,24 @@ namespace Evvitro.PO.GUI.MainWindowUC
         }
         /// <summary>
         /// Filtering runs on the server here. The dates are sent as culture-formatted strings, and a cleared DatePicker sends an empty
-        /// string. As an async void method, its exceptions never reach the caller.
+        /// string. As an async void method, its exceptions never reach the caller: it shows them.
         /// </summary>
         async void LoadGrid()
         {
-            var Orders = await OrderRepository.GetMadeOrders(txtOrderNumber.Text, ((State)cbState.SelectedItem).Key.ToString(),dpStartDate.SelectedDate.ToString(),dpEndDate.SelectedDate.ToString());
-            // Order is the lookup list used by the Consultar and Imprimir buttons, so it must
-            // match what the grid shows.
-            Order = Orders;
-            dgMassiveInventory.ItemsSource = Order;
+            try
+            {
+                var Orders = await OrderRepository.GetMadeOrders(txtOrderNumber.Text, ((State)cbState.SelectedItem).Key.ToString(),dpStartDate.SelectedDate.ToString(),dpEndDate.SelectedDate.ToString());
+                // Order is the lookup list used by the Consultar and Imprimir buttons, so it must
+                // match what the grid shows.
+                Order = Orders;
+                dgMassiveInventory.ItemsSource = Order;
+            }
+            catch (Exception ex)
+            {
+                ExceptionManagement.Publish(ex);
+                var window = new Message_Window(string.Format(ex.Message), MessageType.Error, parent);
+                window.ShowDialog();
+            }
         }
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -144,7 +153,7 @@ namespace Evvitro.PO.GUI.MainWindowUC
                 pdfDocument.GeneratePDF(ref stream, orderDetail.Order, 0);
                 // ToArray copies the whole buffer regardless of the stream position.
                 File.WriteFile(stream.ToArray());
-                var window = new Message_Window("Se imprimió la orden exitosamente", MessageType.Error, parent);
+                var window = new Message_Window("Se imprimió la orden exitosamente", MessageType.Information, parent);
                 window.ShowDialog();
                 stream = null;
                 pdfDocument = null;

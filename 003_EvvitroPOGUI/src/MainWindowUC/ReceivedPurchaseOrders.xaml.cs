@@ -82,9 +82,18 @@ namespace Evvitro.PO.GUI.MainWindowUC
         /// </summary>
         async void LoadGrid()
         {
-            var Orders = await OrderRepository.GetReceivedOrders();
-            Order = Orders;
-            dgMassiveInventory.ItemsSource = Order;
+            try
+            {
+                var Orders = await OrderRepository.GetReceivedOrders();
+                Order = Orders;
+                dgMassiveInventory.ItemsSource = Order;
+            }
+            catch (Exception ex)
+            {
+                ExceptionManagement.Publish(ex);
+                var window = new Message_Window(string.Format(ex.Message), MessageType.Error, parent);
+                window.ShowDialog();
+            }
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -112,12 +121,14 @@ namespace Evvitro.PO.GUI.MainWindowUC
 
         private void BtnFilter_Click(object sender, RoutedEventArgs e)
         {
+            // Before LoadGrid has finished there is nothing to filter.
+            if (Order == null) return;
             // Order-number match is case-insensitive through ToUpper, and empty text matches every
-            // row. A null Reference throws here. If either DatePicker is cleared, the lifted
-            // nullable comparison is false, so no row passes.
+            // row. A null Reference throws here. The end date counts whole, up to its midnight. If
+            // either DatePicker is cleared, the lifted nullable comparison is false, so no row passes.
             var lst = Order.Where(
                 a => a.Reference.ToUpper().Contains(txtOrderNumber.Text.ToUpper())
-                && (a.PurchaseOrderDate >= dpStartDate.SelectedDate && a.PurchaseOrderDate <= dpEndDate.SelectedDate)
+                && (a.PurchaseOrderDate >= dpStartDate.SelectedDate && a.PurchaseOrderDate < dpEndDate.SelectedDate?.Date.AddDays(1))
                 && (a.Status == ((State)cbState.SelectedItem).Key || ((State)cbState.SelectedItem).Key == 0)
                 ).ToList();
 
@@ -150,7 +161,7 @@ namespace Evvitro.PO.GUI.MainWindowUC
                 // flow is identical.
                 pdfDocument.GeneratePDF(ref stream, orderDetail.Order, 1);
                 File.WriteFile(stream.ToArray());
-                var window = new Message_Window("Se imprimió la orden exitosamente", MessageType.Error, parent);
+                var window = new Message_Window("Se imprimió la orden exitosamente", MessageType.Information, parent);
                 window.ShowDialog();
                 stream = null;
                 pdfDocument = null;

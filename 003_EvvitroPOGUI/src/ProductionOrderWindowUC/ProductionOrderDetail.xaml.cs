@@ -1242,14 +1242,15 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 return;
             }
 
-            // A scanned product whose quantity was edited down to zero blocks the entry.
-            if (listSubProductsScanned.Where(c => c.QuantityProduced == 0).Count() > 0)
+            // An empty session, or a scanned product whose quantity was edited down to zero, blocks
+            // the entry.
+            if (!listSubProductsScanned.Any() || listSubProductsScanned.Where(c => c.QuantityProduced == 0).Count() > 0)
             {
                 Util.ShowWarning("Debe escanear al menos un producto, favor de revisar.", parent);
                 return;
             }
 
-            Message_Window message = new Message_Window($"Estás seguro que deseas agregar el producto escaneado al Inventario del almacén {cbWarehouseInputES.SelectedItem.ToString()} en la sucursal { Evvitro.PO.Backend.Context.Subsidiary.Name}", MessageType.Question, parent);
+            Message_Window message = new Message_Window($"Estás seguro que deseas agregar el producto escaneado al Inventario del almacén {cbWarehouseInputES.Text} en la sucursal { Evvitro.PO.Backend.Context.Subsidiary.Name}", MessageType.Question, parent);
             {
                 message.Height = 350;
                 message.Width = 600;
@@ -1373,7 +1374,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 if (jsonResult["MessageType"].ToString() == "1")
                 {
                     // Newtonsoft reads a base64 JSON string into a byte array.
-                    byte[] file = JsonConvert.DeserializeObject<byte[]>(jsonResult["FileStream"].ToString());
+                    byte[] file = jsonResult["FileStream"].ToObject<byte[]>();
 
                     Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();
                     // The timestamp in the file name keeps repeated exports from overwriting each

@@ -579,7 +579,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 {
                     // FileStream is held as a JSON byte array, which Newtonsoft reads into byte[]
                     // (a base64 string is also accepted).
-                    byte[] bytes = JsonConvert.DeserializeObject<byte[]>(json["FileStream"].ToString());
+                    byte[] bytes = json["FileStream"].ToObject<byte[]>();
                     SaveFileDialog saveFileDialog = new SaveFileDialog();
                     // A timestamp down to the second makes the default name unique on each export.
                     saveFileDialog.FileName = String.Format("OrdenDeProduccionSugerida_{0}.xls", DateTime.Now.ToString("yyyyMMddHHmmss"));

@@ -489,9 +489,9 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 JObject jsonStream = JObject.Parse(stream);
                 if (jsonStream["MessageType"].ToString() == "1")
                 {
-                    // Json.NET reads a base64 JSON string into byte[], so FileStream carries the
-                    // PDF bytes. The viewer opens as a separate window and this list stays open.
-                    var window = new PdfViewer(JsonConvert.DeserializeObject<byte[]>(jsonStream["FileStream"].ToString()), Backend.Constants.WPF.Window.ProductionOrders);
+                    // Json.NET reads FileStream into byte[] from an array of byte values or a
+                    // base64 string alike, so it carries the PDF bytes. The viewer opens as a separate window and this list stays open.
+                    var window = new PdfViewer(jsonStream["FileStream"].ToObject<byte[]>(), Backend.Constants.WPF.Window.ProductionOrders);
                     window.Show();
                 }
                 else

@@ -62,8 +62,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
             {
                 Util.SetInformationTopBar(TopBar, Context.User.Name, Context.Subsidiary.Name);
                 lbName.Content = this._SubProduct.Name;
-                // The header label shows produced plus pending. The produced-only buttons repeat
-                // this sum on the pending side, but show produced alone on the produced side.
+                // The header label shows produced plus pending, as every button and edit does.
                 lbQuantityProduced.Content = (this._SubProduct.QuantityProduced + this._SubProduct.QuantityToProduce).ToString();
                 // Column indexes follow the XAML order: 0 batch, 1 minus produced, 2 produced
                 // quantity, 3 plus produced, 4 minus pending, 5 pending quantity, 6 plus pending,
@@ -134,12 +133,13 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 else
                 {
                     // A produced value of 1 going to 0 offers removal of the whole batch. That
-                    // removal drops the batch's pending quantity from the list, but the sub-item's
-                    // pending total is not adjusted here.
+                    // removal drops the batch's pending quantity from the sub-item's pending total
+                    // too. A produced value already at 0 stays there.
                     if (detailSelected.QuantityProduced == 1)
                     {
                         if (new Message_Window("Estás seguro que deseas eliminar el detalle de la lista?", MessageType.Question, this.parent).ShowDialog() == true)
                         {
+                            this._SubProduct.QuantityToProduce -= detailSelected.QuantityToProduce;
                             this._SubProduct.Batches.Remove(detailSelected);
                         }
                         else
@@ -147,15 +147,17 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                             return;
                         }
                     }
-                    else
+                    else if (detailSelected.QuantityProduced > 0)
                     {
                         detailSelected.QuantityProduced--;
                     }
+                    else
+                    {
+                        return;
+                    }
 
                     this._SubProduct.QuantityProduced--;
-                    // This branch shows produced only, unlike the pending branch, which shows the
-                    // sum.
-                    lbQuantityProduced.Content = this._SubProduct.QuantityProduced.ToString();
+                    lbQuantityProduced.Content = (this._SubProduct.QuantityProduced + this._SubProduct.QuantityToProduce).ToString();
                 }
 
                 UtilWindowUC.Alert("scannerBeep");
@@ -191,7 +193,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 {
                     detailSelected.QuantityProduced++;
                     this._SubProduct.QuantityProduced++;
-                    lbQuantityProduced.Content = this._SubProduct.QuantityProduced.ToString();
+                    lbQuantityProduced.Content = (this._SubProduct.QuantityProduced + this._SubProduct.QuantityToProduce).ToString();
                 }
 
                 UtilWindowUC.Alert("scannerBeep");
@@ -262,6 +264,9 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                             {
                                 if (new Message_Window("Estás seguro que deseas eliminar el detalle de la lista?", MessageType.Question, this.parent).ShowDialog() == true)
                                 {
+                                    // The recompute below writes back only the produced total, so
+                                    // the batch's pending quantity leaves the sub-item's total here.
+                                    this._SubProduct.QuantityToProduce -= detailSelected.QuantityToProduce;
                                     this._SubProduct.Batches.Remove(detailSelected);
                                 }
                                 else

@@ -294,6 +294,12 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                                             c => barCode.ToLower() == c.InternalCode.ToLower())
                                                 .FirstOrDefault();
                     batch = "";
+
+                    //Si el producto ya se escaneó con lote, tratarlo como no escaneado
+                    if (subProduct != null && subProduct.Batches.Where(c => c.Batch == batch).FirstOrDefault() == null)
+                    {
+                        subProduct = null;
+                    }
                 }
 
                 // Once anything has been scanned, every scan that does not match the current
@@ -392,7 +398,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 // A batch not yet on this product means this is the product's first scan. Only
                 // then is it added to the scanned list, so repeated scans never add a duplicate
                 // entry.
-                if (subProduct.Batches.Count == 0 || subProduct.Batches.Where(c => c.Batch == batch).FirstOrDefault() == null)
+                if (subProduct.Batches.Count == 0 || subProduct.Batches.Where(c => c.Batch.ToLower() == batch.ToLower()).FirstOrDefault() == null)
                 {
                     subProduct.Batches.Add(new DetailBatch
                     {
@@ -404,9 +410,8 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 }
                 else
                 {
-                    // Batches are matched here by exact case. The lookup at 359 ignores case, but
-                    // every batch after the first is rejected at 373 anyway.
-                    subProduct.Batches.Where(c => c.Batch == batch).FirstOrDefault().QuantityProduced += qty;
+                    // Batches are matched here ignoring case, as the lookup of the scan does.
+                    subProduct.Batches.Where(c => c.Batch.ToLower() == batch.ToLower()).FirstOrDefault().QuantityProduced += qty;
                 }
 
                 lbQuantityScanned.Content = subProduct.QuantityProduced.ToString();
@@ -524,14 +529,15 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
 
         private void btnAddToInventory_Click(object sender, RoutedEventArgs e)
         {
-            // A SelectedValue of "0" is treated as no warehouse chosen.
-            if (cbWarehouseInput.SelectedValue.ToString() == "0")
+            // A SelectedValue of "0", or none when the warehouses did not load, is treated as no
+            // warehouse chosen.
+            if (cbWarehouseInput.SelectedValue == null || cbWarehouseInput.SelectedValue.ToString() == "0")
             {
                 Util.ShowWarning("Debe seleccionar un almacén de entrada, favor de revisar.", parent);
                 return;
             }
 
-            if (cbWarehouse.SelectedValue.ToString() == "0")
+            if (cbWarehouse.SelectedValue == null || cbWarehouse.SelectedValue.ToString() == "0")
             {
                 Util.ShowWarning("Debe seleccionar un almacén de salida, favor de revisar.", parent);
                 return;
@@ -564,7 +570,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
             }
 
             var result = new RALVEVEL.Common.Windows.Message_Window(
-                string.Format("Estás seguro que deseas agregar el producto escaneado al Inventario del almacén {0} en la sucursal {1}", cbWarehouseInput.SelectedItem.ToString(), Context.Subsidiary.Name), MessageType.confirmation, parent
+                string.Format("Estás seguro que deseas agregar el producto escaneado al Inventario del almacén {0} en la sucursal {1}", cbWarehouseInput.Text, Context.Subsidiary.Name), MessageType.confirmation, parent
             )
             { Height = 350, Width = 600 }.ShowDialog();
 

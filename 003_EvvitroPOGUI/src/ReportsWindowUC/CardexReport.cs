@@ -176,7 +176,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
                 {
                     // FileStream holds a JSON byte array, which Json.NET reads from a base64
                     // string.
-                    byte[] fileStream = JsonConvert.DeserializeObject<Byte[]>(jObject["FileStream"].ToString());
+                    byte[] fileStream = jObject["FileStream"].ToObject<byte[]>();
 
                     var saveFileDialog = new SaveFileDialog
                     {

@@ -273,7 +273,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
                 JObject jObject = JObject.Parse(responseBytes);
                 if (jObject["MessageType"].ToString() == "1")
                 {
-                    byte[] fileStream = JsonConvert.DeserializeObject<Byte[]>(jObject["FileStream"].ToString());
+                    byte[] fileStream = jObject["FileStream"].ToObject<byte[]>();
 
                     var saveFileDialog = new SaveFileDialog
                     {

@@ -259,7 +259,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
                 {
                     // FileStream arrives as a JSON string, which Json.NET reads as base64 into the
                     // byte array.
-                    var bytes = JsonConvert.DeserializeObject<byte[]>(result["FileStream"].ToString());
+                    var bytes = result["FileStream"].ToObject<byte[]>();
 
                     SaveFileDialog saveFileDialog = new SaveFileDialog();
                     // A timestamp down to the second in the default name keeps repeated exports

@@ -317,7 +317,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
                 {
                     // Newtonsoft reads a base64 JSON string as a byte array, so FileStream is
                     // expected to arrive as base64.
-                    byte[] FileStreamExcel = JsonConvert.DeserializeObject<byte[]>(oReturn["FileStream"].ToString());
+                    byte[] FileStreamExcel = oReturn["FileStream"].ToObject<byte[]>();
 
                     SaveFileDialog savefiledialog = new SaveFileDialog();
                     // The timestamp keeps repeated exports from overwriting each other by default.

@@ -157,8 +157,9 @@ namespace Evvitro.PO.GUI.TransferWindowUC
 	                        subProductTransfer.Content = subProductTransfer.TotalCostWithProfitMargin.ToString();
 
 	                        // Batches inside a row are matched case-insensitively, so "L01" and
-	                        // "l01" merge into one entry whose quantity and cost are summed.
-	                        if(subProductTransfer.Batches.Count == 0 || subProductTransfer.Batches.Where(c => c.Batch.ToLower() == transferDetail.Batch.ToLower()).FirstOrDefault() == null )
+	                        // "l01" merge into one entry whose quantity and cost are summed; a null
+	                        // batch matches the "" it is stored as.
+	                        if(subProductTransfer.Batches.Count == 0 || subProductTransfer.Batches.Where(c => c.Batch.ToLower() == (transferDetail.Batch ?? "").ToLower()).FirstOrDefault() == null )
 	                        {
 	                            subProductTransfer.Batches.Add(new Backend.Entities.ProductionOrders.DetailBatch
 	                            {
@@ -172,7 +173,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
 			                {
 			                    // A merged batch keeps the TransferDetailId of the first line seen
 			                    // for it; later lines only add quantity and cost.
-			                    var itemBatch = subProductTransfer.Batches.Where(c => c.Batch.ToLower() == transferDetail.Batch.ToLower()).FirstOrDefault();
+			                    var itemBatch = subProductTransfer.Batches.Where(c => c.Batch.ToLower() == (transferDetail.Batch ?? "").ToLower()).FirstOrDefault();
 			                    itemBatch.QuantityProduced += transferDetail.Quantity;
 			                    itemBatch.TotalCost += transferDetail.TotalCost;
 			                }

@@ -109,6 +109,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
 
                 dpStartDate.SelectedDate = InputsByTransferFilters.StartDate;
                 dpEndDate.SelectedDate = InputsByTransferFilters.EndDate;
+                txtTransferName.Text = InputsByTransferFilters.Reference;
                 UtilWindowUC.FillComboBoxStatusTransfer(cbTransferStatus, InputsByTransferFilters.TransferStatusId);
 
                 // The page is set before any fetch, because FillTransfersReceivedGrid reads
@@ -532,7 +533,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 if (objectJson["MessageType"].ToString() == "1")
                 {
                     // Newtonsoft reads a byte[] from a base64 JSON string.
-                    byte[] fileStreamResult = JsonConvert.DeserializeObject<byte[]>(objectJson["FileStream"].ToString());
+                    byte[] fileStreamResult = objectJson["FileStream"].ToObject<byte[]>();
                     PdfViewer pdfViewer = new PdfViewer(fileStreamResult, Evvitro.PO.Backend.Constants.WPF.Window.InputsByTransfer, null, false);
                     pdfViewer.Show();
                 }
@@ -574,7 +575,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 JObject objectJson = JObject.Parse(resultJobject);
                 if (objectJson["MessageType"].ToString() == "1")
                 {
-                    byte[] fileStreamResult = JsonConvert.DeserializeObject<byte[]>(objectJson["FileStream"].ToString());
+                    byte[] fileStreamResult = objectJson["FileStream"].ToObject<byte[]>();
 
                     Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
                     // The name is built from the transfer reference plus a 14-digit local

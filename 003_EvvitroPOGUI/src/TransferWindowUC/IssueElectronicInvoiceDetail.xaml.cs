@@ -42,6 +42,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
 
         public List<Item> listFormOfPayment { get; set; }
         public List<cfdiReason> listReceiverCfdiUse { get; set; }
+        public string DefaultReceiverCfdiUse { get; set; }
         public List<Item> listAccount { get; set; }
         public List<Item> listSubAccount { get; set; }
 
@@ -233,7 +234,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 JObject jsonRespuesta = JObject.Parse(resp);
                 if (jsonRespuesta["MessageType"].ToString() == "1")
                 {
-                    string defaultReason = jsonRespuesta["defaultCfdiReason"].ToString();
+                    this.DefaultReceiverCfdiUse = jsonRespuesta["defaultCfdiReason"].ToString();
                     this.listReceiverCfdiUse = JsonConvert.DeserializeObject<List<cfdiReason>>(jsonRespuesta["cfdiReasons"].ToString());
                     this.GetAccountListBySubsidiary();
                 }
@@ -269,6 +270,10 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     UtilWindowUC.FillComboBox(this.cbFormOfPayment, this.listFormOfPayment, false);
                     FillComboBoxPaymentMethod();
                     FillComboBoxReceiverCfdiUse(this.cbReceiverCfdiUse, this.listReceiverCfdiUse);
+                    // The receiver's default CFDI use is selected when the list holds it; otherwise
+                    // the first entry stays selected.
+                    if (this.listReceiverCfdiUse.Exists(c => c.code == this.DefaultReceiverCfdiUse))
+                        this.cbReceiverCfdiUse.SelectedValue = this.DefaultReceiverCfdiUse;
                     UtilWindowUC.FillComboBox(this.cbAccount, this.listAccount, false);
                 }
                 else
@@ -388,10 +393,11 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 JObject jsonRespuesta = JObject.Parse(resp);
                 string messageType = jsonRespuesta["MessageType"].ToString();
                 string message = jsonRespuesta["Message"].ToString();
-                // The server message is shown whatever MessageType it carries, and the dialog then
-                // closes. The user sees one message either way.
+                // The server message is shown whatever MessageType it carries. The dialog closes
+                // only on success, so after a refusal the selections stay for another try.
                 Util.ShowWarning(message, this.parent);
-                this.Close();
+                if (messageType == "1")
+                    this.Close();
             }
             catch (Exception ex)
             {

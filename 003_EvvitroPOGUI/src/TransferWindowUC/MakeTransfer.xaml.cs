@@ -576,7 +576,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                                                                                   SourceSubsidiaryRfc,
                                                                                   cbWarehouseSource.SelectedValue.ToString(),
                                                                                   cbSubsidiaryDestination.SelectedValue.ToString(),
-                                                                                  cbSubsidiaryDestination.SelectedItem.ToString(),
+                                                                                  cbSubsidiaryDestination.Text,
                                                                                   cbWarehouseDestination.SelectedValue.ToString(),
                                                                                   Convert.ToDateTime(dpTransferDate.SelectedDate).ToString("yyyy-MM-dd"),
                                                                                   Convert.ToString((byte)TransferType.TRANSPIEZAS),
@@ -590,7 +590,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 {
                     // The count shown is the sum of Quantity over all rows, not the number of
                     // rows. For example, two rows of 3 and 5 show 8.
-                    bool? result = new Message_Window("Estás seguro que deseas realizar la transferencia de " + SubProductsTransfer.Sum(c => c.Quantity).ToString() + " productos desde la sucursal " + Context.Subsidiary.Name + " a la sucursal " + cbSubsidiaryDestination.SelectedItem.ToString() + " ? " + Environment.NewLine + Environment.NewLine + "El movimiento quedará registrado con el usuario " + Context.User.Name + " , con fecha de: " + DateTime.Now.Date.ToString("yyyy-MM-dd"), MessageType.INFORMATION, parent)
+                    bool? result = new Message_Window("Estás seguro que deseas realizar la transferencia de " + SubProductsTransfer.Sum(c => c.Quantity).ToString() + " productos desde la sucursal " + Context.Subsidiary.Name + " a la sucursal " + cbSubsidiaryDestination.Text + " ? " + Environment.NewLine + Environment.NewLine + "El movimiento quedará registrado con el usuario " + Context.User.Name + " , con fecha de: " + DateTime.Now.Date.ToString("yyyy-MM-dd"), MessageType.INFORMATION, parent)
                     {
                         Height = 350,
                         Width = 600,
@@ -710,7 +710,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 var resp = response["MessageType"].ToString();
                 if (resp == "1")
                 {
-                    PdfViewer frmPdf = new PdfViewer(JsonConvert.DeserializeObject<byte[]>(response["FileStream"].ToString()), 
+                    PdfViewer frmPdf = new PdfViewer(response["FileStream"].ToObject<byte[]>(), 
                                                      Backend.Constants.WPF.Window.Transferencias,
                                                      TransferFilters,
                                                      true);

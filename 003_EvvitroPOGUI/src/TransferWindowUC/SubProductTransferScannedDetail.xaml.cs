@@ -126,11 +126,15 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     return;
                 }
 
-                // A plus click changes the counts but leaves Content as it was. Only the minus
-                // click and a lowering edit reprice it.
+                // A plus click reprices Content as the minus click and an edit do.
                 itemSelected.QuantityScanned++;
                 _SubProductTransfer.Quantity++;
                 lbQuantity.Content = _SubProductTransfer.QuantityFormat;
+
+                if (IsDevolution)
+                    _SubProductTransfer.Content = (_SubProductTransfer.TotalCost / _SubProductTransfer.QuantityRequired * _SubProductTransfer.Quantity).ToString("0.00");
+                else
+                    _SubProductTransfer.Content = (_SubProductTransfer.TotalCostWithProfitMargin / _SubProductTransfer.QuantityRequired * _SubProductTransfer.Quantity).ToString("0.00");
 
                 UtilWindowUC.Alert("scannerBeep");
 
@@ -191,9 +195,9 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                             return;
                         }
 
-                        // This is true only when the new scanned value is lower than the current
-                        // one. Content is repriced only in that case, matching the minus button.
-                        isAggregateProduct = itemOrigin.QuantityScanned > detailBatch.QuantityScanned;
+                        // This is true when the new scanned value differs from the current one.
+                        // Content is repriced then, matching the plus and minus buttons.
+                        isAggregateProduct = itemOrigin.QuantityScanned != detailBatch.QuantityScanned;
 
                         itemOrigin.QuantityScanned = detailBatch.QuantityScanned;
                         // The received total is recounted from every batch's scanned amount. For

@@ -340,6 +340,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                         if(listTransferPending.Count == 0)
                         {
                             ExportTransferPDF(Context.Subsidiary.Id.ToString(), transferId);
+                            return;
                         }
                         else
                         {
@@ -347,9 +348,9 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                         }
                     }
 
-                    // Filling the combo raises SelectionChanged once.
-                    // cbTransferDraft_SelectionChanged ignores that first event, so the draft is
-                    // loaded only by the call below.
+                    // Filling the combo raises SelectionChanged. cbTransferDraft_SelectionChanged
+                    // ignores the first event and any that selects the current draft, so the
+                    // draft is loaded only by the call below.
                     UtilWindowUC.FillComboBox(cbTransferDraft, listTransferPending, false, "", 0, TransferDraftId.ToString());
                     GetTransferDraftById();
                 }
@@ -398,7 +399,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     // reloads the destination warehouses asynchronously. GetWarehouseDestination
                     // then selects WarehouseDestinationId and shows the draft lines because the
                     // flag is set. When the subsidiary is already selected, nothing reloads, so
-                    // the lines are shown here.
+                    // the draft's warehouse is selected and the lines are shown here.
                     if(message["targetSubsidiaryId"].ToString() != cbSubsidiaryDestination.SelectedValue.ToString())
                     {
                         SetWarehouseDestionationIdFromDraft = true;
@@ -407,6 +408,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     else
                     {
                         SetWarehouseDestionationIdFromDraft = false;
+                        cbWarehouseDestination.SelectedValue = WarehouseDestinationId;
                         // Both properties now point to the same list, so clearing or editing one
                         // also changes the other.
                         SubProductsTransfer = SubProductsTransferDraft;
@@ -623,7 +625,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                                                                                            SourceSubsidiaryRfc,
                                                                                            cbWarehouseSource.SelectedValue.ToString(),
                                                                                            cbSubsidiaryDestination.SelectedValue.ToString(),
-                                                                                           cbSubsidiaryDestination.SelectedItem.ToString(),
+                                                                                           cbSubsidiaryDestination.Text,
                                                                                            cbWarehouseDestination.SelectedValue.ToString(),
                                                                                            Convert.ToDateTime(dpTransferDate.SelectedDate).ToString("yyyy-MM-dd"),
                                                                                            cbTransferType.SelectedValue.ToString(),
@@ -641,7 +643,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     bool? result = new Message_Window("Estás seguro que deseas realizar la transferencia de " +
                                                           SubProductsTransfer.Sum(c => c.Quantity).ToString() + " productos desde la sucursal " +
                                                           Context.Subsidiary.Name + " a la sucursal " +
-                                                          cbSubsidiaryDestination.SelectedItem.ToString() +
+                                                          cbSubsidiaryDestination.Text +
                                                           $" ? {Environment.NewLine + Environment.NewLine}" +
                                                           "El movimiento quedará registrado con el usuario " +
                                                           Context.User.Name + " , con fecha de: " + DateTime.Now.Date.ToString("yyyy-MM-dd"),
@@ -711,6 +713,14 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     
                     Util.ShowWarning((string)message["Message"], parent);
 
+                    // A new transfer saved as a draft and then sent leaves no draft id behind for
+                    // the next transfer of this window.
+                    if (listTransferPending == null)
+                    {
+                        TransferDraftId = 0;
+                        AllowEditTypeAndDate = false;
+                    }
+
                     // One pending draft, or none (no pending list loaded), means the PDF of the saved transfer is shown.
                     // With more drafts, the list is refreshed so the next draft can be opened.
                     if (TransferDraftId == 0 || listTransferPending == null || listTransferPending.Count == 1)
@@ -758,7 +768,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 {
                     // The PDF viewer is given the filters so it can return to the transfer list.
                     // This window closes once the viewer opens.
-                    PdfViewer window = new PdfViewer(JsonConvert.DeserializeObject<byte[]>(message["FileStream"].ToString()),
+                    PdfViewer window = new PdfViewer(message["FileStream"].ToObject<byte[]>(),
                                                      Evvitro.PO.Backend.Constants.WPF.Window.AddTransfer, TransferFilters, true);
                     window.Show();
                     this.Close();
@@ -1313,7 +1323,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 JObject message = JObject.Parse(result);
                 if (message["MessageType"].ToString() == "1")
                 {
-                    byte[] bytesDownload = JsonConvert.DeserializeObject<byte[]>(message["FileStream"].ToString());
+                    byte[] bytesDownload = message["FileStream"].ToObject<byte[]>();
                     SaveFileDialog saveFileDialog = new SaveFileDialog();
                     saveFileDialog.FileName = $"TransferenciaSugerida_{DateTime.Now.ToString("yyyyMMddHHmmss")}.xls";
                     saveFileDialog.DefaultExt = ".xls";
@@ -1566,7 +1576,8 @@ namespace Evvitro.PO.GUI.TransferWindowUC
 
         /// <summary>
         /// The first event comes from filling the combo in GetTransferPending, which loads the
-        /// draft itself. Only later changes by the user load another draft.
+        /// draft itself, as it does after a refill that selects the current draft. Only changes by
+        /// the user to another draft load it.
         /// </summary>
         private void cbTransferDraft_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -1578,7 +1589,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     return;
                 }
 
-                if (cbTransferDraft.SelectedValue != null)
+                if (cbTransferDraft.SelectedValue != null && Convert.ToInt64(cbTransferDraft.SelectedValue) != TransferDraftId)
                 {
                     TransferDraftId = Convert.ToInt64(cbTransferDraft.SelectedValue);
                     GetTransferDraftById();

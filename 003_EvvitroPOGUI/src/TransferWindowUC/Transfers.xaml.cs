@@ -234,7 +234,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 {
                     // FileStream arrives as a JSON string. Newtonsoft reads a byte[] from a base64
                     // string.
-                    byte[] voucherPDF = JsonConvert.DeserializeObject<byte[]>(oJObject["FileStream"].ToString());
+                    byte[] voucherPDF = oJObject["FileStream"].ToObject<byte[]>();
 
                     PdfViewer oVisorPDF = new PdfViewer(voucherPDF, Evvitro.PO.Backend.Constants.WPF.Window.TransferReceived);
                     oVisorPDF.Show();
@@ -541,7 +541,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 JObject oJObject = JObject.Parse(sResult);
                 if (oJObject["MessageType"].ToString() == "1")
                 {
-                    byte[] voucherXLS = JsonConvert.DeserializeObject<byte[]>(oJObject["FileStream"].ToString());
+                    byte[] voucherXLS = oJObject["FileStream"].ToObject<byte[]>();
 
                     SaveFileDialog saveFileDialog = new SaveFileDialog();
                     // The file name joins the transfer reference with a yyyyMMddHHmmss timestamp,

@@ -95,8 +95,8 @@ namespace Evvitro.PO.GUI.WindowUC {
 
         /// <summary>
         /// Blank or whitespace-only text is stored as 0, so " " becomes 0. Parsing uses the current
-        /// culture, and text such as "." or "1.2." can still get past the input filter and throw a
-        /// FormatException here.
+        /// culture; text such as "." or "1.2." that gets past the input filter is refused by
+        /// btnOk_Click before this runs.
         /// </summary>
         private void UpdateQuantity() {
             if (this.WindowId == 1)
@@ -132,7 +132,12 @@ namespace Evvitro.PO.GUI.WindowUC {
         /// <param name="e"></param>
         public void btnOk_Click(object sender, RoutedEventArgs e) {
             // The quantity is written to the bound object before DialogResult is set; Cancel never
-            // writes, so the object keeps its old value.
+            // writes, so the object keeps its old value. Text that is not a number keeps the
+            // dialog open for correction.
+            if (!String.IsNullOrEmpty(txtQuantity.Text.Trim()) && !decimal.TryParse(txtQuantity.Text.Trim(), out _)) {
+                Util.ShowWarning("La cantidad no es válida, favor de revisar.", this);
+                return;
+            }
             UpdateQuantity();
             this.DialogResult = true;
             this.Close();

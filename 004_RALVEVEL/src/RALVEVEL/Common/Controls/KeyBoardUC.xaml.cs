@@ -113,12 +113,12 @@ namespace RALVEVEL.Common.Controls
                 CtrlContent.Text = ControlFocus is TextBox ? ((TextBox)ControlFocus).Text : ((PasswordBox)ControlFocus).Password;
 
                 //CAMBIANDO LA POSICION DEL CURSOR A LA LETRA NUEVA 
-                control.SelectionStart = lastCaracter ? (control.Text.Length + 1) : actualStart;
+                control.SelectionStart = lastCaracter ? (control.Text.Length + 1) : actualStart + (((Button)sender).Content?.ToString() ?? "").Length;
                 // Replacing Text moves the caret, so it is set again after the write. Typing at
-                // the end puts it past the new character; elsewhere it stays at actualStart,
-                // before the inserted character. For example, "ab" with the caret at 1 and key X
-                // gives "aXb" with the caret still at 1.
-                CtrlContent.SelectionStart = lastCaracter ? (CtrlContent.Text.Length + 1) : actualStart;
+                // the end puts it past the new character; elsewhere it moves from actualStart to
+                // just past the inserted character. For example, "ab" with the caret at 1 and key
+                // X gives "aXb" with the caret at 2, so the next key follows the X.
+                CtrlContent.SelectionStart = lastCaracter ? (CtrlContent.Text.Length + 1) : actualStart + (((Button)sender).Content?.ToString() ?? "").Length;
             }
             else if (ControlFocus is PasswordBox)
             {
@@ -229,21 +229,22 @@ namespace RALVEVEL.Common.Controls
         }
         private void btnTab_Click(object sender, RoutedEventArgs e)
         {
-            // Moves focus forward until the focused element is exactly of type TextBox. Subclasses
-            // do not stop the loop.
+            // Moves focus forward until the focused element is exactly of type TextBox, or is a
+            // PasswordBox. Subclasses do not stop the loop.
             TraversalRequest tRequest = new TraversalRequest(FocusNavigationDirection.Next);
+            var startElement = Keyboard.FocusedElement;
+            lastElementWithFocus = null;
         
             do
             {
                 var focusedElement = Keyboard.FocusedElement as UIElement;
                 // lastElementWithFocus keeps focus from being moved twice away from the same
-                // element.
-                if (focusedElement != null && focusedElement != lastElementWithFocus)
-                {
-                    focusedElement.MoveFocus(tRequest);
-                    lastElementWithFocus = focusedElement;
-                }
-            }while (Keyboard.FocusedElement.GetType() != typeof(TextBox));
+                // element in one press. Focus that cannot move on, or that comes back round to
+                // where the press started, ends the loop.
+                if (focusedElement == null || focusedElement == lastElementWithFocus || !focusedElement.MoveFocus(tRequest) || Keyboard.FocusedElement == startElement)
+                    break;
+                lastElementWithFocus = focusedElement;
+            }while (Keyboard.FocusedElement?.GetType() != typeof(TextBox) && !(Keyboard.FocusedElement is PasswordBox));
 
             // The focused field becomes the new target, and its text is copied into the mirror
             // box.
@@ -255,7 +256,8 @@ namespace RALVEVEL.Common.Controls
             else if (Keyboard.FocusedElement is PasswordBox)
             {
                 SetControlFocus((PasswordBox)Keyboard.FocusedElement);
-                CtrlContent.Text = ((PasswordBox)ControlFocus).Password;
+                // As with the keys, the mirror box never shows a password.
+                CtrlContent.Text = string.Empty;
             }
         }
         private void btnEsc_Click(object sender, RoutedEventArgs e)
@@ -393,7 +395,7 @@ namespace RALVEVEL.Common.Controls
             btn8.Click -= Button_Click; btn8 = null;
             btn9.Click -= Button_Click; btn9 = null;
             btnEsc.Click -= btnEsc_Click;
-            btnSupr = null;
+            btnSupr.Click -= btnSupr_Click; btnSupr = null;
             btnClear.Click -= btnClear_Click; btnClear = null;
             btnPoint.Click -= Button_Click; btnPoint = null;
             btnEnter.Click -= btnEnter_Click; btnEnter = null;

@@ -49,6 +49,8 @@ namespace RALVEVEL.Common.Controls
         {
             // Fills the clock immediately so it is not blank during the first second.
             SetHour(null, null);
+            // A control loaded again stops the clock of its earlier load, so one clock runs.
+            timer?.Stop();
             timer = new DispatcherTimer();
             timer.Tick += SetHour;
             // Ticks every second; the minute signal depends on a tick landing within second zero.
