@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml.Linq;
 using System.Xml;
 
@@ -43,7 +42,7 @@ namespace Cete.Dynamic.Generator
 
         private XmlNode ConvertXNode2XmlNode(XNode input)
         {
-            System.Xml.XmlReader xmlReader = input.CreateReader();
+            XmlReader xmlReader = input.CreateReader();
             XmlDocument doc = new XmlDocument();
             doc.Load(xmlReader);
             return doc;
@@ -59,8 +58,7 @@ namespace Cete.Dynamic.Generator
         /// </summary>
         public virtual IEnumerable<XNode> GetChildrens() {
             
-            IEnumerable<XNode> Attributes = this.xElement.Nodes().Select(P => { return P; });
-            return Attributes;
+            return this.xElement.Nodes();
 
         }
 

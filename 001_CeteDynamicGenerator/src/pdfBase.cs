@@ -242,18 +242,18 @@ namespace Cete.Dynamic.Generator
         public  void AddImage(string imagePath, float x, float y, float width, float height, ref Page page)
         {
 
-            Image image4 = new Image(GetEmbeddedResource(AssemblyNameSpace, imagePath), x, y, 100);
-            image4.Width = width;
-            image4.Height = height;
-            page.Elements.Add(image4);
+            Image image = new Image(GetEmbeddedResource(AssemblyNameSpace, imagePath), x, y, 100);
+            image.Width = width;
+            image.Height = height;
+            page.Elements.Add(image);
         }
         public void AddImage(string imagePath, float x, float y, float width, float height, ref Page page, ceTe.DynamicPDF.Imaging.ImageData imageData )
         {
 
-            Image image4 = new Image(imageData, x, y);
-            image4.Width = width;
-            image4.Height = height;
-            page.Elements.Add(image4);
+            Image image = new Image(imageData, x, y);
+            image.Width = width;
+            image.Height = height;
+            page.Elements.Add(image);
         }
         
 
@@ -265,7 +265,7 @@ namespace Cete.Dynamic.Generator
         public  void AddLabel(string text, float x, float y, float width, float height, ref Page page, float fontSize, fonts font, align align, string id, verticalAlign valign, string textColor)
         {
             var fontPath = ConfigurationManager.AppSettings.Get("FontsPath");
-            OpenTypeFont fuent = null;
+            OpenTypeFont fuente = null;
             Label label = new Label(text,x, y, width, height);
             switch (font)
             {
@@ -293,12 +293,12 @@ namespace Cete.Dynamic.Generator
                 case fonts.ClanOTNarrowBook:
                     // A new OpenTypeFont is built from the embedded .otf file on every call, so
                     // each label re-reads the resource.
-                    fuent = new OpenTypeFont(GetEmbeddedResource("Cete.Dynamic.Generator.Fonts", "ClanOTNarrowBook.otf"), LineBreaker.Latin);
-                    label.Font = fuent;
+                    fuente = new OpenTypeFont(GetEmbeddedResource("Cete.Dynamic.Generator.Fonts", "ClanOTNarrowBook.otf"), LineBreaker.Latin);
+                    label.Font = fuente;
                     break;
                 case fonts.ClanOTNarrowBold:
-                    fuent = new OpenTypeFont(GetEmbeddedResource("Cete.Dynamic.Generator.Fonts", "ClanOTNarrowBold.otf"), LineBreaker.Latin);
-                    label.Font = fuent;
+                    fuente = new OpenTypeFont(GetEmbeddedResource("Cete.Dynamic.Generator.Fonts", "ClanOTNarrowBold.otf"), LineBreaker.Latin);
+                    label.Font = fuente;
                     break;
             }
             label.FontSize = fontSize;
@@ -347,7 +347,7 @@ namespace Cete.Dynamic.Generator
         /// <summary>
         /// The first parameter is x2, not x1. Callers must pass the end x before the start x.
         /// </summary>
-        public  void AddLine(float x2, float x1, float y1, float y2, float width, ref Page page, LineStyle style, string ide,string Color)
+        public  void AddLine(float x2, float x1, float y1, float y2, float width, ref Page page, LineStyle style, string id,string Color)
         {
             // Any width below 1, including 0 from a missing attribute, becomes 0.5 points, so the
             // line is never invisible.
@@ -357,7 +357,7 @@ namespace Cete.Dynamic.Generator
             {
                 line.Color = new WebColor(Color);
             }
-            line.ID = ide;
+            line.ID = id;
             line.Style = style;
             page.Elements.Add(line);
 
@@ -365,21 +365,21 @@ namespace Cete.Dynamic.Generator
         public  void AddRectangle(float x, float y, float width, float height, ref Page page, float BorderWidth, string Id, string BorderColor, string FillColor, float CornerRadius)
         {
 
-            ceTe.DynamicPDF.PageElements.Rectangle rectangle2 = new ceTe.DynamicPDF.PageElements.Rectangle(x, y, width, height);
+            ceTe.DynamicPDF.PageElements.Rectangle rectangle = new ceTe.DynamicPDF.PageElements.Rectangle(x, y, width, height);
             // Border widths below 1 are raised to 0.5 for the same reason as in AddLine.
-            rectangle2.BorderWidth = BorderWidth < 1 ? .5f : BorderWidth;
+            rectangle.BorderWidth = BorderWidth < 1 ? .5f : BorderWidth;
             if (!string.IsNullOrEmpty(BorderColor))
             {
-                rectangle2.BorderColor = new WebColor(BorderColor);
+                rectangle.BorderColor = new WebColor(BorderColor);
             }
             if (!string.IsNullOrEmpty(FillColor))
             {
-                rectangle2.FillColor = new WebColor(FillColor);
+                rectangle.FillColor = new WebColor(FillColor);
             }
 
-            rectangle2.ID = Id;
-            rectangle2.CornerRadius = CornerRadius;
-            page.Elements.Add(rectangle2);
+            rectangle.ID = Id;
+            rectangle.CornerRadius = CornerRadius;
+            page.Elements.Add(rectangle);
         }
         /// <summary>
         /// NUMSEC has no effect on the barcode drawn.
@@ -520,7 +520,7 @@ namespace Cete.Dynamic.Generator
             this._fontColor = string.Empty;
             this._borderWidth = 0;
             this._imagePath = string.Empty;
-            this._style = LineStyle.Solid; ;
+            this._style = LineStyle.Solid;
             this._alineacionHorizontal = align.Left;
             this._alineacionVertical = verticalAlign.Center;
             this._cornerRadius = 0;
@@ -577,8 +577,7 @@ namespace Cete.Dynamic.Generator
        /// </summary>
        public void PrintBaseElement(XElement element, Page page)
         {
-            XAttribute[] Attributes = element.Attributes().Cast<XAttribute>().Select(A => { return A; }).ToArray();
-            SetValues(Attributes);
+            SetValues(element.Attributes().ToArray());
 
             switch (element.Name.ToString().ToLower())
             {
