@@ -1,4 +1,4 @@
-// Replacement of the commercial PDF library's image data type; 001 names it only as a parameter.
+// Replacement of the commercial PDF library's image data type; Cete.Dynamic.Generator names it only as a parameter.
 namespace ceTe.DynamicPDF.Imaging
 {
     public abstract class ImageData
