@@ -33,7 +33,7 @@ namespace Evvitro.PO.Backend.Repositories
                 // change of user or password takes effect on the next call without any other
                 // reset.
                 string crypt = AES.GetEncryptedLoginText(Context.User.UserName, Context.User.Password);
-                var cotent = new FormUrlEncodedContent(new[] {
+                var content = new FormUrlEncodedContent(new[] {
                     new KeyValuePair<string, string>("t", crypt),
                     new KeyValuePair<string, string>("sidx", "PurchaseOrderDate"),
                     new KeyValuePair<string, string>("sord", "asc"),
@@ -43,7 +43,7 @@ namespace Evvitro.PO.Backend.Repositories
                 // The HTTP status is not checked. Whatever body comes back is handed to the
                 // parser, so an error page or empty body surfaces as a JsonReaderException from
                 // JObject.Parse rather than as an HTTP error.
-                var response = await client.PostAsync("PurchaseOrderApp/GetPurchaseOrdersReceived", cotent);
+                var response = await client.PostAsync("PurchaseOrderApp/GetPurchaseOrdersReceived", content);
                 string jsonResult = await response.Content.ReadAsStringAsync();
                 return ReceivedOrdersListFromJson(jsonResult);
             }
@@ -61,27 +61,27 @@ namespace Evvitro.PO.Backend.Repositories
             // and (short) throw when a key is missing or null. The (string) casts return null
             // instead. SubsidiaryName and WarehouseName use ToString() and so throw on a missing
             // key.
-            foreach (var job in jsonResultObject["order"])
+            foreach (var jsonOrder in jsonResultObject["order"])
             {
                 receivedOrders.Add(new Entities.PurchaseOrder
                 {
-                    Id = (int)job["Id"],
-                    SubsidiaryId = (int)job["SubsidiaryId"],
-                    SubsidiaryName = job["SubsidiaryName"].ToString(),
-                    WarehouseId = (long)job["WarehouseId"],
-                    WarehouseName = job["WarehouseName"].ToString(),
-                    PurchaseOrderDate = Convert.ToDateTime(job["PurchaseOrderDate"].ToString()),
-                    Status = (short)job["Status"],
-                    IssuerUserId = (int)job["IssuerUserId"],
-                    IssuerUserName = (string)job["IssuerUserName"],
-                    TargetSubsidiaryId = (int)job["TargetSubsidiaryId"],
-                    TargetSubsidiaryName = (string)job["TargetSubsidiaryName"],
-                    InternalCode = (string)job["InternalCode"],
-                    SupplierLegalNumber = (string)job["SupplierLegalNumber"],
-                    SupplierStreet = (string)job["SupplierStreet"],
-                    SupplierState = (string)job["SupplierState"],
-                    SupplierCity = (string)job["SupplierCity"],
-                    SupplierSuburb = (string)job["SupplierSuburb"]
+                    Id = (int)jsonOrder["Id"],
+                    SubsidiaryId = (int)jsonOrder["SubsidiaryId"],
+                    SubsidiaryName = jsonOrder["SubsidiaryName"].ToString(),
+                    WarehouseId = (long)jsonOrder["WarehouseId"],
+                    WarehouseName = jsonOrder["WarehouseName"].ToString(),
+                    PurchaseOrderDate = Convert.ToDateTime(jsonOrder["PurchaseOrderDate"].ToString()),
+                    Status = (short)jsonOrder["Status"],
+                    IssuerUserId = (int)jsonOrder["IssuerUserId"],
+                    IssuerUserName = (string)jsonOrder["IssuerUserName"],
+                    TargetSubsidiaryId = (int)jsonOrder["TargetSubsidiaryId"],
+                    TargetSubsidiaryName = (string)jsonOrder["TargetSubsidiaryName"],
+                    InternalCode = (string)jsonOrder["InternalCode"],
+                    SupplierLegalNumber = (string)jsonOrder["SupplierLegalNumber"],
+                    SupplierStreet = (string)jsonOrder["SupplierStreet"],
+                    SupplierState = (string)jsonOrder["SupplierState"],
+                    SupplierCity = (string)jsonOrder["SupplierCity"],
+                    SupplierSuburb = (string)jsonOrder["SupplierSuburb"]
                 });
             }
             return receivedOrders;
@@ -97,14 +97,14 @@ namespace Evvitro.PO.Backend.Repositories
             {
                 client.BaseAddress = new Uri(Context.Server);
                 string crypt = AES.GetEncryptedLoginText(Context.User.UserName, Context.User.Password);
-                var cotent = new FormUrlEncodedContent(new[] {
+                var content = new FormUrlEncodedContent(new[] {
                     new KeyValuePair<string, string>("t", crypt),
                     new KeyValuePair<string, string>("subsidiaryId", Context.Subsidiary.Id.ToString()),
                     new KeyValuePair<string, string>("purchaseOrderId", order.ToString()),
                     new KeyValuePair<string, string>("warehouseId", warehouse.ToString())
                 });
 
-                var response = await client.PostAsync("PurchaseOrderApp/GetPurchaseOrderById", cotent);
+                var response = await client.PostAsync("PurchaseOrderApp/GetPurchaseOrderById", content);
                 string jsonResult = await response.Content.ReadAsStringAsync();
                 return ReceivedOrdersDetailListFromJson(jsonResult);
             }
@@ -118,68 +118,68 @@ namespace Evvitro.PO.Backend.Repositories
         {
             var result = new PurchaseOrderComplete();
             JObject jsonResultObject = JObject.Parse(jsonResult);
-            var OrderJson = jsonResultObject["PurchaseOrder"];
-            var Order = new Entities.PurchaseOrder
+            var orderJson = jsonResultObject["PurchaseOrder"];
+            var order = new Entities.PurchaseOrder
             {
-                Id = (int)OrderJson["Id"],
-                SubsidiaryId = (int)OrderJson["SubsidiaryId"],
-                SubsidiaryName = (string)OrderJson["SubsidiaryName"],
-                WarehouseId = (long)OrderJson["WarehouseId"],
-                WarehouseName = (string)OrderJson["WarehouseName"],
-                TargetSubsidiaryId = (int)OrderJson["TargetSubsidiaryId"],
-                TargetSubsidiaryName = (string)OrderJson["TargetSubsidiaryName"],
-                SupplierId = (int)OrderJson["SupplierId"],
-                SupplierName = (string)OrderJson["SupplierName"],
-                SupplierLegalNumber = (string)OrderJson["SupplierLegalNumber"],
-                SupplierStreet = (string)OrderJson["SupplierStreet"],
-                SupplierState = (string)OrderJson["SupplierState"],
-                SupplierCity = (string)OrderJson["SupplierCity"],
-                SupplierSuburb = (string)OrderJson["SupplierSuburb"],
-                DepartmentId = (int)OrderJson["DepartmentId"],
-                PurchaseOrderDate = (DateTime)OrderJson["PurchaseOrderDate"],
-                Status = (short)OrderJson["Status"],
-                IssuerUserId = (int)OrderJson["IssuerUserId"],
-                IssuerUserName = (string)OrderJson["IssuerUserName"],
-                ReceiverUserName = (string)OrderJson["ReceiverUserName"],
-                DocumentId = (int)OrderJson["DocumentId"],
-                LegalNumber = (string)OrderJson["LegalNumber"],
-                SubsidiaryLegalNumber = (string)OrderJson["SubsidiaryLegalNumber"],
-                SubsidiaryLegalName = (string)OrderJson["SubsidiaryLegalName"],
-                SubsidiaryBussinesName = (string)OrderJson["SubsidiaryBussinesName"],
-                SubsidiaryStreet = (string)OrderJson["SubsidiaryStreet"],
-                SubsidiaryState = (string)OrderJson["SubsidiaryState"],
-                SubsidiaryCity = (string)OrderJson["SubsidiaryCity"],
-                SubsidiarySuburb = (string)OrderJson["SubsidiarySuburb"],
-                TotalPurchase = (decimal)OrderJson["TotalPurchase"],
-                InternalCode = (string)OrderJson["InternalCode"],
-                Comment = (string)OrderJson["Comment"]
+                Id = (int)orderJson["Id"],
+                SubsidiaryId = (int)orderJson["SubsidiaryId"],
+                SubsidiaryName = (string)orderJson["SubsidiaryName"],
+                WarehouseId = (long)orderJson["WarehouseId"],
+                WarehouseName = (string)orderJson["WarehouseName"],
+                TargetSubsidiaryId = (int)orderJson["TargetSubsidiaryId"],
+                TargetSubsidiaryName = (string)orderJson["TargetSubsidiaryName"],
+                SupplierId = (int)orderJson["SupplierId"],
+                SupplierName = (string)orderJson["SupplierName"],
+                SupplierLegalNumber = (string)orderJson["SupplierLegalNumber"],
+                SupplierStreet = (string)orderJson["SupplierStreet"],
+                SupplierState = (string)orderJson["SupplierState"],
+                SupplierCity = (string)orderJson["SupplierCity"],
+                SupplierSuburb = (string)orderJson["SupplierSuburb"],
+                DepartmentId = (int)orderJson["DepartmentId"],
+                PurchaseOrderDate = (DateTime)orderJson["PurchaseOrderDate"],
+                Status = (short)orderJson["Status"],
+                IssuerUserId = (int)orderJson["IssuerUserId"],
+                IssuerUserName = (string)orderJson["IssuerUserName"],
+                ReceiverUserName = (string)orderJson["ReceiverUserName"],
+                DocumentId = (int)orderJson["DocumentId"],
+                LegalNumber = (string)orderJson["LegalNumber"],
+                SubsidiaryLegalNumber = (string)orderJson["SubsidiaryLegalNumber"],
+                SubsidiaryLegalName = (string)orderJson["SubsidiaryLegalName"],
+                SubsidiaryBussinesName = (string)orderJson["SubsidiaryBussinesName"],
+                SubsidiaryStreet = (string)orderJson["SubsidiaryStreet"],
+                SubsidiaryState = (string)orderJson["SubsidiaryState"],
+                SubsidiaryCity = (string)orderJson["SubsidiaryCity"],
+                SubsidiarySuburb = (string)orderJson["SubsidiarySuburb"],
+                TotalPurchase = (decimal)orderJson["TotalPurchase"],
+                InternalCode = (string)orderJson["InternalCode"],
+                Comment = (string)orderJson["Comment"]
             };
             // The order is attached before its lines are filled, and the detail list is always
             // new. The result never shares lines with an earlier call, and an order with no lines
             // ends with an empty list rather than null.
-            result.Order = Order;
+            result.Order = order;
             result.Order.PurchaseOrderDetails = new List<PurchaseOrderDetail>();
 
             // Detail lines keep the server's order. Each line must have every numeric key present
             // and non-null, or the cast throws and no result is returned.
-            foreach (var jod in jsonResultObject["PurchaseOrderDetails"])
+            foreach (var jsonDetail in jsonResultObject["PurchaseOrderDetails"])
             {
                 var orderDetail = new Entities.PurchaseOrderDetail
                 {
-                    Id = (int)jod["Id"],
-                    UMName = (string)jod["UMName"],
-                    ProductId = (int)jod["ProductId"],
-                    ProductName = (string)jod["ProductName"],
-                    PresentationName = (string)jod["PresentationName"],
-                    PresentationId = (int)jod["PresentationId"],
-                    PresentationContent = (decimal)jod["PresentationContent"],
-                    Stock = (decimal)jod["Stock"],
-                    QuantityInUM = (decimal)jod["QuantityInUM"],
-                    Quantity = (decimal)jod["Quantity"],
-                    UnitCostOrigen = (decimal)jod["UnitCostOrigen"],
-                    UnitCost = (decimal)jod["UnitCost"],
-                    InternalCode = (string)jod["InternalCode"],
-                    Barcode = (string)jod["Barcode"]
+                    Id = (int)jsonDetail["Id"],
+                    UMName = (string)jsonDetail["UMName"],
+                    ProductId = (int)jsonDetail["ProductId"],
+                    ProductName = (string)jsonDetail["ProductName"],
+                    PresentationName = (string)jsonDetail["PresentationName"],
+                    PresentationId = (int)jsonDetail["PresentationId"],
+                    PresentationContent = (decimal)jsonDetail["PresentationContent"],
+                    Stock = (decimal)jsonDetail["Stock"],
+                    QuantityInUM = (decimal)jsonDetail["QuantityInUM"],
+                    Quantity = (decimal)jsonDetail["Quantity"],
+                    UnitCostOrigen = (decimal)jsonDetail["UnitCostOrigen"],
+                    UnitCost = (decimal)jsonDetail["UnitCost"],
+                    InternalCode = (string)jsonDetail["InternalCode"],
+                    Barcode = (string)jsonDetail["Barcode"]
                 };
                 result.Order.PurchaseOrderDetails.Add(orderDetail);
             }
@@ -213,7 +213,7 @@ namespace Evvitro.PO.Backend.Repositories
             {
                 client.BaseAddress = new Uri(Context.Server);
                 string crypt = AES.GetEncryptedLoginText(Context.User.UserName, Context.User.Password);
-                var cotent = new FormUrlEncodedContent(new[] {
+                var content = new FormUrlEncodedContent(new[] {
                     new KeyValuePair<string, string>("t", crypt),
                     new KeyValuePair<string, string>("sidx", "PurchaseOrderDate"),
                     new KeyValuePair<string, string>("sord", "asc"),
@@ -224,7 +224,7 @@ namespace Evvitro.PO.Backend.Repositories
                     new KeyValuePair<string, string>("end", endDate)
                 });
 
-                var response = await client.PostAsync("PurchaseOrderApp/GetPurchaseOrderIssued", cotent);
+                var response = await client.PostAsync("PurchaseOrderApp/GetPurchaseOrderIssued", content);
                 string jsonResult = await response.Content.ReadAsStringAsync();
                 // The issued-orders response is mapped with the same parser as received orders, so
                 // it must also use the "order" key and the same field names.
@@ -276,7 +276,7 @@ namespace Evvitro.PO.Backend.Repositories
             {
                 client.BaseAddress = new Uri(Context.Server);
                 string crypt = AES.GetEncryptedLoginText(Context.User.UserName, Context.User.Password);
-                var cotent = new FormUrlEncodedContent(new[] {
+                var content = new FormUrlEncodedContent(new[] {
                     new KeyValuePair<string, string>("t", crypt),
                     new KeyValuePair<string, string>("Reference", Reference),
                     new KeyValuePair<string, string>("_sourceSubsidiaryId", sourceSubsidiaryId),
@@ -298,7 +298,7 @@ namespace Evvitro.PO.Backend.Repositories
 
                 // The server reports success or failure in the body, not through the HTTP status.
                 // The caller must inspect Result.type.
-                var response = await client.PostAsync("PurchaseOrderApp/AcceptPurchaseOrder", cotent);
+                var response = await client.PostAsync("PurchaseOrderApp/AcceptPurchaseOrder", content);
                 var jsonResult = await response.Content.ReadAsStringAsync();
                 JObject jsonObject = JObject.Parse(jsonResult);
 
@@ -328,13 +328,13 @@ namespace Evvitro.PO.Backend.Repositories
             {
                 client.BaseAddress = new Uri(Context.Server);
                 string crypt = AES.GetEncryptedLoginText(Context.User.UserName, Context.User.Password);
-                var cotent = new FormUrlEncodedContent(new[] {
+                var content = new FormUrlEncodedContent(new[] {
                     new KeyValuePair<string, string>("t", crypt),
                     new KeyValuePair<string, string>("subsidiaryId", subsidiaryId),
                     new KeyValuePair<string, string>("_purchaseOrderId", _purchaseOrderId)
                 });
 
-                var response = await client.PostAsync("PurchaseOrderApp/PurchaseOrderConfirmation_Partial", cotent);
+                var response = await client.PostAsync("PurchaseOrderApp/PurchaseOrderConfirmation_Partial", content);
                 var jsonResult = await response.Content.ReadAsStringAsync();
                 JObject jsonObject = JObject.Parse(jsonResult);
 
@@ -366,7 +366,7 @@ namespace Evvitro.PO.Backend.Repositories
             {
                 client.BaseAddress = new Uri(Context.Server);
                 string crypt = AES.GetEncryptedLoginText(Context.User.UserName, Context.User.Password);
-                var cotent = new FormUrlEncodedContent(new[] {
+                var content = new FormUrlEncodedContent(new[] {
                     new KeyValuePair<string, string>("t",crypt),
                     new KeyValuePair<string, string>("_subsidiaryId",subsidiaryId),
                     new KeyValuePair<string, string>("_purchaseOrderId",purchaseOrderId),
@@ -379,7 +379,7 @@ namespace Evvitro.PO.Backend.Repositories
                 // The endpoint path repeats the method's spelling
                 // "AddProducFromPurchaseOrderSupplier". The path must keep that exact text to
                 // reach the server.
-                var response = await client.PostAsync("PurchaseOrderApp/AddProducFromPurchaseOrderSupplier", cotent);
+                var response = await client.PostAsync("PurchaseOrderApp/AddProducFromPurchaseOrderSupplier", content);
                 var jsonResult = await response.Content.ReadAsStringAsync();
                 JObject jsonObject = JObject.Parse(jsonResult);
 
@@ -407,13 +407,13 @@ namespace Evvitro.PO.Backend.Repositories
             {
                 client.BaseAddress = new Uri(Context.Server);
                 string crypt = AES.GetEncryptedLoginText(Context.User.UserName, Context.User.Password);
-                var cotent = new FormUrlEncodedContent(new[] {
+                var content = new FormUrlEncodedContent(new[] {
                     new KeyValuePair<string, string>("t",crypt),
                     new KeyValuePair<string, string>("subsidiaryId",subsidiaryId),
                     new KeyValuePair<string, string>("purchaseOrderId",purchaseOrderId)
                 });
 
-                var response = await client.PostAsync("PurchaseOrderApp/DeletePurchaseOrder_Partial", cotent);
+                var response = await client.PostAsync("PurchaseOrderApp/DeletePurchaseOrder_Partial", content);
                 var jsonResult = await response.Content.ReadAsStringAsync();
                 JObject jsonObject = JObject.Parse(jsonResult);
 

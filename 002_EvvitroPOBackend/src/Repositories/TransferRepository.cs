@@ -39,11 +39,11 @@ namespace Evvitro.PO.Backend.Repositories
 
                 // The path is relative, so it resolves against the base address configured on
                 // Context.Client. Without a base address the call fails before anything is sent.
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/IssueElectronicInvoice", content);
+                var response = await Context.Client.PostAsync("ProductionOrderApp/IssueElectronicInvoice", content);
                 // A non-success response is read and returned exactly like a success response.
                 // Callers must detect errors from the body text, because this method never throws
                 // on an HTTP error status.
-                return await ok.Content.ReadAsStringAsync();
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -67,8 +67,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("t", encryptedLogin)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetPaymentMethods", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetPaymentMethods", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -93,8 +93,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("customerRfc", customerRfc)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetCfdiReasons", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetCfdiReasons", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -110,9 +110,7 @@ namespace Evvitro.PO.Backend.Repositories
         {
             try
             {
-                // This is the same Security.AES class as elsewhere in the file, written with its
-                // fully qualified name.
-                string encryptedLogin = Evvitro.PO.Backend.Security.AES.GetEncryptedLoginText(Context.User.UserName, Context.User.Password);
+                string encryptedLogin = Security.AES.GetEncryptedLoginText(Context.User.UserName, Context.User.Password);
 
                 FormUrlEncodedContent content = new FormUrlEncodedContent(new List<KeyValuePair<string, string>>()
                     {
@@ -121,8 +119,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("type", type)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetAccountListBySubsidiary", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetAccountListBySubsidiary", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -139,7 +137,7 @@ namespace Evvitro.PO.Backend.Repositories
         {
             try
             {
-                string encryptedLogin = Evvitro.PO.Backend.Security.AES.GetEncryptedLoginText(Context.User.UserName, Context.User.Password);
+                string encryptedLogin = Security.AES.GetEncryptedLoginText(Context.User.UserName, Context.User.Password);
 
                 FormUrlEncodedContent content = new FormUrlEncodedContent(new List<KeyValuePair<string, string>>()
                     {
@@ -148,8 +146,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("accountId", accountId)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetSubAccountByAccountId", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetSubAccountByAccountId", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -173,8 +171,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("subsidiaryId", subsidiaryId)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetInfoProductsXMLBySubsidiaryId", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetInfoProductsXMLBySubsidiaryId", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -198,8 +196,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("subsidiaryId", subsidiaryId)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetInfoPresentationProductsXMLBySubsidiaryId", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetInfoPresentationProductsXMLBySubsidiaryId", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -225,8 +223,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("barCode", barCode)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetProductPresentationToTransfer", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetProductPresentationToTransfer", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -254,8 +252,8 @@ namespace Evvitro.PO.Backend.Repositories
                     targetSubsidiaryId
                 }), Encoding.UTF8, "application/json");
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/ValidateStockByProducts", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/ValidateStockByProducts", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -289,8 +287,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("batch", batch)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetInventoryAndCost", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetInventoryAndCost", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -351,8 +349,8 @@ namespace Evvitro.PO.Backend.Repositories
                 
                 // The same transfer can be committed twice if this method is called twice, because
                 // no guard against repeating the request exists in this class.
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/TransferInventory", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/TransferInventory", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -388,8 +386,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("endDate",endDate)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetTransferIssued", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetTransferIssued", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -428,8 +426,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("originWarehouseId",originWarehouseId)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetTransfersReceived", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetTransfersReceived", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -453,8 +451,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("isIncludeAllSubsidiaries" , isIncludeAllSubsidiaries.ToString())
                     });
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetTargetSubsidiariesBySourceSubsidiary", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetTargetSubsidiariesBySourceSubsidiary", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -476,8 +474,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("transferId", transferId)
                     });
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/CancelTransfer", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/CancelTransfer", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -502,8 +500,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("transferId",transferId)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/ExportTransferPDF", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/ExportTransferPDF", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -530,8 +528,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("transferTypeId", transferTypeId)
                     });
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetTransfersSuggested", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetTransfersSuggested", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -553,8 +551,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("subsidiaryId", subsidiaryId)
                     });
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetTransferById", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetTransferById", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -582,8 +580,8 @@ namespace Evvitro.PO.Backend.Repositories
                     jsonBodies
                 }), Encoding.UTF8, "application/json");
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/AcceptTransfer", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/AcceptTransfer", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -606,8 +604,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("realDate", realDate)
                     });
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/RejectTransfer", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/RejectTransfer", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -631,8 +629,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("subsidiaryId",subsidiaryId)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetDevolutions", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetDevolutions", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -653,8 +651,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("subsidiaryId", subsidiaryId)
                     });
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetDevolutionById", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetDevolutionById", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -679,8 +677,8 @@ namespace Evvitro.PO.Backend.Repositories
                     jsonBodies
                 }), Encoding.UTF8, "application/json");
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/AddInventoryForDevolution", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/AddInventoryForDevolution", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -702,8 +700,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("devolutionId", devolutionId)
                     });
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/IgnoreDevolution", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/IgnoreDevolution", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -729,8 +727,8 @@ namespace Evvitro.PO.Backend.Repositories
                     jsonBodies
                 }), Encoding.UTF8, "application/json");
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/ReturnByReason", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/ReturnByReason", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -753,8 +751,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("BarCode", barCode)
                     });
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetProductByBarCode", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetProductByBarCode", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -774,8 +772,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("t", Security.AES.GetEncryptedLoginText(Context.User.UserName, Context.User.Password))
                     });
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetTransferTypes", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetTransferTypes", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -815,8 +813,8 @@ namespace Evvitro.PO.Backend.Repositories
                     transferDraftId
                 }), Encoding.UTF8, "application/json");
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/ExportTransferSuggested", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/ExportTransferSuggested", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -872,8 +870,8 @@ namespace Evvitro.PO.Backend.Repositories
 
                 // Whether an existing draft is updated or a new draft is created depends on
                 // transferDraftId and is decided by the service.
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/SaveTransferInventory", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/SaveTransferInventory", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -907,8 +905,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("endDate",endDate)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetTransfersIssuedWithPending", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetTransfersIssuedWithPending", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -934,8 +932,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("strTransferTypeIds",strTransferTypeIds)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetTransferDraft", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetTransferDraft", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -957,8 +955,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("TransferDraftId",transferDraftId)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/GetTransferDraftById", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/GetTransferDraftById", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -978,8 +976,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("transferDraftId", transferDraftId)
                     });
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/CancelTransferDraft", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/CancelTransferDraft", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -1004,8 +1002,8 @@ namespace Evvitro.PO.Backend.Repositories
                         new KeyValuePair<string, string>("transferId",transferId)
                     }.ToArray());
 
-                var ok = await Context.Client.PostAsync("ProductionOrderApp/ExportTransferXLS", content);
-                return await ok.Content.ReadAsStringAsync();
+                var response = await Context.Client.PostAsync("ProductionOrderApp/ExportTransferXLS", content);
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
