@@ -43,8 +43,8 @@ namespace Evvitro.PO.Backend.PDF
         {
             if(orderType == 0)
             {
-                ChangeLabelText(ref pdfPage, "lblFechaOC", po.PurchaseOrderDate.ToString("yyyy-MM-dd") == null ? "" : po.PurchaseOrderDate.ToString("yyyy-MM-dd"));
-                ChangeLabelText(ref pdfPage, "lblNumOC", po.Id.ToString() == null ? "" : po.Id.ToString());
+                ChangeLabelText(ref pdfPage, "lblFechaOC", po.PurchaseOrderDate.ToString("yyyy-MM-dd"));
+                ChangeLabelText(ref pdfPage, "lblNumOC", po.Id.ToString());
                 ChangeLabelText(ref pdfPage, "lblNombreEmpresa", po.SubsidiaryBussinesName == null ? "" : po.SubsidiaryBussinesName);
                 ChangeLabelText(ref pdfPage, "lblRFC", po.SubsidiaryLegalNumber == null ? "" : po.SubsidiaryLegalNumber);
                 ChangeLabelText(ref pdfPage, "lblDireccion",(po.SubsidiaryStreet == null || po.SubsidiarySuburb == null ) ? "" : (po.SubsidiaryStreet + "," + po.SubsidiarySuburb));
@@ -55,8 +55,8 @@ namespace Evvitro.PO.Backend.PDF
             }
             else
             {
-                ChangeLabelText(ref pdfPage, "lblFechaOC", po.PurchaseOrderDate.ToString("yyyy-MM-dd") == null ? "" : po.PurchaseOrderDate.ToString("yyyy-MM-dd"));
-                ChangeLabelText(ref pdfPage, "lblNumOC", po.Id.ToString() == null ? "" : po.Id.ToString());
+                ChangeLabelText(ref pdfPage, "lblFechaOC", po.PurchaseOrderDate.ToString("yyyy-MM-dd"));
+                ChangeLabelText(ref pdfPage, "lblNumOC", po.Id.ToString());
                 ChangeLabelText(ref pdfPage, "lblNombreEmpresa", po.TargetSubsidiaryName == null ? "" : po.TargetSubsidiaryName);
                 // The received-order header template shows the buyer instead of the legal and
                 // address fields, so those fields are blanked.
@@ -91,19 +91,19 @@ namespace Evvitro.PO.Backend.PDF
             // Status 3 uses its own column layout, which includes received quantity, difference
             // and receivable. Every other status falls through to the shorter layout below. The
             // early return keeps the rows from being drawn twice.
-            if (po.Status == 3)
+            if (po.Status == (Byte)PurchaseOrderStatus.Enviada)
             {
                 foreach (PurchaseOrderDetail POD in po.PurchaseOrderDetails)
                 {
-                    this.AddLabel((POD.InternalCode == null ? "" : POD.InternalCode), 5, y, 50, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Left, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                    this.AddLabel((POD.ProductName == null ? "" : POD.ProductName), 65, y, 80, 120, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Justify, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                    this.AddLabel((POD.PresentationName == null ? "" : POD.PresentationName), 127, y, 100, 120, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Left, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                    this.AddLabel((POD.UnitCostOrigen.ToString("C") == null ? "" : POD.UnitCostOrigen.ToString("C")), 175, y, 87, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Center, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                    this.AddLabel((POD.Quantity.ToString() == null ? "" : POD.Quantity.ToString()), 289, y, 40, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Left, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                    this.AddLabel((POD.QuantityInUM.ToString() == null ? "" : POD.QuantityInUM.ToString()), 367, y, 40, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Left, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                    this.AddLabel((POD.Diference.ToString() == null ? "" : POD.Diference.ToString()), 436, y, 40, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Left, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                    this.AddLabel((POD.Amount.ToString("C") == null ? "" : POD.Amount.ToString("C")), 500, y, 40, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Center, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                    this.AddLabel((POD.Receivable.ToString("C") == null ? "" : POD.Receivable.ToString("C")), 560, y, 40, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Center, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
+                    this.AddLabel((POD.InternalCode == null ? "" : POD.InternalCode), 5, y, 50, 80, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Left, "", verticalAlign.Top, "");
+                    this.AddLabel((POD.ProductName == null ? "" : POD.ProductName), 65, y, 80, 120, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Justify, "", verticalAlign.Top, "");
+                    this.AddLabel((POD.PresentationName == null ? "" : POD.PresentationName), 127, y, 100, 120, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Left, "", verticalAlign.Top, "");
+                    this.AddLabel(POD.UnitCostOrigen.ToString("C"), 175, y, 87, 80, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Center, "", verticalAlign.Top, "");
+                    this.AddLabel(POD.Quantity.ToString(), 289, y, 40, 80, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Left, "", verticalAlign.Top, "");
+                    this.AddLabel(POD.QuantityInUM.ToString(), 367, y, 40, 80, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Left, "", verticalAlign.Top, "");
+                    this.AddLabel(POD.Diference.ToString(), 436, y, 40, 80, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Left, "", verticalAlign.Top, "");
+                    this.AddLabel(POD.Amount.ToString("C"), 500, y, 40, 80, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Center, "", verticalAlign.Top, "");
+                    this.AddLabel(POD.Receivable.ToString("C"), 560, y, 40, 80, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Center, "", verticalAlign.Top, "");
                     // Long product names wrap inside their label, so the row advance grows with
                     // length: a 45-character name adds (45 / 10) * 5 = 20 points before the fixed
                     // 15-point step, giving 35 in all. Names under 20 characters only get the 15.
@@ -118,12 +118,12 @@ namespace Evvitro.PO.Backend.PDF
             }
             foreach (PurchaseOrderDetail POD in po.PurchaseOrderDetails)
             {
-                this.AddLabel((POD.Quantity.ToString() == null ? "" : POD.Quantity.ToString()), 15, y, 59.25F, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Left, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                this.AddLabel((POD.InternalCode == null ? "" : POD.InternalCode), 117, y, 50, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Left, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                this.AddLabel((POD.ProductName == null ? "" : POD.ProductName), 220, y, 80, 120, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Justify, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                this.AddLabel((POD.PresentationName == null ? "" : POD.PresentationName), 340, y, 59.25F, 120, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Left, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                this.AddLabel((POD.UnitCostOrigen.ToString("C") == null ? "" : POD.UnitCostOrigen.ToString("C")), 410, y, 87, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Center, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
-                this.AddLabel((POD.Amount.ToString("C") == null ? "" : POD.Amount.ToString("C")), 530, y, 54, 80, ref pdfPage, 7.0f, Cete.Dynamic.Generator.pdfBase.fonts.HelveticaOblique, Cete.Dynamic.Generator.pdfBase.align.Center, "", Cete.Dynamic.Generator.pdfBase.verticalAlign.Top, "");
+                this.AddLabel(POD.Quantity.ToString(), 15, y, 59.25F, 80, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Left, "", verticalAlign.Top, "");
+                this.AddLabel((POD.InternalCode == null ? "" : POD.InternalCode), 117, y, 50, 80, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Left, "", verticalAlign.Top, "");
+                this.AddLabel((POD.ProductName == null ? "" : POD.ProductName), 220, y, 80, 120, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Justify, "", verticalAlign.Top, "");
+                this.AddLabel((POD.PresentationName == null ? "" : POD.PresentationName), 340, y, 59.25F, 120, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Left, "", verticalAlign.Top, "");
+                this.AddLabel(POD.UnitCostOrigen.ToString("C"), 410, y, 87, 80, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Center, "", verticalAlign.Top, "");
+                this.AddLabel(POD.Amount.ToString("C"), 530, y, 54, 80, ref pdfPage, 7.0f, fonts.HelveticaOblique, align.Center, "", verticalAlign.Top, "");
                 if (POD.ProductName != null && POD.ProductName.Length >= 20)
                     y += (POD.ProductName.Length / 10) * 5;
                 y += 15;
@@ -258,9 +258,9 @@ namespace Evvitro.PO.Backend.PDF
         {
             // The cast assumes that an element with this id, if present, is a Label. A missing id
             // leaves the page unchanged.
-            var xLabel = (Label)pdfPage.Elements.GetPageElementByID(id);
-            if (xLabel != null)
-                xLabel.Text = text;
+            var label = (Label)pdfPage.Elements.GetPageElementByID(id);
+            if (label != null)
+                label.Text = text;
         }
         private void CheckAddNewBodyPage(ref Page pdfPage,float endBody , float startBody , PurchaseOrder po , byte orderType)
         {

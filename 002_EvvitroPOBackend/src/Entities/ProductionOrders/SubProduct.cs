@@ -71,7 +71,7 @@ namespace Evvitro.PO.Backend.Entities.ProductionOrders
         {
             get
             {
-                return this.QuantityToProduce.ToString("#,##0.##########"); ;
+                return this.QuantityToProduce.ToString("#,##0.##########");
             }
         }
         #endregion
