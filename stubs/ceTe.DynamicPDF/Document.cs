@@ -1,5 +1,5 @@
 // Replacement of the commercial PDF library's document model (ceTe.DynamicPDF), written from the
-// calls that Cete.Dynamic.Generator and 002 make: pages keep their elements and everything is drawn through PDFsharp
+// calls that Cete.Dynamic.Generator and Evvitro.PO.Backend make: pages keep their elements and everything is drawn through PDFsharp
 // when Document.Draw writes the stream.
 using System.Collections.Generic;
 using System.IO;
