@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Evvitro.PO.Backend;
+using static Evvitro.PO.Backend.Constants.Web;
 using RALVEVEL.Common.Windows;
 
 namespace Evvitro.PO.GUI
@@ -57,7 +58,7 @@ namespace Evvitro.PO.GUI
     public List<TreeViewItem> buildItemsByMenuPO()
     {
       List<TreeViewItem> listItems = new List<TreeViewItem>();
-      if (Backend.Context.Permissions.Where(c => c.Id == 264).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.ProductionOrder).Any())
       {
         listItems.Add(buildTreeViewItem(name: "ProductionOrders", header: "Realizadas"));
         listItems.Add(buildTreeViewItem(name:"SuggestedProductionOrder",header: "Sugerida"));
@@ -71,16 +72,16 @@ namespace Evvitro.PO.GUI
     public List<TreeViewItem> buildItemsByMenuTRA()
     {
       List<TreeViewItem> listItems = new List<TreeViewItem>();
-      if (Backend.Context.Permissions.Where(c => c.Id == 161).Any()) {
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.Transfers).Any()) {
         listItems.Add(buildTreeViewItem(name: "MadeTransfers", header: "Realizadas"));
       }
 
-      if (Backend.Context.Permissions.Where(c => c.Id == 160).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.InputsByTransfer).Any())
       {
         listItems.Add(buildTreeViewItem(name: "ReceivedTransfers", header: "Recibidas"));
       }
 
-      if (Backend.Context.Permissions.Where(c => c.Id == 162).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.MakeTransfer).Any())
       {
         listItems.Add(buildTreeViewItem(name: "MakeTransfer", header: "Nueva"));
         listItems.Add(buildTreeViewItem(name: "SuggestedTransfer", header: "Sugerida"));
@@ -92,7 +93,7 @@ namespace Evvitro.PO.GUI
     public List<TreeViewItem> buildItemsByMenuDEV()
     {
       List<TreeViewItem> listItems = new List<TreeViewItem>();
-      if (Backend.Context.Permissions.Where(c => c.Id == 163).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.Devolutions).Any())
       {
         listItems.Add(buildTreeViewItem(name: "ReceivedDevolutions", header: "Recibidas"));
       }
@@ -106,22 +107,22 @@ namespace Evvitro.PO.GUI
     public List<TreeViewItem> buildItemsByMenuRPT()
     {
       List<TreeViewItem> listItems = new List<TreeViewItem>();
-      if (Backend.Context.Permissions.Where(c => c.Id == 110).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.ReportAudit).Any())
       {
         listItems.Add(buildTreeViewItem(name: "ExistenceReport", header: "Reporte de existencias por lote"));
       }
 
-      if (Backend.Context.Permissions.Where(c => c.Id == 268).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.ProductionOrdersByProducerReport).Any())
       {
         listItems.Add(buildTreeViewItem(name: "ProductionOrderReport", header: "Reporte de diferencias de órdenes de producción"));
       }
 
-      if (Backend.Context.Permissions.Where(c => c.Id == 161).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.Transfers).Any())
       {
         listItems.Add(buildTreeViewItem(name: "TransferReport", header: "Reporte de diferencias de transferencias realizadas"));
       }
 
-      if (Backend.Context.Permissions.Where(c => c.Id == 111).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.CardexReport).Any())
       {
         listItems.Add(buildTreeViewItem(name: "CardexReport", header: "Cardex"));
       }
@@ -135,12 +136,12 @@ namespace Evvitro.PO.GUI
     {
       List<TreeViewItem> listItems = new List<TreeViewItem>();
 
-      if (Backend.Context.Permissions.Where(c => c.Id == 175).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.Adjustment).Any())
       {
         listItems.Add(buildTreeViewItem(name: "Adjustment", header: "Ajustes de Inventario"));
       }
 
-      if (Backend.Context.Permissions.Where(c => c.Id == 166).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.SubProductInProcess).Any())
       {
         listItems.Add(buildTreeViewItem(name: "SubproductInProcess", header: "Entrada de Subproductos"));
       }
@@ -333,7 +334,7 @@ namespace Evvitro.PO.GUI
       InitializeComponent();
       loadMenu();
       int position = 0;
-      if (Backend.Context.Permissions.Where(c => c.Id == 264).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.ProductionOrder).Any())
       {
         position++;
         // FirstOrDefault returns null if "PO" is missing from listMenu. The next line then throws,
@@ -347,7 +348,7 @@ namespace Evvitro.PO.GUI
       // The permission ids checked here must match the ones checked inside buildItemsByMenuTRA.
       // Otherwise the section can be shown with no entries, or entries can exist under a section
       // that is never shown.
-      if (Backend.Context.Permissions.Where(c => c.Id == 160 || c.Id == 161 || c.Id == 162).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.InputsByTransfer || c.Id == (short)WebPermissions.Transfers || c.Id == (short)WebPermissions.MakeTransfer).Any())
       {
         position++;
         var currentMenu = listMenu.Where(c => c.Code == "TRA").FirstOrDefault();
@@ -356,7 +357,7 @@ namespace Evvitro.PO.GUI
         currentMenu.Items = buildItemsByMenuTRA();
       }
 
-      if (Backend.Context.Permissions.Where(c => c.Id == 163).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.Devolutions).Any())
       {
         position++;
         var currentMenu = listMenu.Where(c => c.Code == "DEV").FirstOrDefault();
@@ -367,7 +368,7 @@ namespace Evvitro.PO.GUI
 
       // Id 161 also enables "Realizadas" under Transferencias, so a user holding 161 sees both
       // that section and this one.
-      if (Backend.Context.Permissions.Where(c => c.Id == 110 || c.Id == 268 || c.Id == 161 || c.Id == 111).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.ReportAudit || c.Id == (short)WebPermissions.ProductionOrdersByProducerReport || c.Id == (short)WebPermissions.Transfers || c.Id == (short)WebPermissions.CardexReport).Any())
       {
         position++;
         var currentMenu = listMenu.Where(c => c.Code == "RPT").FirstOrDefault();
@@ -376,7 +377,7 @@ namespace Evvitro.PO.GUI
         currentMenu.Items = buildItemsByMenuRPT();
       }
 
-      if (Backend.Context.Permissions.Where(c => c.Id == 175 || c.Id == 166).Any())
+      if (Backend.Context.Permissions.Where(c => c.Id == (short)WebPermissions.Adjustment || c.Id == (short)WebPermissions.SubProductInProcess).Any())
       {
         position++;
         var currentMenu = listMenu.Where(c => c.Code == "INV").FirstOrDefault();
@@ -401,10 +402,10 @@ namespace Evvitro.PO.GUI
     /// </summary>
     private void btnExit_Click(object sender, RoutedEventArgs e)
     {
-      var v = new Message_Window(string.Format("¿Está seguro que desea salir de la aplicación?"), MessageType.Question, parent);
-      v.ShowDialog();
+      var message = new Message_Window(string.Format("¿Está seguro que desea salir de la aplicación?"), MessageType.Question, parent);
+      message.ShowDialog();
 
-      if (v.DialogResult == true)
+      if (message.DialogResult == true)
         System.Windows.Application.Current.Shutdown();
     }
     /// <summary>
@@ -429,7 +430,7 @@ namespace Evvitro.PO.GUI
       if (item == null) return;
       // Every handled case shows the chosen screen before closing this menu, so a window stays
       // open when the menu closes.
-      switch (item.Name.ToString().ToLower())
+      switch (item.Name.ToLower())
       {
         case "productionorders":
           var productionOrder = new Evvitro.PO.GUI.ProductionOrderWindowUC.ProductionOrders();

@@ -203,7 +203,7 @@ namespace Evvitro.PO.GUI
             try
             {
                 long subsidiaryId = ((KeyValuePair<long, string>)cbSubsidiary.SelectedItem).Key;
-                string subsidiaryName = ((KeyValuePair<long, string>)cbSubsidiary.SelectedItem).Value.ToString();
+                string subsidiaryName = ((KeyValuePair<long, string>)cbSubsidiary.SelectedItem).Value;
                 UpdateSubsidiary(subsidiaryId, subsidiaryName);                
             }
             catch (Exception ex)

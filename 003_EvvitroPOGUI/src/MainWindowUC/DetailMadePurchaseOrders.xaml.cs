@@ -110,8 +110,8 @@ namespace Evvitro.PO.GUI.MainWindowUC
             catch (Exception ex)
             {
                 ExceptionManagement.Publish(ex);
-                Message_Window MW1 = new Message_Window(string.Format(ex.Message), MessageType.Error, parent);
-                MW1.ShowDialog();
+                Message_Window messageWindow = new Message_Window(string.Format(ex.Message), MessageType.Error, parent);
+                messageWindow.ShowDialog();
             }
         }
         #endregion
@@ -131,8 +131,8 @@ namespace Evvitro.PO.GUI.MainWindowUC
             catch (Exception ex)
             {
                 ExceptionManagement.Publish(ex);
-                Message_Window MW1 = new Message_Window(string.Format(ex.Message), MessageType.Error, parent);
-                MW1.ShowDialog();
+                Message_Window messageWindow = new Message_Window(string.Format(ex.Message), MessageType.Error, parent);
+                messageWindow.ShowDialog();
             }
         }
 
@@ -144,9 +144,9 @@ namespace Evvitro.PO.GUI.MainWindowUC
         {
             try
             {
-                Message_Window MW1 = new Message_Window("Estás seguro que deseas cancelar la orden de compra?", MessageType.Warning,parent);
+                Message_Window messageWindow = new Message_Window("Estás seguro que deseas cancelar la orden de compra?", MessageType.Warning,parent);
 
-                if (MW1.ShowDialog() == true)
+                if (messageWindow.ShowDialog() == true)
                 {
                     // Cancelling sends the target subsidiary together with the order id. The screen
                     // returns to the list only when result.type is 1.
@@ -178,12 +178,12 @@ namespace Evvitro.PO.GUI.MainWindowUC
         {
             try
             {
-                Message_Window MW1 = new Message_Window("" +
+                Message_Window messageWindow = new Message_Window("" +
                     "Estás seguro que deseas realizar la transferencia de " + OC.Order.PurchaseOrderDetails.Count() + " productos desde la sucursal " + OC.Order.SubsidiaryName + " a la sucursal " + OC.Order.TargetSubsidiaryName + "? " +
                     "El movimiento quedará registrado con el usuario " + OC.Order.IssuerUserName + ", con fecha de: " + DateTime.Now.ToString() +
                     "\nAl realizar la transferencia se emitirá una factura electrónica.",
                     MessageType.Warning, parent);
-                if (MW1.ShowDialog() == true)
+                if (messageWindow.ShowDialog() == true)
                 {
                     string products = "";
                     bool complete = true;
@@ -213,10 +213,9 @@ namespace Evvitro.PO.GUI.MainWindowUC
                             // Generar PO en PDF y abrirlo
                             MemoryStream ms = new MemoryStream();
                             PdfGenerator pdf = new PdfGenerator();
-                            PurchaseOrder O = OC.Order;
                             // The PDF mode argument is 0 on this screen and 1 on the received-orders
                             // screen.
-                            pdf.GeneratePDF(ref ms, O, 0);
+                            pdf.GeneratePDF(ref ms, OC.Order, 0);
                             File.WriteFile(ms.ToArray());
 
                             Main.OpenMadePurchaseOrders();
@@ -241,12 +240,12 @@ namespace Evvitro.PO.GUI.MainWindowUC
             {
                 bool found = false;
                 // Escribir cantidad y barcode
-                foreach(var P in OC.Order.PurchaseOrderDetails)
+                foreach(var detail in OC.Order.PurchaseOrderDetails)
                 {
                     // Every detail line with this barcode gets the same quantity, not just the
                     // first one found. A barcode with no match changes nothing and keeps the
                     // quantity box.
-                    if( P.Barcode == txtBarcode.Text)
+                    if( detail.Barcode == txtBarcode.Text)
                     {
                         if(txtQuantity.Text == "") txtQuantity.Text = "1";
                         // The text is parsed with the current culture; non-numeric text is refused.
@@ -255,8 +254,8 @@ namespace Evvitro.PO.GUI.MainWindowUC
                             System.Windows.MessageBox.Show("La cantidad no es válida.", "Mensaje");
                             return;
                         }
-                        P.QuantityInUM = quantity;
-                        P.Indicted = true;
+                        detail.QuantityInUM = quantity;
+                        detail.Indicted = true;
                         found = true;
                     }
                 }

@@ -104,8 +104,8 @@ namespace Evvitro.PO.GUI.MainWindowUC
             catch (Exception ex)
             {
                 ExceptionManagement.Publish(ex);
-                Message_Window MW1 = new Message_Window(string.Format(ex.Message), MessageType.Error, parent);
-                MW1.ShowDialog();
+                Message_Window messageWindow = new Message_Window(string.Format(ex.Message), MessageType.Error, parent);
+                messageWindow.ShowDialog();
             }
         }
         #endregion
@@ -126,8 +126,8 @@ namespace Evvitro.PO.GUI.MainWindowUC
             {
                 ExceptionManagement.Publish(ex);
                 // No owner window is passed here, unlike the other dialogs on this screen.
-                Message_Window MW1 = new Message_Window(string.Format(ex.Message), MessageType.Error);
-                MW1.ShowDialog();
+                Message_Window messageWindow = new Message_Window(string.Format(ex.Message), MessageType.Error);
+                messageWindow.ShowDialog();
             }
         }
 
@@ -139,9 +139,9 @@ namespace Evvitro.PO.GUI.MainWindowUC
         {
             try
             {
-                Message_Window MW1 = new Message_Window("Estás seguro que deseas rechazar la orden de compra?", MessageType.Warning,parent);
+                Message_Window messageWindow = new Message_Window("Estás seguro que deseas rechazar la orden de compra?", MessageType.Warning,parent);
 
-                if (MW1.ShowDialog() == true)
+                if (messageWindow.ShowDialog() == true)
                 {
                     // Rejecting calls PurchaseOrderConfirmation_Partial with the target subsidiary and
                     // the order id. The screen returns to the received list only when result.type is
@@ -175,12 +175,12 @@ namespace Evvitro.PO.GUI.MainWindowUC
         {
             try
             {
-                Message_Window MW1 = new Message_Window("" +
+                Message_Window messageWindow = new Message_Window("" +
                 "Estás seguro que deseas realizar la transferencia de " + OC.Order.PurchaseOrderDetails.Count() + " productos desde la sucursal " + OC.Order.TargetSubsidiaryName + " a la sucursal " + OC.Order.SubsidiaryName + "? " +
                 "El movimiento quedará registrado con el usuario " + OC.Order.IssuerUserName + ", con fecha de: " + DateTime.Now.ToString() +
                 "\nAl realizar la transferencia se emitirá una factura electrónica.",
                 MessageType.Warning, parent);
-                if (MW1.ShowDialog() == true)
+                if (messageWindow.ShowDialog() == true)
                 {
                     string products = "";
                     bool complete = true;
@@ -229,9 +229,8 @@ namespace Evvitro.PO.GUI.MainWindowUC
                             // Generar PO en PDF y abrirlo
                             MemoryStream ms = new MemoryStream();
                             PdfGenerator pdf = new PdfGenerator();
-                            PurchaseOrder o = OC.Order;
                             // Mode 1 is passed here, while the made-orders screen passes 0.
-                            pdf.GeneratePDF(ref ms, o, 1);
+                            pdf.GeneratePDF(ref ms, OC.Order, 1);
                             File.WriteFile(ms.ToArray());
 
 
@@ -255,11 +254,11 @@ namespace Evvitro.PO.GUI.MainWindowUC
             {
                 bool found = false;
                 // Escribir cantidad y barcode
-                foreach (var P in OC.Order.PurchaseOrderDetails)
+                foreach (var detail in OC.Order.PurchaseOrderDetails)
                 {
                     // Every detail line with a matching barcode gets the same quantity. When
                     // nothing matches, the quantity box is kept.
-                    if (P.Barcode == txtBarcode.Text)
+                    if (detail.Barcode == txtBarcode.Text)
                     {
                         if (txtQuantity.Text == "") txtQuantity.Text = "1";
                         // The text is parsed with the current culture; non-numeric input is refused.
@@ -268,8 +267,8 @@ namespace Evvitro.PO.GUI.MainWindowUC
                             System.Windows.MessageBox.Show("La cantidad no es válida.", "Mensaje");
                             return;
                         }
-                        P.QuantityInUM = quantity;
-                        P.Indicted = true;
+                        detail.QuantityInUM = quantity;
+                        detail.Indicted = true;
                         found = true;
                     }
                 }

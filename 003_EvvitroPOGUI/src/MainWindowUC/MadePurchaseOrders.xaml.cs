@@ -37,7 +37,7 @@ namespace Evvitro.PO.GUI.MainWindowUC
             set { _File = value; }
         }
 
-        List<Backend.Entities.PurchaseOrder> Order;
+        List<Backend.Entities.PurchaseOrder> Orders;
 
         private MainWindow Main;
         private Window _parent;
@@ -84,11 +84,10 @@ namespace Evvitro.PO.GUI.MainWindowUC
         {
             try
             {
-                var Orders = await OrderRepository.GetMadeOrders(txtOrderNumber.Text, ((State)cbState.SelectedItem).Key.ToString(),dpStartDate.SelectedDate.ToString(),dpEndDate.SelectedDate.ToString());
-                // Order is the lookup list used by the Consultar and Imprimir buttons, so it must
+                Orders = await OrderRepository.GetMadeOrders(txtOrderNumber.Text, ((State)cbState.SelectedItem).Key.ToString(),dpStartDate.SelectedDate.ToString(),dpEndDate.SelectedDate.ToString());
+                // Orders is the lookup list used by the Consultar and Imprimir buttons, so it must
                 // match what the grid shows.
-                Order = Orders;
-                dgMassiveInventory.ItemsSource = Order;
+                dgMassiveInventory.ItemsSource = Orders;
             }
             catch (Exception ex)
             {
@@ -128,10 +127,10 @@ namespace Evvitro.PO.GUI.MainWindowUC
         {
             // Tag carries the row's boxed int Id from the XAML binding. The (int) cast depends on
             // it staying an int.
-            var myValue = ((Button)sender).Tag;
-            // FirstOrDefault yields null if the Id is not in Order. That null is passed on
+            var orderId = ((Button)sender).Tag;
+            // FirstOrDefault yields null if the Id is not in Orders. That null is passed on
             // unchecked.
-            var item = Order.Where(x => x.Id == (int)myValue).FirstOrDefault();
+            var item = Orders.Where(x => x.Id == (int)orderId).FirstOrDefault();
             Main.OpenDetailMadePurchaseOrders(item);
 
         }
@@ -142,10 +141,10 @@ namespace Evvitro.PO.GUI.MainWindowUC
             {
                 var stream = new System.IO.MemoryStream();
                 PdfGenerator pdfDocument = new PdfGenerator();
-                var myValue = ((Button)sender).Tag;
-                // Order is null until the first load finishes. A click before that throws, and the
+                var orderId = ((Button)sender).Tag;
+                // Orders is null until the first load finishes. A click before that throws, and the
                 // catch below reports it.
-                var currentOrder = Order.Where(x => x.Id == (int)myValue).FirstOrDefault();
+                var currentOrder = Orders.Where(x => x.Id == (int)orderId).FirstOrDefault();
                 var orderDetail = await OrderRepository.GetReceivedOrdersDetail(currentOrder.Id, currentOrder.WarehouseId);
                 // The generator takes the stream by ref, so it may replace it. Read the stream
                 // only after this call. The last argument is 0 here and 1 on the received-orders

@@ -52,7 +52,7 @@ namespace Evvitro.PO.GUI.MainWindowUC
             set { _File = value; }
         }
 
-        List<Backend.Entities.PurchaseOrder> Order;
+        List<Backend.Entities.PurchaseOrder> Orders;
 
         private MainWindow Main;
         public ReceivedPurchaseOrders(MainWindow main)
@@ -84,9 +84,8 @@ namespace Evvitro.PO.GUI.MainWindowUC
         {
             try
             {
-                var Orders = await OrderRepository.GetReceivedOrders();
-                Order = Orders;
-                dgMassiveInventory.ItemsSource = Order;
+                Orders = await OrderRepository.GetReceivedOrders();
+                dgMassiveInventory.ItemsSource = Orders;
             }
             catch (Exception ex)
             {
@@ -122,27 +121,27 @@ namespace Evvitro.PO.GUI.MainWindowUC
         private void BtnFilter_Click(object sender, RoutedEventArgs e)
         {
             // Before LoadGrid has finished there is nothing to filter.
-            if (Order == null) return;
+            if (Orders == null) return;
             // Order-number match is case-insensitive through ToUpper, and empty text matches every
             // row. A null Reference throws here. The end date counts whole, up to its midnight. If
             // either DatePicker is cleared, the lifted nullable comparison is false, so no row passes.
-            var lst = Order.Where(
+            var lst = Orders.Where(
                 a => a.Reference.ToUpper().Contains(txtOrderNumber.Text.ToUpper())
                 && (a.PurchaseOrderDate >= dpStartDate.SelectedDate && a.PurchaseOrderDate < dpEndDate.SelectedDate?.Date.AddDays(1))
                 && (a.Status == ((State)cbState.SelectedItem).Key || ((State)cbState.SelectedItem).Key == 0)
                 ).ToList();
 
-            // Only the grid gets the filtered list. Order keeps the full set, so button lookups
+            // Only the grid gets the filtered list. Orders keeps the full set, so button lookups
             // still find every Id shown.
             dgMassiveInventory.ItemsSource = lst;
         }
 
         private void btnConsult_Click(object sender, RoutedEventArgs e)
         {
-            var myValue = ((Button)sender).Tag;
+            var orderId = ((Button)sender).Tag;
             // Looks up the full cached list rather than the grid source. Any Id visible in the
             // grid, filtered or not, resolves.
-            var item = Order.Where(x => x.Id == (int)myValue).FirstOrDefault();
+            var item = Orders.Where(x => x.Id == (int)orderId).FirstOrDefault();
             Main.OpenDetailReceivedPurchaseOrders(item);
         }
 
@@ -152,10 +151,10 @@ namespace Evvitro.PO.GUI.MainWindowUC
             {
                 var stream = new System.IO.MemoryStream();
                 PdfGenerator pdfDocument = new PdfGenerator();
-                var myValue = ((Button)sender).Tag;
-                // A null Order or an unmatched Id surfaces here as an exception, which the catch
+                var orderId = ((Button)sender).Tag;
+                // A null Orders list or an unmatched Id surfaces here as an exception, which the catch
                 // below reports.
-                var currentOrder = Order.Where(x => x.Id == (int)myValue).FirstOrDefault();
+                var currentOrder = Orders.Where(x => x.Id == (int)orderId).FirstOrDefault();
                 var orderDetail = await OrderRepository.GetReceivedOrdersDetail(currentOrder.Id, currentOrder.WarehouseId);
                 // The last argument is 1 here versus 0 on the made-orders screen. Otherwise the
                 // flow is identical.
