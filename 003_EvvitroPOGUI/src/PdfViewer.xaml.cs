@@ -38,8 +38,7 @@ namespace Evvitro.PO.GUI
 
         private byte[] reportInBytes { get; set; }
         private Window _parent;
-        private Evvitro.PO.Backend.Constants.WPF.Window _Window { get; set; }
-        private string urlPDFTemp = string.Empty;
+        private Evvitro.PO.Backend.Constants.WPF.Window CallerWindow { get; set; }
         private object Filters { get; set; }
         private bool IsRedirect { get; set; }
         /// <summary>
@@ -50,7 +49,7 @@ namespace Evvitro.PO.GUI
         {
             InitializeComponent();
             this.reportInBytes = reportInBytes;
-            _Window = window;
+            CallerWindow = window;
             Filters = filters;
             IsRedirect = isRedirect;
             // GetWindow(this) is this window itself, so the handler runs on this viewer's own
@@ -80,7 +79,7 @@ namespace Evvitro.PO.GUI
 
             // Only the two history windows reopen a list; any other window value just closes the
             // viewer.
-            switch (_Window)
+            switch (CallerWindow)
             {
                 case Evvitro.PO.Backend.Constants.WPF.Window.SubProductTransferHistory:
                     {
@@ -88,7 +87,7 @@ namespace Evvitro.PO.GUI
                         {
                             Evvitro.PO.GUI.TransferWindowUC.Transfers transfers = new Evvitro.PO.GUI.TransferWindowUC.Transfers()
                             {
-                                TransferFilters = Filters == null ? null : (Evvitro.PO.Backend.Entities.Inventory.TransferFilters)Filters,
+                                TransferFilters = (Evvitro.PO.Backend.Entities.Inventory.TransferFilters)Filters,
                             };
                             transfers.Show();
                         }
@@ -196,8 +195,8 @@ namespace Evvitro.PO.GUI
                     throw new BLException("Para imprimir se requiere la aplicación acrobat reader, favor de revisar.");
                 }
 
-                // This local hides the field of the same name; the setting is appended to the base
-                // directory as is, so it must end with a path separator.
+                // The setting is appended to the base directory as is, so it must end with a path
+                // separator.
                 string urlPDFTemp = System.Configuration.ConfigurationManager.AppSettings.Get("pathTmpToPrint");
 
                 if (string.IsNullOrEmpty(urlPDFTemp))
@@ -215,15 +214,15 @@ namespace Evvitro.PO.GUI
 
                 File.WriteAllBytes(filePath, file);
 
-                using Process printPDF = new Process();
+                using Process printProcess = new Process();
 
                 // The file is opened through its shell association and not through the configured
                 // reader path, which is only checked for existence.
                 ProcessStartInfo processInfo = new ProcessStartInfo(filePath);
                 processInfo.UseShellExecute = true;
-                printPDF.StartInfo = processInfo;
-                printPDF.Start();
-                printPDF.EnableRaisingEvents = true;
+                printProcess.StartInfo = processInfo;
+                printProcess.Start();
+                printProcess.EnableRaisingEvents = true;
             }
             catch (Exception ex)
             {

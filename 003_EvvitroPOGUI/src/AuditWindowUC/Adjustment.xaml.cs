@@ -535,7 +535,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                                                                                             txtQuantity.Text.Trim(),
                                                                                             txtUnitCost.Text.Trim(),
                                                                                             Convert.ToDateTime(dpRealDate.SelectedDate).ToString("yyyy-MM-dd"),
-                                                                                            txtBatch.Text.ToString()
+                                                                                            txtBatch.Text
                                                                                               );
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);

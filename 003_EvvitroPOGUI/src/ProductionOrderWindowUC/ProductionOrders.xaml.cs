@@ -203,7 +203,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
         /// <summary>
         /// Queries one page using PageSelected, the selected page size and the stored filters, not
         /// the current combo values. Filters reach the query only through
-        /// RefreshProductionOdersGrid.
+        /// RefreshProductionOrdersGrid.
         /// </summary>
         public async void GetProductionOrders()
         {
@@ -261,7 +261,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
         {
             try
             {
-                RefreshProductionOdersGrid();
+                RefreshProductionOrdersGrid();
             }
             catch (Exception ex)
             {
@@ -275,7 +275,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
         /// required. The page number is left as it is; GetProductionOrders corrects it if it is now
         /// past the end.
         /// </summary>
-        private void RefreshProductionOdersGrid()
+        private void RefreshProductionOrdersGrid()
         {
             try
             {
@@ -454,7 +454,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                     JObject jsonStream = JObject.Parse(stream);
                     if (jsonStream["MessageType"].ToString() == "1")
                     {
-                        RefreshProductionOdersGrid();
+                        RefreshProductionOrdersGrid();
                     }
                     Util.ShowWarning(jsonStream["Message"].ToString(), parent);
                 }
@@ -604,7 +604,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 if (e.Key.Equals(Key.Return))
                 {
                     int selectedPage;
-                    if (int.TryParse(((TextBox)sender).Text.ToString(), out selectedPage))
+                    if (int.TryParse(((TextBox)sender).Text, out selectedPage))
                     {
                         if (selectedPage > 0 && selectedPage <= TotalPages)
                             PageSelected = selectedPage;

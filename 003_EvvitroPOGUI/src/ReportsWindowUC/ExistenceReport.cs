@@ -370,7 +370,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
                     int page;
                     // The typed page must be a whole number from 1 to TotalPages. Otherwise the
                     // box goes back to the current page. Either way the grid reloads.
-                    if (int.TryParse(((TextBox)sender).Text.ToString(), out page) && (page > 0) && (page <= TotalPages))
+                    if (int.TryParse(((TextBox)sender).Text, out page) && (page > 0) && (page <= TotalPages))
                     {
                         this.PageSelected = page;
                     }

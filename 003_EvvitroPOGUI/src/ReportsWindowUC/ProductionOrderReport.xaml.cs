@@ -354,7 +354,7 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
                     int current = 0;
                     // Text that is not a number in 1..TotalPages is put back to the current page,
                     // and the current page is reloaded.
-                    if (int.TryParse(((TextBox)sender).Text.ToString(), out current))
+                    if (int.TryParse(((TextBox)sender).Text, out current))
                     {
                         if (current > 0 && current <= TotalPages)
                         {

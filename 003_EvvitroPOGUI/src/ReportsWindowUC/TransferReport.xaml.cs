@@ -413,13 +413,13 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
             {
                 if (e.Key.Equals(Key.Return))
                 {
-                    int intTry;
+                    int page;
                     // Only whole numbers from 1 through TotalPages are accepted. For example, with
                     // 5 pages, typing 7 or 0 restores the current page number and reloads that
                     // page.
-                    if (int.TryParse(((TextBox)sender).Text.ToString(), out intTry) && intTry > 0 && intTry <= TotalPages)
+                    if (int.TryParse(((TextBox)sender).Text, out page) && page > 0 && page <= TotalPages)
                     {
-                        PageSelected = intTry;
+                        PageSelected = page;
                     }
                     else
                     {

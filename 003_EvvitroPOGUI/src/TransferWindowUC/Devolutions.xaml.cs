@@ -266,7 +266,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 if (e.Key.Equals(Key.Return))
                 {
                     int page;
-                    if (int.TryParse(((sender as TextBox)).Text.ToString(), out page))
+                    if (int.TryParse((sender as TextBox).Text, out page))
                     {
                         // A page outside 1..TotalPages, or text that is not a number, restores the
                         // box to the current page. The current page is reloaded either way. A

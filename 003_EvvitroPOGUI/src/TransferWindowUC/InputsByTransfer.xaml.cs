@@ -460,7 +460,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     int page;
                     // Only whole numbers from 1 to TotalPages are accepted. Anything else puts the
                     // current page back in the textbox, and the grid is reloaded either way.
-                    if (int.TryParse(((TextBox)sender).Text.ToString(), out page) && page > 0 && page <= TotalPages)
+                    if (int.TryParse(((TextBox)sender).Text, out page) && page > 0 && page <= TotalPages)
                     {
                         PageSelected = page;
                     }

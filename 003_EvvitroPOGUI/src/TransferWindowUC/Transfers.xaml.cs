@@ -430,15 +430,15 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             {
                 if (e.Key.Equals(System.Windows.Input.Key.Return))
                 {
-                    int iPage;
+                    int page;
                     // Only pages from 1 to TotalPages are accepted. Anything else, including text
                     // that is not a number, puts the current page back into the box, and the grid
                     // reloads either way.
-                    if (int.TryParse(((System.Windows.Controls.TextBox)sender).Text.ToString(), out iPage) && (iPage > 0 && iPage <= TotalPages))
+                    if (int.TryParse(((System.Windows.Controls.TextBox)sender).Text, out page) && (page > 0 && page <= TotalPages))
                     {
                         // PageSelected is set directly because the textbox already shows the typed
                         // value.
-                        PageSelected = iPage;
+                        PageSelected = page;
                     }
                     else 
                     {
