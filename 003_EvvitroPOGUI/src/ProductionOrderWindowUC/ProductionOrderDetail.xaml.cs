@@ -496,7 +496,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                             break;
                     }
 
-                    // The close mode uses the scanning grid that GeSubProducts loads. The other
+                    // The close mode uses the scanning grid that GetSubProducts loads. The other
                     // modes show the read-only grid and the ingredients.
                     if (ModeType != ModeTypes.DeleteCloseProductionOrder)
                     {
@@ -525,7 +525,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                     }
                     else
                     {
-                        GeSubProducts();
+                        GetSubProducts();
                     }
 
                     btnSave.Visibility = ModeType == ModeTypes.EditProductionOrder ? Visibility.Visible : Visibility.Hidden;
@@ -846,13 +846,13 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
         }
         #endregion
 
-        #region Ingresos de orden de producción midianto tiempo de recolección (DELETE)
+        #region Ingresos de orden de producción mediante tiempo de recolección (DELETE)
         /// <summary>
         /// Obtiene los subproductos para llevar el inventario a la hora de escanear los productos producidos
         /// </summary>
         public List<SubProduct> listSubProducts { get; set; }
         public List<SubProduct> listSubProductsScanned { get; set; }
-        public async void GeSubProducts()
+        public async void GetSubProducts()
         {
             try
             {
@@ -895,7 +895,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
         }
         #endregion
 
-        #region Ingresos de orden de producción midianto tiempo de recolección (ES: Escaneo de salida, DELETE)
+        #region Ingresos de orden de producción mediante tiempo de recolección (ES: Escaneo de salida, DELETE)
         #region txtBarCodeES
         private void txtBarCodeES_KeyDown(object sender, KeyEventArgs e)
         {
@@ -1005,7 +1005,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 }
 
                 // A composite code must name a product that exists in the branch catalog loaded by
-                // GeSubProducts. It does not have to be in this order.
+                // GetSubProducts. It does not have to be in this order.
                 if (!string.IsNullOrEmpty(internalCode) && listSubProducts.Where(c => c.InternalCode.ToLower() == internalCode.ToLower()).FirstOrDefault() == null)
                 {
                     UtilWindowUC.Alert("scannerIncorrecto");

@@ -68,15 +68,15 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
 
         private void btnMenu_Click(object sender, RoutedEventArgs e)
         {
-            Menu MenuPG = new Menu();
-            MenuPG.Show();
+            Menu menu = new Menu();
+            menu.Show();
             this.Close();
         }
 
         private void btnLogout_Click(object sender, RoutedEventArgs e)
         {
-            Login LoginPG = new Login();
-            LoginPG.Show();
+            Login login = new Login();
+            login.Show();
             this.Close();
         }
 
