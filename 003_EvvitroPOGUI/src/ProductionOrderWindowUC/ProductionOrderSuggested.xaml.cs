@@ -94,8 +94,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
             }
             catch (Exception ex)
             {
-                string key = RALVEVEL.Common.ExceptionManagement.ExceptionManagement.Publish(ex).Message;
-                Util.ShowWarning(key, parent);
+                Util.ShowWarning(RALVEVEL.Common.ExceptionManagement.ExceptionManagement.Publish(ex).Message, parent);
             }
         }
 
@@ -126,8 +125,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
             catch (Exception ex)
             {
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
-                string key = RALVEVEL.Common.ExceptionManagement.ExceptionManagement.Publish(ex).Message;
-                Util.ShowWarning(key, parent);
+                Util.ShowWarning(RALVEVEL.Common.ExceptionManagement.ExceptionManagement.Publish(ex).Message, parent);
             }
         }
 
@@ -158,8 +156,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
             catch (Exception ex)
             {
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
-                string key = RALVEVEL.Common.ExceptionManagement.ExceptionManagement.Publish(ex).Message;
-                Util.ShowWarning(key, parent);
+                Util.ShowWarning(RALVEVEL.Common.ExceptionManagement.ExceptionManagement.Publish(ex).Message, parent);
             }
         }
 
@@ -192,15 +189,14 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
         {
             try
             {
-                CheckBox checkAux = (CheckBox)sender;
+                CheckBox checkBox = (CheckBox)sender;
 
-                if (checkAux.Content == "Todos")
+                if (checkBox.Content == "Todos")
                 {
-                    bool _isChecked = false;
-                    _isChecked = checkAux.IsChecked != null ? Convert.ToBoolean(checkAux.IsChecked) : false;
+                    bool isChecked = checkBox.IsChecked != null ? Convert.ToBoolean(checkBox.IsChecked) : false;
                     foreach (Item item in ItemList)
                     {
-                        item.IsChecked = _isChecked;
+                        item.IsChecked = isChecked;
                     }
                     FillSubsidiaryDDL();
                 }
@@ -249,9 +245,9 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
         {
             try
             {
-                Message_Window mwpi = new Message_Window("Estás seguro que deseas cancelar la creación de la orden de producción sugerida?", MessageType.Yes_No, parent);
+                Message_Window message = new Message_Window("Estás seguro que deseas cancelar la creación de la orden de producción sugerida?", MessageType.Yes_No, parent);
 
-                bool? result = mwpi.ShowDialog();
+                bool? result = message.ShowDialog();
                 if (Convert.ToBoolean(result))
                 {
                     // Going back reopens the order list with the filters it was opened with, then
@@ -317,9 +313,9 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                     return;
                 }
 
-                Message_Window mwpi = new Message_Window("Estás seguro que deseas continuar con la generación de la orden de producción sugerida?", MessageType.Yes_No, parent);
+                Message_Window message = new Message_Window("Estás seguro que deseas continuar con la generación de la orden de producción sugerida?", MessageType.Yes_No, parent);
 
-                bool? result = mwpi.ShowDialog();
+                bool? result = message.ShowDialog();
                 if (Convert.ToBoolean(result))
                 {
                     SaveProductionOrderSuggested();
@@ -445,9 +441,9 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 // row is removed even if another row is selected.
                 SubProduct subProduct = ((FrameworkElement)sender).DataContext as SubProduct;
 
-                Message_Window mwpi = new Message_Window("Estás seguro que deseas eliminar el Producto sugerido?", MessageType.Yes_No, parent);
+                Message_Window message = new Message_Window("Estás seguro que deseas eliminar el Producto sugerido?", MessageType.Yes_No, parent);
 
-                bool? result = mwpi.ShowDialog();
+                bool? result = message.ShowDialog();
                 if (Convert.ToBoolean(result))
                 {
                     SubProductsSuggested.Remove(subProduct);
@@ -477,9 +473,9 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 // quantity.
                 if (subProduct.Quantity == 1)
                 {
-                    Message_Window mwpi = new Message_Window("Estás seguro que deseas eliminar el Producto sugerido?", MessageType.Yes_No, parent);
+                    Message_Window message = new Message_Window("Estás seguro que deseas eliminar el Producto sugerido?", MessageType.Yes_No, parent);
 
-                    bool? result = mwpi.ShowDialog();
+                    bool? result = message.ShowDialog();
                     if (Convert.ToBoolean(result))
                     {
                         SubProductsSuggested.Remove(subProduct);
@@ -614,9 +610,9 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 return;
             }
 
-            EditQuantity ms = new EditQuantity((SubProduct)dgSubProductsSuggested.SelectedItem, MessageType.Yes_No, parent);
+            EditQuantity editQuantity = new EditQuantity((SubProduct)dgSubProductsSuggested.SelectedItem, MessageType.Yes_No, parent);
 
-            bool? result = ms.ShowDialog();
+            bool? result = editQuantity.ShowDialog();
             // The grid is refreshed only when the edit dialog returns true.
             if (Convert.ToBoolean(result))
             {

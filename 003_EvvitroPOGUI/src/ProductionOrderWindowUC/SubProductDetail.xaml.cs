@@ -109,7 +109,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                         }
                         else
                         {
-                            // On cancel, or when pending is already 0 (line 108), the method
+                            // On cancel, or when pending is already 0, the method
                             // returns before the total, beep and grid refresh. Nothing has changed
                             // in that case.
                             return;
@@ -249,7 +249,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                                 else
                                 {
                                     // Cancelling the removal returns without recomputing, so the
-                                    // earlier values stay. The same applies at line 237.
+                                    // earlier values stay. The same applies in the branch below.
                                     return;
                                 }
                             }

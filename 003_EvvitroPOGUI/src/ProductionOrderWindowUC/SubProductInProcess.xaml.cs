@@ -125,7 +125,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                     UtilWindowUC.FillComboBox(cbWarehouseInput, listWarehouses, true, "Sin Seleccionar");
                     UtilWindowUC.FillComboBox(cbWarehouse, listWarehouses, true, "Sin Seleccionar");
 
-                    GeSubProducts();
+                    GetSubProducts();
                     return;
                 }
 
@@ -139,7 +139,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
         }
 
 
-        public async void GeSubProducts()
+        public async void GetSubProducts()
         {
             try
             {
@@ -218,10 +218,10 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
             {
                 string prefijo = Context.PO_PrefixBarCode;
                 short InternalCodeStartPosition = Context.PO_StartPositionInternalCode;
-                short InternalCodeLenght = Context.PO_LengthInternalCode;
+                short InternalCodeLength = Context.PO_LengthInternalCode;
 
                 short BatchStartPosition = Context.PO_StartPositionBatch;
-                short BatchLenght = Context.PO_LengthBatch;
+                short BatchLength = Context.PO_LengthBatch;
 
                 short QtyStartPosition = Context.PO_StartPositionQtyInBarCode;
                 short QtyLength = Context.PO_LengthQtyInBarCode;
@@ -231,10 +231,10 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                 int QtyInBarCode = 1;
 
                 //Indica el tamaño mínimo que debe tener un código de barras compuesto
-                int MinLengthForCompoundBarCode = prefijo.Length + InternalCodeLenght + BatchLenght;
+                int MinLengthForCompoundBarCode = prefijo.Length + InternalCodeLength + BatchLength;
 
                 //Indica el tamaño del código de barras compuesto si la cantidad viene incluida
-                int MinLenghtCompoundBarCode = Context.PO_IncludeQtyInBarCode
+                int MinLengthWithQtyCompoundBarCode = Context.PO_IncludeQtyInBarCode
                     ? MinLengthForCompoundBarCode + QtyLength
                     : MinLengthForCompoundBarCode;
 
@@ -246,15 +246,15 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                  * */
                 if (!string.IsNullOrEmpty(prefijo) && barCode.ToLower().StartsWith(prefijo.ToLower())
                     && (barCode.Length == MinLengthForCompoundBarCode
-                    || barCode.Length == MinLenghtCompoundBarCode))
+                    || barCode.Length == MinLengthWithQtyCompoundBarCode))
                 {
                     //Obtener información del código de barras
-                    internalCode = barCode.Substring(InternalCodeStartPosition, InternalCodeLenght);
+                    internalCode = barCode.Substring(InternalCodeStartPosition, InternalCodeLength);
                     // The start positions count from the start of the whole barcode, and nothing
                     // ties them to the prefix length. A position or length that runs past the end
-                    // throws ArgumentOutOfRangeException. The catch at 428 reports that as a
+                    // throws ArgumentOutOfRangeException. Its catch below reports that as a
                     // malformed compound barcode.
-                    batch = barCode.Substring(BatchStartPosition, BatchLenght);
+                    batch = barCode.Substring(BatchStartPosition, BatchLength);
 
                     /* Si se indicó que la cantidad viene incluida en el código de barras y
                      * la longitud en los parámetros para obtener la cantidad es mayor a cero
@@ -316,8 +316,8 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                     return;
                 }
 
-                // Both existence checks run before the catalog lookup at 407/411. That lookup
-                // therefore never yields null when its fields are read at 414. If listSubProducts
+                // Both existence checks run before the catalog lookup below. That lookup
+                // therefore never yields null when its fields are read. If listSubProducts
                 // is still null because loading failed, this line throws, and txtBarCode_KeyDown
                 // shows the error.
                 if (!string.IsNullOrEmpty(internalCode) && listSubProducts.Where(c => c.InternalCode.ToLower() == internalCode.ToLower()).FirstOrDefault() == null)
@@ -361,7 +361,7 @@ namespace Evvitro.PO.GUI.ProductionOrderWindowUC
                         UnitOfMeasure = findSubProduct.UnitOfMeasure,
                     };
                     // The labels are only set when a new product starts a session. Later scans of
-                    // the same product leave them as they are. The rejection message at 376 reads
+                    // the same product leave them as they are. The rejection message above reads
                     // them back.
                     lbProductNameScanned.Content = subProduct.Name;
                     lbBatchScanned.Content = batch;
