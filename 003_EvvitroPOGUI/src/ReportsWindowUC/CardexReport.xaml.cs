@@ -137,14 +137,14 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
                 // Both TryParse calls only check that a date is selected. Convert.ToString of a
                 // null DateTime? gives an empty string, which fails to parse. The parsed value
                 // itself is never used.
-                DateTime expirationDate;
-                if (!DateTime.TryParse(Convert.ToString(dpStartDate.SelectedDate), out expirationDate))
+                DateTime date;
+                if (!DateTime.TryParse(Convert.ToString(dpStartDate.SelectedDate), out date))
                 {
                     Util.ShowWarning("Fecha inicio incorrecta, favor de revisar.", parent);
                     return;
                 }
 
-                if (!DateTime.TryParse(Convert.ToString(dpEndDate.SelectedDate), out expirationDate))
+                if (!DateTime.TryParse(Convert.ToString(dpEndDate.SelectedDate), out date))
                 {
                     Util.ShowWarning("Fecha fin incorrecta, favor de revisar.", parent);
                     return;
@@ -168,10 +168,10 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 // Dates are sent as yyyy-MM-dd, so the time of day set in Window_Loaded does not
                 // reach the server.
-                string responseBytes = await inventoryRepository.ExportCardexReport(Backend.Context.Subsidiary.Id.ToString(), txtProductName.Text.Trim(), cbDepartment.SelectedValue.ToString(),
+                string response = await inventoryRepository.ExportCardexReport(Backend.Context.Subsidiary.Id.ToString(), txtProductName.Text.Trim(), cbDepartment.SelectedValue.ToString(),
                                                                                     Convert.ToDateTime(dpStartDate.SelectedDate).ToString("yyyy-MM-dd"), Convert.ToDateTime(dpEndDate.SelectedDate).ToString("yyyy-MM-dd"));
                 Util.EndLoadingSpinner(gridMain, loadingSpinner, null);
-                JObject jObject = JObject.Parse(responseBytes);
+                JObject jObject = JObject.Parse(response);
                 if (jObject["MessageType"].ToString() == "1")
                 {
                     // FileStream holds a JSON byte array, which Json.NET reads from a base64

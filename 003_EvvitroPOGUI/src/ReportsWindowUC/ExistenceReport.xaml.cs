@@ -267,10 +267,10 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string responseBytes = await inventoryRepository.ExportReportInventoryByBatchBySubsidiary(Backend.Context.Subsidiary.Id.ToString(), txtProduct.Text.Trim(), cbWarehouse.SelectedValue.ToString(), cbDepartment.SelectedValue.ToString(),
+                string response = await inventoryRepository.ExportReportInventoryByBatchBySubsidiary(Backend.Context.Subsidiary.Id.ToString(), txtProduct.Text.Trim(), cbWarehouse.SelectedValue.ToString(), cbDepartment.SelectedValue.ToString(),
                                                                                                           txtBatch.Text.Trim(), Convert.ToBoolean(chkIsShowExistingProducts.IsChecked).ToString());
                 Util.EndLoadingSpinner(gridMain, loadingSpinner, null);
-                JObject jObject = JObject.Parse(responseBytes);
+                JObject jObject = JObject.Parse(response);
                 if (jObject["MessageType"].ToString() == "1")
                 {
                     byte[] fileStream = jObject["FileStream"].ToObject<byte[]>();
