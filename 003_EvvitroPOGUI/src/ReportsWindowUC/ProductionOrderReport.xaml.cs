@@ -77,10 +77,10 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
 
                 // The reply is a JSON envelope whose MessageType of "1" marks success; any other
                 // value carries a text in Message that is shown as a warning.
-                string inventoryJsonBytes = await inventoryRepository.GetWarehousesBySubsidiary(Backend.Context.Subsidiary.Id.ToString());
+                string response = await inventoryRepository.GetWarehousesBySubsidiary(Backend.Context.Subsidiary.Id.ToString());
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
-                JObject result = JObject.Parse(inventoryJsonBytes);
+                JObject result = JObject.Parse(response);
                 if (result["MessageType"].ToString() == "1")
                 {
                     listWarehouse = JsonConvert.DeserializeObject<List<Item>>(result["warehouses"].ToString());
@@ -123,11 +123,11 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
 
                 // Dates are sent as yyyy-MM-dd so the server gets a fixed format whatever the
                 // desktop culture is.
-                string inventoryJsonBytes = await inventoryRepository.GetReportProductionOrderSubProduct(PageSelected.ToString(), cbPageSize.SelectedValue.ToString(),
+                string response = await inventoryRepository.GetReportProductionOrderSubProduct(PageSelected.ToString(), cbPageSize.SelectedValue.ToString(),
                         Backend.Context.Subsidiary.Id.ToString(), cbWarehouse.SelectedValue.ToString(), txtProduct.Text.Trim(), Convert.ToDateTime(dpStartDate.SelectedDate).ToString("yyyy-MM-dd"),
                         Convert.ToDateTime(dpEndDate.SelectedDate).ToString("yyyy-MM-dd"));
 
-                JObject result = JObject.Parse(inventoryJsonBytes);
+                JObject result = JObject.Parse(response);
                 if (result["MessageType"].ToString() == "1")
                 {
                     List<InventoryProductionOrderSubProduct> listReportProductionOrder = new List<InventoryProductionOrderSubProduct>();
@@ -249,11 +249,11 @@ namespace Evvitro.PO.GUI.ReportsWindowUC
 
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
 
-                string inventoryJsonBytes = await inventoryRepository.ExportReportProductionOrderSubProduct(Backend.Context.Subsidiary.Id.ToString(), cbWarehouse.SelectedValue.ToString(), txtProduct.Text.Trim(),
+                string response = await inventoryRepository.ExportReportProductionOrderSubProduct(Backend.Context.Subsidiary.Id.ToString(), cbWarehouse.SelectedValue.ToString(), txtProduct.Text.Trim(),
                         Convert.ToDateTime(dpStartDate.SelectedDate).ToString("yyyy-MM-dd"), Convert.ToDateTime(dpEndDate.SelectedDate).ToString("yyyy-MM-dd"));
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
-                JObject result = JObject.Parse(inventoryJsonBytes);
+                JObject result = JObject.Parse(response);
 
                 if (result["MessageType"].ToString() == "1")
                 {
