@@ -265,7 +265,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     // only message shown.
                     if (subProduct.Batches.Where(c => c.QuantityScanned == 0M).FirstOrDefault() != null)
                     {
-                        message = "No puede ingresar a inventario " + (0).ToString() + " " + subProduct.Name + ", como mínimo debe ser la cantidad de 1";
+                        message = "No puede ingresar a inventario 0 " + subProduct.Name + ", como mínimo debe ser la cantidad de 1";
                         break;
                     }
 
@@ -293,7 +293,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             }
         }
 
-        private void btnReturneByDecrease_Click(object sender, RoutedEventArgs e)
+        private void btnReturnByDecrease_Click(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -98,12 +98,12 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 JObject resultList = JObject.Parse(await transferRepository.GetDevolutions(PageSelected.ToString(), cbPageSize.SelectedValue.ToString(), Evvitro.PO.Backend.Context.Subsidiary.Id.ToString()));
                 if (resultList["MessageType"].ToString() == "1")
                 {
-                    List<Devolution> iList = new List<Devolution>();
-                    iList = JsonConvert.DeserializeObject<List<Devolution>>(resultList["receivedDevolutions"].ToString());
+                    List<Devolution> devolutions = new List<Devolution>();
+                    devolutions = JsonConvert.DeserializeObject<List<Devolution>>(resultList["receivedDevolutions"].ToString());
                     // Clearing ItemsSource first makes the grid rebind even when the new list
                     // replaces the old one.
                     dgDevolutions.ItemsSource = null;
-                    dgDevolutions.ItemsSource = iList;
+                    dgDevolutions.ItemsSource = devolutions;
                     dgDevolutions.Visibility = Visibility.Visible;
 
                     // TotalPages stays 1 until the first successful response, so the next and last
@@ -118,7 +118,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                         PageSelected = Convert.ToInt32(resultList["page"].ToString());
                         txtPage.Text = PageSelected.ToString();
                     }
-                    if (iList.Count > 0)
+                    if (devolutions.Count > 0)
                     {
                         lbDetailRows.Content = string.Format("Mostrando {0} - {1} de {2}", resultList["rowNumberStart"].ToString(), resultList["rowNumberEnd"].ToString(), resultList["totalRecords"].ToString());
                     }
@@ -175,8 +175,8 @@ namespace Evvitro.PO.GUI.TransferWindowUC
 
         private void btnLogout_Click(object sender, RoutedEventArgs e)
         {
-            Login frm = new Login();
-            frm.Show();
+            Login login = new Login();
+            login.Show();
             this.Close();
         }
 
@@ -187,8 +187,8 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 // Each "Ver" button's DataContext is the Devolution of its row. This screen closes
                 // once the detail window is shown.
                 Devolution row = (sender as Button).DataContext as Devolution;
-                DevolutionDetail frm = new DevolutionDetail(row.Id);
-                frm.Show();
+                DevolutionDetail devolutionDetail = new DevolutionDetail(row.Id);
+                devolutionDetail.Show();
                 this.Close();
             }
             catch (Exception ex)

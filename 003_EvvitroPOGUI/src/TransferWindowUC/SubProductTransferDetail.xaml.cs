@@ -197,9 +197,9 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     // cancelled dialog leaves the real batch untouched.
                     var detailBatch = new DetailBatch() { Batch = itemOrigin.Batch, QuantityProduced = itemOrigin.QuantityProduced };
 
-                    var frm = new EditQuantity(detailBatch, MessageType.Question, parent);
+                    var editQuantity = new EditQuantity(detailBatch, MessageType.Question, parent);
 
-                    if (frm.ShowDialog() == true)
+                    if (editQuantity.ShowDialog() == true)
                     {
                         // A count of zero asks before removing the batch. If the user declines,
                         // the whole edit is dropped.

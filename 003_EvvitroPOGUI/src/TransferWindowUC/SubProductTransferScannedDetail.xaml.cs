@@ -114,13 +114,13 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 {
                     UtilWindowUC.Alert("scannerIncorrecto");
 
-                    var str = string.Empty;
+                    var batchText = string.Empty;
                     // An Id of 0 on ItemSelected adds the batch name to the message, and any other
                     // Id adds the unit of measure instead.
                     if (_SubProductTransfer.ItemSelected.Id == 0)
-                        str = string.IsNullOrEmpty(itemSelected.Batch) ? "" : string.Format(" (lote {0})", itemSelected.Batch);
+                        batchText = string.IsNullOrEmpty(itemSelected.Batch) ? "" : string.Format(" (lote {0})", itemSelected.Batch);
 
-                    Util.ShowWarning("No puede aceptar " + (itemSelected.QuantityScanned + 1).ToString("#,##0.##########") + " " + _SubProductTransfer.Name + (_SubProductTransfer.ItemSelected.Id != 0 ? " (" + _SubProductTransfer.UnitOfMeasure + ") " : "") + str
+                    Util.ShowWarning("No puede aceptar " + (itemSelected.QuantityScanned + 1).ToString("#,##0.##########") + " " + _SubProductTransfer.Name + (_SubProductTransfer.ItemSelected.Id != 0 ? " (" + _SubProductTransfer.UnitOfMeasure + ") " : "") + batchText
                         + " debido a que la " + (IsDevolution ? "devolución es de " : "cantidad transferida es de ") + itemSelected.QuantityProduced.ToString("#,##0.##########"), parent);
 
                     return;
@@ -169,9 +169,9 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     // uses itemOrigin.QuantityProduced.
                     var detailBatch = new DetailBatch() { Batch = itemOrigin.Batch, QuantityScanned = itemOrigin.QuantityScanned };
 
-                    var frm = new EditQuantity(detailBatch, MessageType.Question, parent, false, UtilWindowUC.WindowId.SubProductTransferScannedDetail);
+                    var editQuantity = new EditQuantity(detailBatch, MessageType.Question, parent, false, UtilWindowUC.WindowId.SubProductTransferScannedDetail);
 
-                    if (frm.ShowDialog() == true)
+                    if (editQuantity.ShowDialog() == true)
                     {
                         // Negative and over-limit values are rejected before any change, so the
                         // batch keeps its previous scanned count.
@@ -185,11 +185,11 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                         {
                             UtilWindowUC.Alert("scannerIncorrecto");
 
-                            var str = string.Empty;
+                            var batchText = string.Empty;
                             if (_SubProductTransfer.ItemSelected.Id == 0)
-                                str = string.IsNullOrEmpty(itemOrigin.Batch) ? "" : string.Format(" (lote {0})", itemOrigin.Batch);
+                                batchText = string.IsNullOrEmpty(itemOrigin.Batch) ? "" : string.Format(" (lote {0})", itemOrigin.Batch);
 
-                            Util.ShowWarning("No puede aceptar " + detailBatch.QuantityScanned.ToString("#,##0.##########") + " " + _SubProductTransfer.Name + (_SubProductTransfer.ItemSelected.Id != 0 ? " (" + _SubProductTransfer.UnitOfMeasure + ") " : "") + str
+                            Util.ShowWarning("No puede aceptar " + detailBatch.QuantityScanned.ToString("#,##0.##########") + " " + _SubProductTransfer.Name + (_SubProductTransfer.ItemSelected.Id != 0 ? " (" + _SubProductTransfer.UnitOfMeasure + ") " : "") + batchText
                                 + " debido a que la " + (IsDevolution ? "devolución es de " : "cantidad transferida es de ") + itemOrigin.QuantityProduced.ToString("#,##0.##########"), parent);
 
                             return;

@@ -175,9 +175,9 @@ namespace Evvitro.PO.GUI.WindowUC {
             // still parses, and anything else must parse as a number by itself. Pasted text and
             // space input are not checked here, so UpdateQuantity can still receive bad text.
             bool isNotValid = false;
-            decimal aux;
-            if (e.Text.Trim() == "." && !decimal.TryParse(txtQuantity.Text.Trim() + e.Text.Trim(),out aux)) isNotValid = true;
-            else if (e.Text.Trim() != "." && !decimal.TryParse(e.Text.Trim(), out aux)) isNotValid = true;
+            decimal number;
+            if (e.Text.Trim() == "." && !decimal.TryParse(txtQuantity.Text.Trim() + e.Text.Trim(),out number)) isNotValid = true;
+            else if (e.Text.Trim() != "." && !decimal.TryParse(e.Text.Trim(), out number)) isNotValid = true;
             e.Handled = isNotValid;
         }
     }
