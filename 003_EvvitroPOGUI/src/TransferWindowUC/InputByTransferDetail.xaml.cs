@@ -102,20 +102,20 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 string response = await transferRepository.GetTransferById(transferId.ToString(), Context.Subsidiary.Id.ToString());
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
 
-                JObject ob = JObject.Parse(response);
+                JObject jObject = JObject.Parse(response);
                 
                 // "1" marks success. Any other MessageType shows the server's message and leaves
                 // the grid empty.
-                if (ob["MessageType"].ToString() == "1")
+                if (jObject["MessageType"].ToString() == "1")
                 {
-                    var transfer = JsonConvert.DeserializeObject<Transfer>(ob["Transfer"].ToString());
+                    var transfer = JsonConvert.DeserializeObject<Transfer>(jObject["Transfer"].ToString());
                     lbReference.Content = transfer.Reference;
                     lbSubsidiarySource.Content = transfer.SourceSubsidiaryName;
                     lbUser.Content = transfer.Issuer_UserName;
                     lbDescription.Content = transfer.Description;
                     // The transfer date is shown as the raw text from the response, not from the
                     // deserialized transfer.
-                    lbTransferDate.Content = ob["TransferDate"].ToString();
+                    lbTransferDate.Content = jObject["TransferDate"].ToString();
 
                     foreach (Transfer.TransferDetail transferDetail in transfer.TransferDetails)
                     {
@@ -183,7 +183,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     ReloadGrid();
                 }
                 else
-                    Util.ShowWarning(ob["Message"].ToString(), parent);
+                    Util.ShowWarning(jObject["Message"].ToString(), parent);
             }
             catch (Exception exc)
             {
@@ -197,8 +197,8 @@ namespace Evvitro.PO.GUI.TransferWindowUC
         {
             // Leaving requires confirmation because the scanned counts exist only in memory and
             // are lost when this window closes.
-            Message_Window uc = new Message_Window("Estás seguro que deseas cancelar la edición de la transferencia?", MessageType.Delete, parent);
-            bool? result = uc.ShowDialog();
+            Message_Window message = new Message_Window("Estás seguro que deseas cancelar la edición de la transferencia?", MessageType.Delete, parent);
+            bool? result = message.ShowDialog();
             
             if (result != true)
                 return;
@@ -232,11 +232,11 @@ namespace Evvitro.PO.GUI.TransferWindowUC
 	        try
 	        {
 	            string prefixBarCodeParameter = Context.PO_PrefixBarCode;
-	            short startPositionInternalCodeParameter = (short)(Context.PO_StartPositionInternalCode);
+	            short startPositionInternalCodeParameter = Context.PO_StartPositionInternalCode;
 	            short lengthInternalCodeParameter = Context.PO_LengthInternalCode;
-	            short startPositionBatch = (short)(Context.PO_StartPositionBatch);
+	            short startPositionBatch = Context.PO_StartPositionBatch;
 	            short lengthBatch = Context.PO_LengthBatch;
-	            short startPositionQtyInBarCodeParameter = (short)(Context.PO_StartPositionQtyInBarCode);
+	            short startPositionQtyInBarCodeParameter = Context.PO_StartPositionQtyInBarCode;
 	            short lengthQtyInBarCodeParameter = Context.PO_LengthQtyInBarCode;
 
 	            var internalCode = string.Empty;
@@ -325,23 +325,23 @@ namespace Evvitro.PO.GUI.TransferWindowUC
 	            }
 	            else
 	            {
-	                var batchPO = subProductTransfer.Batches.Where(c => c.Batch.ToLower() == batch.ToLower()).FirstOrDefault();
+	                var detailBatch = subProductTransfer.Batches.Where(c => c.Batch.ToLower() == batch.ToLower()).FirstOrDefault();
 
 	                // The limit is per batch, not per row. For example, with 5 transferred and 4
 	                // scanned, a scan of 2 is refused whole and nothing is added.
-	                if ((batchPO.QuantityScanned + qty) > batchPO.QuantityProduced)
+	                if ((detailBatch.QuantityScanned + qty) > detailBatch.QuantityProduced)
 	                {
 	                    UtilWindowUC.Alert("scannerIncorrecto");
-	                    var strLote = string.Empty;
+	                    var batchText = string.Empty;
 
 	                    // The batch is named in the message only for rows without a presentation,
 	                    // and only when the batch is not empty.
 	                    if (subProductTransfer.ItemSelected.Id == 0)
-	                        strLote = string.IsNullOrEmpty(batchPO.Batch) ? "" : string.Format(" (lote {0})", batchPO.Batch);
+	                        batchText = string.IsNullOrEmpty(detailBatch.Batch) ? "" : string.Format(" (lote {0})", detailBatch.Batch);
 
-	                    Util.ShowWarning("No puede aceptar " + (batchPO.QuantityScanned + qty).ToString("#,##0.##########") +
+	                    Util.ShowWarning("No puede aceptar " + (detailBatch.QuantityScanned + qty).ToString("#,##0.##########") +
 	                        " " + subProductTransfer.Name + (subProductTransfer.ItemSelected.Id != 0 ? " (" + subProductTransfer.UnitOfMeasure + ") " : "") +
-	                        strLote + " debido a que la cantidad transferida es de " + batchPO.QuantityProduced.ToString("#,##0.##########"), parent);
+	                        batchText + " debido a que la cantidad transferida es de " + detailBatch.QuantityProduced.ToString("#,##0.##########"), parent);
 	                    ResetBarCode();
 	                    return;
 	                }
@@ -408,8 +408,8 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 // starts.
                 if (SubProductsTransfer.Where(c => c.IsReceiveLessThanTransfered).ToList().Count > 0)
                 {
-                    Message_Window uc = new Message_Window("Existen productos donde se acepta menos de lo transferido, estás seguro que deseas continuar?", MessageType.Delete, parent);
-                    bool? result = uc.ShowDialog();
+                    Message_Window message = new Message_Window("Existen productos donde se acepta menos de lo transferido, estás seguro que deseas continuar?", MessageType.Delete, parent);
+                    bool? result = message.ShowDialog();
 
                     if (result == true)
                         AcceptTransfer();
@@ -475,9 +475,9 @@ namespace Evvitro.PO.GUI.TransferWindowUC
 
                 // The confirmation shows today's date as the registration date; the reception date
                 // actually sent is the picked one.
-                Message_Window uc = new Message_Window(string.Format(
+                Message_Window message = new Message_Window(string.Format(
                         "Estás seguro que deseas aceptar la transferencia, ya que el movimiento quedará registrado con el usuario: {0}, con fecha de: {1}", Context.User.Name, DateTime.Now.ToString("yyyy-MM-dd")), MessageType.Delete, parent);
-                bool? result = uc.ShowDialog();
+                bool? result = message.ShowDialog();
 
                 if (result == true)
                 {
@@ -487,16 +487,16 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     string response = await transferRepository.AcceptTransfer(Context.Subsidiary.Id.ToString(), TransferId.ToString(), Convert.ToDateTime(dpRealDate.SelectedDate).ToString("yyyy-MM-dd"), txtDevolutionDescription.Text, JsonConvert.SerializeObject(GetBodies() ));
                     Util.EndLoadingSpinner(gridMain, loadingSpinner);
 
-                    JObject ob = JObject.Parse(response);
-                    if (ob["MessageType"].ToString() == "1")
+                    JObject jObject = JObject.Parse(response);
+                    if (jObject["MessageType"].ToString() == "1")
                     {
-                        Util.ShowWarning(ob["Message"].ToString(), parent);
+                        Util.ShowWarning(jObject["Message"].ToString(), parent);
                         new InputsByTransfer() { InputsByTransferFilters = InputsByTransferFilters }.Show();
                         this.Close();
                     }
                     else
                     {
-                        Util.ShowWarning(ob["Message"].ToString(), parent);
+                        Util.ShowWarning(jObject["Message"].ToString(), parent);
                     }
                 }
                 else
@@ -548,10 +548,10 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     return;
                 }
 
-                Message_Window uc = new Message_Window(string.Format(
+                Message_Window message = new Message_Window(string.Format(
                         "Estás seguro que deseas rechazar la transferencia, ya que el movimiento quedará registrado con el usuario: {0}, con fecha de: {1}", 
                         Context.User.Name, DateTime.Now.ToString("yyyy-MM-dd")), MessageType.Delete, parent);
-                bool? result = uc.ShowDialog();
+                bool? result = message.ShowDialog();
 
                 if (result == true)
                     RejectTransfer();
@@ -570,16 +570,16 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 string response = await transferRepository.RejectTransfer(Context.Subsidiary.Id.ToString(), TransferId.ToString(), Convert.ToDateTime(dpRealDate.SelectedDate).ToString("yyyy-MM-dd"));
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
 
-                JObject ob = JObject.Parse(response);
-                if (ob["MessageType"].ToString() == "1")
+                JObject jObject = JObject.Parse(response);
+                if (jObject["MessageType"].ToString() == "1")
                 {
-                    Util.ShowWarning(ob["Message"].ToString(), parent);
+                    Util.ShowWarning(jObject["Message"].ToString(), parent);
                     new InputsByTransfer() { InputsByTransferFilters = InputsByTransferFilters }.Show();
                     this.Close();
                 }
                 else
                 {
-                    Util.ShowWarning(ob["Message"].ToString(), parent);
+                    Util.ShowWarning(jObject["Message"].ToString(), parent);
                 }
             }
             catch (Exception exc)

@@ -140,9 +140,9 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string resultJobject = await transferRepository.GetTargetSubsidiariesBySourceSubsidiary(Backend.Context.Subsidiary.Id, false, false);//Request to WEB API
+                string response = await transferRepository.GetTargetSubsidiariesBySourceSubsidiary(Backend.Context.Subsidiary.Id, false, false);//Request to WEB API
                 Util.EndLoadingSpinner(gridMain, loadingSpinner, null);
-                JObject objectJson = JObject.Parse(resultJobject);
+                JObject objectJson = JObject.Parse(response);
                 if (objectJson["MessageType"].ToString() == "1")
                 {
                     listSubsidiarySource = JsonConvert.DeserializeObject<List<Item>>(objectJson["subsidiaries"].ToString());
@@ -210,9 +210,9 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string resultJobject = await inventoryRepository.GetWarehousesBySubsidiary(cbSubsidiarySource.SelectedValue.ToString());//Request to WEB API
+                string response = await inventoryRepository.GetWarehousesBySubsidiary(cbSubsidiarySource.SelectedValue.ToString());//Request to WEB API
                 Util.EndLoadingSpinner(gridMain, loadingSpinner, null);
-                JObject objectJson = JObject.Parse(resultJobject);
+                JObject objectJson = JObject.Parse(response);
                 if (objectJson["MessageType"].ToString() == "1")
                 {
                     listWarehouseSource = JsonConvert.DeserializeObject<List<Item>>(objectJson["warehouses"].ToString());
@@ -272,8 +272,8 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 // Dates are sent as yyyy-MM-dd without a time part. The page, page size and filter
                 // ids travel as strings.
-                string resultJobject = await transferRepository.GetTransfersReceived(this.PageSelected.ToString(), cbPageSize.SelectedValue.ToString(), Backend.Context.Subsidiary.Id.ToString(), InputsByTransferFilters.StartDate.ToString("yyyy-MM-dd"), InputsByTransferFilters.EndDate.ToString("yyyy-MM-dd"), InputsByTransferFilters.Reference, InputsByTransferFilters.TransferStatusId, InputsByTransferFilters.SubsidiarySourceId, InputsByTransferFilters.WarehouseSourceId);//Request to WEB API
-                JObject objectJson = JObject.Parse(resultJobject);
+                string response = await transferRepository.GetTransfersReceived(this.PageSelected.ToString(), cbPageSize.SelectedValue.ToString(), Backend.Context.Subsidiary.Id.ToString(), InputsByTransferFilters.StartDate.ToString("yyyy-MM-dd"), InputsByTransferFilters.EndDate.ToString("yyyy-MM-dd"), InputsByTransferFilters.Reference, InputsByTransferFilters.TransferStatusId, InputsByTransferFilters.SubsidiarySourceId, InputsByTransferFilters.WarehouseSourceId);//Request to WEB API
+                JObject objectJson = JObject.Parse(response);
                 if (objectJson["MessageType"].ToString() == "1")
                 {
 
@@ -525,11 +525,11 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string resultJobject = await transferRepository.ExportTransferPDF(subsidiaryId, transferId);//Request to WEB API
+                string response = await transferRepository.ExportTransferPDF(subsidiaryId, transferId);//Request to WEB API
                 // The spinner stops before the response is parsed. The catch stops it again in
                 // case the request itself failed.
                 Util.EndLoadingSpinner(gridMain, loadingSpinner, null);
-                JObject objectJson = JObject.Parse(resultJobject);
+                JObject objectJson = JObject.Parse(response);
                 if (objectJson["MessageType"].ToString() == "1")
                 {
                     // Newtonsoft reads a byte[] from a base64 JSON string.
@@ -569,10 +569,10 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             try
             {
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
-                string resultJobject = await transferRepository.ExportTransferXLS(subsidiaryId, transferId);//Request to WEB API
+                string response = await transferRepository.ExportTransferXLS(subsidiaryId, transferId);//Request to WEB API
                 Util.EndLoadingSpinner(gridMain, loadingSpinner, null);
 
-                JObject objectJson = JObject.Parse(resultJobject);
+                JObject objectJson = JObject.Parse(response);
                 if (objectJson["MessageType"].ToString() == "1")
                 {
                     byte[] fileStreamResult = objectJson["FileStream"].ToObject<byte[]>();
