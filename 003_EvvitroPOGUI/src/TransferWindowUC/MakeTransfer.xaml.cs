@@ -130,7 +130,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
         public bool IsSubsidiaryDestinationSelected { get; set; }
         public bool IsTransferPendingSelected { get; set; }
         public bool AllowEditTypeAndDate { get; set; }
-        public bool SetWarehouseDestionationIdFromDraft { get; set; }
+        public bool SetWarehouseDestinationIdFromDraft { get; set; }
         #endregion
 
         /// <summary>
@@ -144,11 +144,11 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             TransferDraftId = transferPendingId;
             if (TransferDraftId == 0)
             {
-                SetWarehouseDestionationIdFromDraft = false;
+                SetWarehouseDestinationIdFromDraft = false;
             }
             else
             {
-                SetWarehouseDestionationIdFromDraft = true;
+                SetWarehouseDestinationIdFromDraft = true;
             }
         }
 
@@ -446,12 +446,12 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     // event fires, so the products are shown here directly.
                     if (response["targetSubsidiaryId"].ToString() != cbSubsidiaryDestination.SelectedValue.ToString())
                     {
-                        SetWarehouseDestionationIdFromDraft = true;
+                        SetWarehouseDestinationIdFromDraft = true;
                         cbSubsidiaryDestination.SelectedValue = Convert.ToInt64(response["targetSubsidiaryId"].ToString());
                     }
                     else
                     {
-                        SetWarehouseDestionationIdFromDraft = false;
+                        SetWarehouseDestinationIdFromDraft = false;
                         SubProductsTransfer = SubProductsTransferDraft;
                         ReloadGrid();
                     }
@@ -710,11 +710,11 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 var resp = response["MessageType"].ToString();
                 if (resp == "1")
                 {
-                    PdfViewer frmPdf = new PdfViewer(response["FileStream"].ToObject<byte[]>(), 
+                    PdfViewer pdfViewer = new PdfViewer(response["FileStream"].ToObject<byte[]>(), 
                                                      Backend.Constants.WPF.Window.Transferencias,
                                                      TransferFilters,
                                                      true);
-                    frmPdf.Show();
+                    pdfViewer.Show();
                     Close();
                 }
                 else
@@ -1070,7 +1070,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     // preselected with the draft's warehouse id. The draft's products are only
                     // shown now, after the warehouses exist. The flag is then cleared, so later
                     // manual subsidiary changes fill the combo without a preselection.
-                    if (!SetWarehouseDestionationIdFromDraft)
+                    if (!SetWarehouseDestinationIdFromDraft)
                     {
                         UtilWindowUC.FillComboBox(cbWarehouseDestination,
                         listWarehouseDestination);
@@ -1083,7 +1083,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                         "Sin Seleccionar",
                         0,
                         WarehouseDestinationId);
-                        SetWarehouseDestionationIdFromDraft = false;
+                        SetWarehouseDestinationIdFromDraft = false;
                         SubProductsTransfer = SubProductsTransferDraft;
                         ReloadGrid();
                     }

@@ -113,7 +113,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
         public string WarehouseSourceId { get; set; }
         public string SubsidiaryDestinationId { get; set; }
         public string WarehouseDestinationId { get; set; }
-        public bool SetWarehouseDestionationIdFromDraft { get; set; }
+        public bool SetWarehouseDestinationIdFromDraft { get; set; }
         /// <summary>
         /// transferPendingId 0 opens an empty new transfer. Any other value opens the draft list
         /// with that draft preselected.
@@ -127,11 +127,11 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             // subsidiary's warehouses have been loaded.
             if (TransferDraftId == 0)
             {
-                SetWarehouseDestionationIdFromDraft = false;
+                SetWarehouseDestinationIdFromDraft = false;
             }
             else
             {
-                SetWarehouseDestionationIdFromDraft = true;
+                SetWarehouseDestinationIdFromDraft = true;
             }
         }
 
@@ -262,7 +262,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 {
                     // The flag is read from its text, ignoring case, so "True" and "true" both
                     // enable the invoice option.
-                    IsFE = message["issueElectronicInvoice"].ToString().ToLower() == "true" ? true : false;
+                    IsFE = message["issueElectronicInvoice"].ToString().ToLower() == "true";
                     SourceSubsidiaryRfc = message["legalNumberSubsidiary"].ToString();
 
                     // The invoice checkbox becomes visible only for subsidiaries that issue
@@ -315,7 +315,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             {
                 // Only headers in BORRADOR or ERROR status are listed, so drafts and transfers
                 // that failed earlier can both be reopened here.
-                string[] stats = { Convert.ToString((byte)TransferHeaderStatus.BORRADOR), Convert.ToString((byte)TransferHeaderStatus.ERROR) };
+                string[] statuses = { Convert.ToString((byte)TransferHeaderStatus.BORRADOR), Convert.ToString((byte)TransferHeaderStatus.ERROR) };
 
                 Util.StartLoadingSpinner(gridMain, loadingSpinner);
                 // TransferFilters comes from the opening screen and is read here without a null
@@ -323,7 +323,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 var result = await transferRepository.GetTransferDraft(Context.Subsidiary.Id.ToString(),
                                                    TransferFilters.StartDate.ToString("yyyy-MM-dd"),
                                                    TransferFilters.EndDate.ToString("yyyy-MM-dd"),
-                    string.Join(",", stats));
+                    string.Join(",", statuses));
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
 
                 JObject message = JObject.Parse(result);
@@ -402,12 +402,12 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     // the draft's warehouse is selected and the lines are shown here.
                     if(message["targetSubsidiaryId"].ToString() != cbSubsidiaryDestination.SelectedValue.ToString())
                     {
-                        SetWarehouseDestionationIdFromDraft = true;
+                        SetWarehouseDestinationIdFromDraft = true;
                         cbSubsidiaryDestination.SelectedValue = Convert.ToInt64(message["targetSubsidiaryId"].ToString());
                     }
                     else
                     {
-                        SetWarehouseDestionationIdFromDraft = false;
+                        SetWarehouseDestinationIdFromDraft = false;
                         cbWarehouseDestination.SelectedValue = WarehouseDestinationId;
                         // Both properties now point to the same list, so clearing or editing one
                         // also changes the other.
@@ -485,7 +485,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     // FillComboBox runs before the draft lines are assigned, because selecting a
                     // warehouse raises cbWarehouseDestination_SelectionChanged, which clears
                     // SubProductsTransfer.
-                    if(!SetWarehouseDestionationIdFromDraft)
+                    if(!SetWarehouseDestinationIdFromDraft)
                     {
                         UtilWindowUC.FillComboBox(cbWarehouseDestination, listWarehouseDestination, true, "Sin Seleccionar");
                     }
@@ -494,7 +494,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                         UtilWindowUC.FillComboBox(cbWarehouseDestination, listWarehouseDestination, true, "Sin Seleccionar", 0, WarehouseDestinationId);
                         // The flag is reset so that a later subsidiary change by the user fills
                         // the combo without preselecting the draft warehouse.
-                        SetWarehouseDestionationIdFromDraft = false;
+                        SetWarehouseDestinationIdFromDraft = false;
                         SubProductsTransfer = SubProductsTransferDraft;
                         ReloadGrid();
                     }
@@ -955,14 +955,14 @@ namespace Evvitro.PO.GUI.TransferWindowUC
         {
             // The text is trimmed once, before parsing, and this trimmed value is reported when
             // parsing fails.
-            string barCodefull = controlBarCode.Text.Trim();
+            string barCodeFull = controlBarCode.Text.Trim();
 
             try
             {
                 string poPrefixBarCode = Context.PO_PrefixBarCode;
-                short poStartPostitionInternalCode = Context.PO_StartPositionInternalCode;
+                short poStartPositionInternalCode = Context.PO_StartPositionInternalCode;
                 short poLengthInternalCode = Context.PO_LengthInternalCode;
-                short poStartPostitionBatch = Context.PO_StartPositionBatch;
+                short poStartPositionBatch = Context.PO_StartPositionBatch;
                 short poLengthBatch = Context.PO_LengthBatch;
                 short poStartPositionQtyInBarCode = Context.PO_StartPositionQtyInBarCode;
                 short poLengthQtyInBarCode = Context.PO_LengthQtyInBarCode;
@@ -976,7 +976,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 // give 11 characters. With quantity included and 3 quantity characters, the length
                 // is 14. Only those two lengths are split into parts.
                 var barCodeLength = poPrefixBarCode.Length + poLengthInternalCode + poLengthBatch;
-                var barCodeLenthWithQty = Context.PO_IncludeQtyInBarCode ? barCodeLength + poLengthQtyInBarCode : barCodeLength;
+                var barCodeLengthWithQty = Context.PO_IncludeQtyInBarCode ? barCodeLength + poLengthQtyInBarCode : barCodeLength;
 
 
                 SubProductTransfer subProductTransfer = null;
@@ -985,35 +985,35 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 // other type matches presentation barcodes or the internal code as a whole.
                 if (cbTransferType.SelectedValue.ToString() == ((byte)TransferType.TRASPASO).ToString())
                 {
-                    if (!string.IsNullOrEmpty(poPrefixBarCode) && barCodefull.ToLower().StartsWith(poPrefixBarCode.ToLower()))
+                    if (!string.IsNullOrEmpty(poPrefixBarCode) && barCodeFull.ToLower().StartsWith(poPrefixBarCode.ToLower()))
                     {
-                        if (barCodefull.Length == barCodeLength || barCodefull.Length == barCodeLenthWithQty)
+                        if (barCodeFull.Length == barCodeLength || barCodeFull.Length == barCodeLengthWithQty)
                         {
-                            internalCode = barCodefull.Substring(poStartPostitionInternalCode, poLengthInternalCode);
-                            batch = barCodefull.Substring(poStartPostitionBatch, poLengthBatch);
+                            internalCode = barCodeFull.Substring(poStartPositionInternalCode, poLengthInternalCode);
+                            batch = barCodeFull.Substring(poStartPositionBatch, poLengthBatch);
 
                             // The quantity is read only when the scanned length ends exactly where
                             // the quantity field ends. With the example lengths, a quantity
                             // starting at 11 with length 3 needs 14 characters. Otherwise qty
                             // stays 1.
-                            if (Context.PO_IncludeQtyInBarCode && poLengthQtyInBarCode > 0 && barCodefull.Length == poStartPositionQtyInBarCode + poLengthQtyInBarCode)
+                            if (Context.PO_IncludeQtyInBarCode && poLengthQtyInBarCode > 0 && barCodeFull.Length == poStartPositionQtyInBarCode + poLengthQtyInBarCode)
                             {
                                 // A non-numeric quantity segment makes TryParse set qty to 0, so
                                 // the scan adds nothing to the line's quantity.
-                                int.TryParse(barCodefull.Substring(poStartPositionQtyInBarCode, poLengthQtyInBarCode), out qty);
+                                int.TryParse(barCodeFull.Substring(poStartPositionQtyInBarCode, poLengthQtyInBarCode), out qty);
                             }
                         }
                         else
                         {
                             // A prefixed code of any other length is treated as a plain internal
                             // code with an empty batch.
-                            internalCode = barCodefull;
+                            internalCode = barCodeFull;
                             batch = "";
                         }
                     }
                     else
                     {
-                        internalCode = barCodefull;
+                        internalCode = barCodeFull;
                         batch = "";
                     }
 
@@ -1036,7 +1036,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 }
                 else
                 {
-                    barCode = barCodefull;
+                    barCode = barCodeFull;
                     batch = "";
 
                     long presentationId = 0;
@@ -1075,7 +1075,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     if (subProductTransfer == null)
                     {
                         UtilWindowUC.Alert("scannerIncorrecto");
-                        Util.ShowWarning($"No se encontró el Producto {barCodefull}", parent);
+                        Util.ShowWarning($"No se encontró el Producto {barCodeFull}", parent);
                         ResetBarCode();
                         return;
                     }
@@ -1089,7 +1089,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             catch (ArgumentOutOfRangeException)
             {
                 UtilWindowUC.Alert("scannerIncorrecto");
-                Util.ShowWarning($"El Código de Barras compuesto {barCodefull} es incorrecto, favor de revisar.", parent);
+                Util.ShowWarning($"El Código de Barras compuesto {barCodeFull} es incorrecto, favor de revisar.", parent);
                 ResetBarCode();
             }
             catch (Exception)
@@ -1099,12 +1099,11 @@ namespace Evvitro.PO.GUI.TransferWindowUC
         }
 
         /// <summary>
-        /// totalToTransfer carries the presentation content, and it is stored as Units on a new
-        /// batch row. Quantity is raised first, so the grid total changes even when the batch
+        /// presentationContent is stored as Units on a new batch row. Quantity is raised first, so the grid total changes even when the batch
         /// update that follows throws.
         /// </summary>
         public void ProcessSubProduct(SubProductTransfer subProductTransfer, string batch, decimal qty, TextBox controlBarCode, long presentationId,
-                                      string barCode = null, decimal totalToTransfer = 0, string presentationName = null)
+                                      string barCode = null, decimal presentationContent = 0, string presentationName = null)
         {
             try
             {
@@ -1118,7 +1117,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 }
                 else
                 {
-                    ProcessSubProductTransferByBarCode(subProductTransfer, barCode, qty, controlBarCode, totalToTransfer, presentationId, presentationName);
+                    ProcessSubProductTransferByBarCode(subProductTransfer, barCode, qty, controlBarCode, presentationContent, presentationId, presentationName);
                 }
             }
             catch (Exception ex)
@@ -1162,7 +1161,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
             }
         }
 
-        private void ProcessSubProductTransferByBarCode(SubProductTransfer subProductTransfer, string barCode, decimal qty, TextBox controlBarCode, decimal totalToTransfer, long presentationId, string presentationName)
+        private void ProcessSubProductTransferByBarCode(SubProductTransfer subProductTransfer, string barCode, decimal qty, TextBox controlBarCode, decimal presentationContent, long presentationId, string presentationName)
         {
             try
             {
@@ -1176,7 +1175,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                         Batch = "",
                         BarCode = barCode,
                         QuantityProduced = qty,
-                        Units = totalToTransfer,
+                        Units = presentationContent,
                         PresentationId = presentationId,
                         UnitOfMeasure = subProductTransfer.UnitOfMeasure,
                         PresentationName = presentationName,
