@@ -189,9 +189,9 @@ namespace Evvitro.PO.GUI.TransferWindowUC
 
                 if (itemSelected == null) return;
 
-                if (_SubProductTransfer.Batches.Exists(_ => _.Batch.ToLower() == itemSelected.Batch.ToLower()))
+                if (_SubProductTransfer.Batches.Exists(c => c.Batch.ToLower() == itemSelected.Batch.ToLower()))
                 {
-                    var itemOrigin = _SubProductTransfer.Batches.Find(_ => _.Batch.ToLower() == itemSelected.Batch.ToLower());
+                    var itemOrigin = _SubProductTransfer.Batches.Find(c => c.Batch.ToLower() == itemSelected.Batch.ToLower());
 
                     // The dialog edits a copy that carries only the batch name and count, so a
                     // cancelled dialog leaves the real batch untouched.

@@ -160,9 +160,9 @@ namespace Evvitro.PO.GUI.TransferWindowUC
 
                 if (itemSelected == null) return;
 
-                if (_SubProductTransfer.Batches.Exists(_ => _.Batch.ToLower() == itemSelected.Batch.ToLower()))
+                if (_SubProductTransfer.Batches.Exists(c => c.Batch.ToLower() == itemSelected.Batch.ToLower()))
                 {
-                    var itemOrigin = _SubProductTransfer.Batches.Find(_ => _.Batch.ToLower() == itemSelected.Batch.ToLower());
+                    var itemOrigin = _SubProductTransfer.Batches.Find(c => c.Batch.ToLower() == itemSelected.Batch.ToLower());
 
                     var isAggregateProduct = false;
                     // Only the scanned count is copied into the dialog, so the limit check below

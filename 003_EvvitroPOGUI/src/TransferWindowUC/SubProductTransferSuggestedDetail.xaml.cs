@@ -124,7 +124,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 DetailBatch batchSelected = (DetailBatch)this.dgBatches.SelectedItem;
                 // Matching ignores case. FirstOrDefault can return null when no batch matches, and
                 // that null then reaches the quantity check.
-                DetailBatch detailBatch = this.TransferTypeId == "1" ?
+                DetailBatch detailBatch = this.TransferTypeId == ((byte)TransferType.TRASPASO).ToString() ?
                     this._SubProductTransfer.Batches.Where(c => c.Batch.ToLower() == batchSelected.Batch.ToLower()).FirstOrDefault() : this._SubProductTransfer.Batches.Where(c => c.Batch.ToLower() == batchSelected.Batch.ToLower() && c.BarCode.ToLower() == batchSelected.BarCode.ToLower()).FirstOrDefault();
 
                 // Only exactly 1 asks for confirmation; a batch already at 0 or below is
@@ -132,9 +132,9 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 if(detailBatch.QuantityProduced == 1)
                 {
                     Message_Window message = new Message_Window("Estás seguro que deseas eliminar el detalle de la lista?", MessageType.Confirmation, parent);
-                    bool? ResultDialog = message.ShowDialog();
+                    bool? result = message.ShowDialog();
 
-                    if (ResultDialog == true)
+                    if (result == true)
                     {
                         this._SubProductTransfer.Batches.Remove(detailBatch);
                     }
@@ -167,7 +167,7 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                 }
 
                 DetailBatch batchSelected = (DetailBatch)this.dgBatches.SelectedItem;
-                DetailBatch detailBatch = this.TransferTypeId == "1" ?
+                DetailBatch detailBatch = this.TransferTypeId == ((byte)TransferType.TRASPASO).ToString() ?
                     this._SubProductTransfer.Batches.Where(c => c.Batch.ToLower() == batchSelected.Batch.ToLower()).FirstOrDefault() : this._SubProductTransfer.Batches.Where(c => c.Batch.ToLower() == batchSelected.Batch.ToLower() && c.BarCode.ToLower() == batchSelected.BarCode.ToLower()).FirstOrDefault();
 
                 ProcessDetailBatch(detailBatch, true);

@@ -205,8 +205,8 @@ namespace Evvitro.PO.GUI.TransferWindowUC
                     return;
                 }
 
-                SubProductTransfer SubProductTransferSelected = (SubProductTransfer)this.dgTransferDetail.SelectedItem;
-                TransferDetailDetail transferDetailDetail = new TransferDetailDetail(SubProductTransferSelected);
+                SubProductTransfer subProductTransferSelected = (SubProductTransfer)this.dgTransferDetail.SelectedItem;
+                TransferDetailDetail transferDetailDetail = new TransferDetailDetail(subProductTransferSelected);
                 transferDetailDetail.Show();
             }
             catch(Exception ex)
