@@ -26,7 +26,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
         public List<Item> listWarehouseSource { get; set; }
         public List<Item> listAdjustmentType { get; set; }
         public List<Item> listReasonByAdjustmentType { get; set; }
-        public List<global::Evvitro.PO.Backend.Entities.Inventory.PresentationProduct> listPresentationByProductId { get; set; }
+        public List<PresentationProduct> listPresentationByProductId { get; set; }
         public List<Item> listPresentations { get; set; }
         public List<Product> listAllProducts { get; set; }
         public List<Product> listGridProducts { get; set; }
@@ -114,7 +114,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
 
         #endregion
 
-        #region Form Fuctions
+        #region Form Functions
 
         /// <summary>
         /// Resets the guard flags before the startup requests fill the combos, so the first
@@ -127,7 +127,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
             IsWarehouseSelected = false;
             IsProductSelected = false;
             IsAdjustmentType = false;
-            listPresentationByProductId = new List<global::Evvitro.PO.Backend.Entities.Inventory.PresentationProduct>();
+            listPresentationByProductId = new List<PresentationProduct>();
             InitPresentations();
             GetProductsBySubsidiary();
         }
@@ -301,18 +301,18 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                 string jsonContent = await productRepository.GetProductsBySubsidiary(Backend.Context.Subsidiary.Id.ToString());
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
-                var jObjec = JObject.Parse(jsonContent);
+                var jObject = JObject.Parse(jsonContent);
 
-                if (jObjec["MessageType"].ToString() == "1")
+                if (jObject["MessageType"].ToString() == "1")
                 {
-                    listAllProducts = JsonConvert.DeserializeObject<List<Product>>(jObjec["products"].ToString());
+                    listAllProducts = JsonConvert.DeserializeObject<List<Product>>(jObject["products"].ToString());
                     listGridProducts = listAllProducts;
 
                     GetWarehouseSource();
                 }
                 else
                 {
-                    Util.ShowWarning(jObjec["Message"].ToString(), parent);
+                    Util.ShowWarning(jObject["Message"].ToString(), parent);
                 }
             }
             catch (Exception ex)
@@ -330,16 +330,16 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                 string jsonContent = await inventoryRepository.GetWarehousesBySubsidiary(Backend.Context.Subsidiary.Id.ToString());
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
-                var jObjec = JObject.Parse(jsonContent);
+                var jObject = JObject.Parse(jsonContent);
 
-                if (jObjec["MessageType"].ToString() == "1")
+                if (jObject["MessageType"].ToString() == "1")
                 {
-                    listWarehouseSource = JsonConvert.DeserializeObject<List<Item>>(jObjec["warehouses"].ToString());
+                    listWarehouseSource = JsonConvert.DeserializeObject<List<Item>>(jObject["warehouses"].ToString());
                     GetAdjustmentType();
                 }
                 else
                 {
-                    Util.ShowWarning(jObjec["Message"].ToString(), parent);
+                    Util.ShowWarning(jObject["Message"].ToString(), parent);
                 }
             }
             catch (Exception ex)
@@ -359,11 +359,11 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                 string jsonContent = await inventoryRepository.GetAdjustmentType();
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
-                var jObjec = JObject.Parse(jsonContent);
+                var jObject = JObject.Parse(jsonContent);
 
-                if (jObjec["MessageType"].ToString() == "1")
+                if (jObject["MessageType"].ToString() == "1")
                 {
-                    listAdjustmentType = JsonConvert.DeserializeObject<List<Item>>(jObjec["adjustmentTypes"].ToString());
+                    listAdjustmentType = JsonConvert.DeserializeObject<List<Item>>(jObject["adjustmentTypes"].ToString());
                     UtilWindowUC.FillComboBox(cbAdjustmentType, listAdjustmentType);
                     UtilWindowUC.FillComboBox(cbWarehouse, listWarehouseSource);
                     UtilWindowUC.FillComboBox(cbProduct, listAllProducts, true, "Sin Seleccionar");
@@ -377,7 +377,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                 }
                 else
                 {
-                    Util.ShowWarning(jObjec["Message"].ToString(), parent);
+                    Util.ShowWarning(jObject["Message"].ToString(), parent);
                 }
             }
             catch (Exception ex)
@@ -406,16 +406,16 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                 string jsonContent = await inventoryRepository.GetReasonsByAdjustmentTypeId(adjustmentTypeId);
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
-                var jObjec = JObject.Parse(jsonContent);
+                var jObject = JObject.Parse(jsonContent);
 
-                if (jObjec["MessageType"].ToString() == "1")
+                if (jObject["MessageType"].ToString() == "1")
                 {
-                    listReasonByAdjustmentType = JsonConvert.DeserializeObject<List<Item>>(jObjec["reasons"].ToString());
+                    listReasonByAdjustmentType = JsonConvert.DeserializeObject<List<Item>>(jObject["reasons"].ToString());
                     UtilWindowUC.FillComboBox(cbReason, listReasonByAdjustmentType);
                 }
                 else
                 {
-                    Util.ShowWarning(jObjec["Message"].ToString(), parent);
+                    Util.ShowWarning(jObject["Message"].ToString(), parent);
                 }
             }
             catch (Exception ex)
@@ -435,14 +435,14 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                 string jsonContent = await inventoryRepository.GetCurrentInventoryByProductAndWarehouse(productId, warehouseId, txtBatch.Text.Trim());
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
-                var jObjec = JObject.Parse(jsonContent);
+                var jObject = JObject.Parse(jsonContent);
 
-                if (jObjec["MessageType"].ToString() == "1")
+                if (jObject["MessageType"].ToString() == "1")
                 {
-                    lbCurrentStock.Content = jObjec["Stock"].ToString();
+                    lbCurrentStock.Content = jObject["Stock"].ToString();
                     // Kept for IsMoreHigherCost, which sends it with the product and warehouse.
-                    UnitOfMeasureId = Convert.ToInt64(jObjec["UnitOfMeasureId"].ToString());
-                    lbUnitOfMeasure.Content = jObjec["UnitOfMeasureName"].ToString();
+                    UnitOfMeasureId = Convert.ToInt64(jObject["UnitOfMeasureId"].ToString());
+                    lbUnitOfMeasure.Content = jObject["UnitOfMeasureName"].ToString();
 
                     if (isGetPresentations)
                     {
@@ -451,7 +451,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                 }
                 else
                 {
-                    Util.ShowWarning(jObjec["Message"].ToString(), parent);
+                    Util.ShowWarning(jObject["Message"].ToString(), parent);
                 }
             }
             catch (Exception ex)
@@ -469,19 +469,19 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                 string jsonContent = await presentationRepository.GetPresentationsByProduct(productId);
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
-                var jObjec = JObject.Parse(jsonContent);
+                var jObject = JObject.Parse(jsonContent);
 
-                if (jObjec["MessageType"].ToString() == "1")
+                if (jObject["MessageType"].ToString() == "1")
                 {
                     // The same "presentations" array is deserialized twice: as PresentationProduct
                     // for Content in ReCalculateQuantity, and as Item for filling the combo.
-                    listPresentationByProductId = JsonConvert.DeserializeObject<List<global::Evvitro.PO.Backend.Entities.Inventory.PresentationProduct>>(jObjec["presentations"].ToString());
-                    listPresentations = JsonConvert.DeserializeObject<List<Item>>(jObjec["presentations"].ToString());
+                    listPresentationByProductId = JsonConvert.DeserializeObject<List<PresentationProduct>>(jObject["presentations"].ToString());
+                    listPresentations = JsonConvert.DeserializeObject<List<Item>>(jObject["presentations"].ToString());
                     UtilWindowUC.FillComboBox(cbPresentation, listPresentations, true, "Sin Seleccionar", -1);
                 }
                 else
                 {
-                    Util.ShowWarning(jObjec["Message"].ToString(), parent);
+                    Util.ShowWarning(jObject["Message"].ToString(), parent);
                 }
             }
             catch (Exception ex)
@@ -539,17 +539,17 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                                                                                               );
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
-                var jObjec = JObject.Parse(jsonContent);
+                var jObject = JObject.Parse(jsonContent);
 
                 // On success only comment, product, batch and cost are cleared; type, reason,
                 // date, warehouse and quantity stay for the next entry. The server message is
                 // shown in either case.
-                if (jObjec["MessageType"].ToString() == "1")
+                if (jObject["MessageType"].ToString() == "1")
                 {
                     ResetControls();
                 }
 
-                Util.ShowWarning(jObjec["Message"].ToString(), parent);
+                Util.ShowWarning(jObject["Message"].ToString(), parent);
             }
             catch (Exception ex)
             {
@@ -578,11 +578,11 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                                                                                               );
 
                 Util.EndLoadingSpinner(gridMain, loadingSpinner);
-                var jObjec = JObject.Parse(jsonContent);
+                var jObject = JObject.Parse(jsonContent);
 
-                if (jObjec["MessageType"].ToString() == "1")
+                if (jObject["MessageType"].ToString() == "1")
                 {
-                    if (jObjec["Result"].ToString() == "1")
+                    if (jObject["Result"].ToString() == "1")
                     {
                         MakeAdjustment();
                     }
@@ -593,59 +593,58 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                         // against the ideal cost; "1" yields the "menor al" wording and "2" the
                         // "mayor al" wording. Each branch cites only the percentage and cost
                         // fields for the flags it reports.
-                        if (jObjec["IsMinUnitCost"].ToString() == "1" && jObjec["IsMinIdealCost"].ToString() == "0")
+                        if (jObject["IsMinUnitCost"].ToString() == "1" && jObject["IsMinIdealCost"].ToString() == "0")
                         {
                             message = string.Format("¿Estás seguro que deseas ingresar el costo unitario de ${0}, porque es menor al {1}% del último costo del producto: ${2}?", txtUnitCost.Text,
-                                          jObjec["LastCostPercentageValue"].ToString(), jObjec["LastCost"].ToString());
+                                          jObject["LastCostPercentageValue"].ToString(), jObject["LastCost"].ToString());
                         }
-                        else if (jObjec["IsMinUnitCost"].ToString() == "1" && jObjec["IsMinIdealCost"].ToString() == "1")
+                        else if (jObject["IsMinUnitCost"].ToString() == "1" && jObject["IsMinIdealCost"].ToString() == "1")
                         {
                             message = string.Format("¿Estás seguro que deseas ingresar el costo unitario de ${0}, porque es menor al {1}% del último costo del producto: ${2} y es menor al {3}% del costo ideal del producto: ${4}?",
                                             txtUnitCost.Text,
-                                            jObjec["LastCostPercentageValue"].ToString(), jObjec["LastCost"].ToString(), jObjec["IdealCostPercentageValue"].ToString(), jObjec["IdealCost"].ToString());
+                                            jObject["LastCostPercentageValue"].ToString(), jObject["LastCost"].ToString(), jObject["IdealCostPercentageValue"].ToString(), jObject["IdealCost"].ToString());
                         }
-                        else if (jObjec["IsMinUnitCost"].ToString() == "2" && jObjec["IsMinIdealCost"].ToString() == "0")
+                        else if (jObject["IsMinUnitCost"].ToString() == "2" && jObject["IsMinIdealCost"].ToString() == "0")
                         {
                             message = string.Format("¿Estás seguro que deseas ingresar el costo unitario de ${0}, porque es mayor al {1}% del último costo del producto: ${2}?", txtUnitCost.Text,
-                                          jObjec["LastCostPercentageValue"].ToString(), jObjec["LastCost"].ToString());
+                                          jObject["LastCostPercentageValue"].ToString(), jObject["LastCost"].ToString());
                         }
-                        else if (jObjec["IsMinUnitCost"].ToString() == "1" && jObjec["IsMinIdealCost"].ToString() == "2")
+                        else if (jObject["IsMinUnitCost"].ToString() == "1" && jObject["IsMinIdealCost"].ToString() == "2")
                         {
                             message = string.Format("¿Estás seguro que deseas ingresar el costo unitario de ${0}, porque es menor al {1}% del último costo del producto: ${2} y es mayor al {3}% del costo ideal del producto: ${4}?",
                                             txtUnitCost.Text,
-                                            jObjec["LastCostPercentageValue"].ToString(), jObjec["LastCost"].ToString(), jObjec["IdealCostPercentageValue"].ToString(), jObjec["IdealCost"].ToString());
+                                            jObject["LastCostPercentageValue"].ToString(), jObject["LastCost"].ToString(), jObject["IdealCostPercentageValue"].ToString(), jObject["IdealCost"].ToString());
                         }
-                        else if (jObjec["IsMinUnitCost"].ToString() == "0" && jObjec["IsMinIdealCost"].ToString() == "1")
+                        else if (jObject["IsMinUnitCost"].ToString() == "0" && jObject["IsMinIdealCost"].ToString() == "1")
                         {
                             message = string.Format("¿Estás seguro que deseas ingresar el costo unitario de ${0}, porque es menor al {1}% del costo ideal del producto: ${2}?",
                                             txtUnitCost.Text,
-                                            jObjec["IdealCostPercentageValue"].ToString(), jObjec["IdealCost"].ToString());
+                                            jObject["IdealCostPercentageValue"].ToString(), jObject["IdealCost"].ToString());
                         }
-                        else if (jObjec["IsMinUnitCost"].ToString() == "0" && jObjec["IsMinIdealCost"].ToString() == "2")
+                        else if (jObject["IsMinUnitCost"].ToString() == "0" && jObject["IsMinIdealCost"].ToString() == "2")
                         {
                             message = string.Format("¿Estás seguro que deseas ingresar el costo unitario de ${0}, porque es mayor al {1}% del costo ideal del producto: ${2}?",
                                             txtUnitCost.Text,
-                                            jObjec["IdealCostPercentageValue"].ToString(), jObjec["IdealCost"].ToString());
+                                            jObject["IdealCostPercentageValue"].ToString(), jObject["IdealCost"].ToString());
                         }
-                        else if (jObjec["IsMinUnitCost"].ToString() == "2" && jObjec["IsMinIdealCost"].ToString() == "1")
+                        else if (jObject["IsMinUnitCost"].ToString() == "2" && jObject["IsMinIdealCost"].ToString() == "1")
                         {
                             message = string.Format("¿Estás seguro que deseas ingresar el costo unitario de ${0}, porque es mayor al {1}% del último costo del producto: ${2} y es menor al {3}% del costo ideal del producto: ${4}?",
                                             txtUnitCost.Text,
-                                            jObjec["LastCostPercentageValue"].ToString(), jObjec["LastCost"].ToString(), jObjec["IdealCostPercentageValue"].ToString(), jObjec["IdealCost"].ToString());
+                                            jObject["LastCostPercentageValue"].ToString(), jObject["LastCost"].ToString(), jObject["IdealCostPercentageValue"].ToString(), jObject["IdealCost"].ToString());
                         }
                         else
                         {
                             message = string.Format("¿Estás seguro que deseas ingresar el costo unitario de ${0}, porque es mayor al {1}% del último costo del producto: ${2} y es mayor al {3}% del costo ideal del producto: ${4}?",
                                             txtUnitCost.Text,
-                                            jObjec["LastCostPercentageValue"].ToString(), jObjec["LastCost"].ToString(), jObjec["IdealCostPercentageValue"].ToString(), jObjec["IdealCost"].ToString());
+                                            jObject["LastCostPercentageValue"].ToString(), jObject["LastCost"].ToString(), jObject["IdealCostPercentageValue"].ToString(), jObject["IdealCost"].ToString());
                         }
 
                         Message_Window message_Window = new Message_Window(message, MessageType.Question, parent);
                         var result = message_Window.ShowDialog();
                         // Message_Window.ShowDialog returns bool?, so null (window closed without
                         // choosing) compares unequal to true and the adjustment is not posted.
-                        var dialogResult = true;
-                        if (result == dialogResult)
+                        if (result == true)
                         {
                             MakeAdjustment();
                         }
@@ -654,7 +653,7 @@ namespace Evvitro.PO.GUI.AuditWindowUC
                 }
                 else
                 {
-                    Util.ShowWarning(jObjec["Message"].ToString(), parent);
+                    Util.ShowWarning(jObject["Message"].ToString(), parent);
                 }
             }
             catch (Exception ex)

@@ -74,9 +74,9 @@ namespace Evvitro.PO.GUI.WindowUC {
         /// that gets written back.
         /// </summary>
         private void Grid_Loaded(object sender, RoutedEventArgs e) {
-            if (this.WindowId == 1)
+            if (this.WindowId == (int)UtilWindowUC.WindowId.SubProductInProcess)
                 txtQuantity.Text = _SubProduct.QuantityProduced.ToString();
-            else if (this.WindowId == 2)
+            else if (this.WindowId == (int)UtilWindowUC.WindowId.SubProductTransferScannedDetail)
                 txtQuantity.Text = _SubProductBatch.QuantityScanned.ToString();
             else if (IsFromOPSuggested) txtQuantity.Text = _SubProduct.Quantity.ToString();
             else if (IsFromProductDetail) {
@@ -99,9 +99,9 @@ namespace Evvitro.PO.GUI.WindowUC {
         /// btnOk_Click before this runs.
         /// </summary>
         private void UpdateQuantity() {
-            if (this.WindowId == 1)
+            if (this.WindowId == (int)UtilWindowUC.WindowId.SubProductInProcess)
                 _SubProduct.QuantityProduced = Convert.ToDecimal(String.IsNullOrEmpty(txtQuantity.Text.Trim()) ? "0" : txtQuantity.Text.Trim());
-            else if (this.WindowId == 2)
+            else if (this.WindowId == (int)UtilWindowUC.WindowId.SubProductTransferScannedDetail)
                 _SubProductBatch.QuantityScanned = Convert.ToDecimal(String.IsNullOrEmpty(txtQuantity.Text.Trim()) ? "0" : txtQuantity.Text.Trim());
             else if (IsFromOPSuggested) _SubProduct.Quantity = Convert.ToDecimal(String.IsNullOrEmpty(txtQuantity.Text.Trim()) ? "0" : txtQuantity.Text.Trim());
             else if (IsFromProductDetail) {
