@@ -30,7 +30,7 @@ namespace RALVEVEL.Common
         }
 
         /// <summary>
-        /// Método que iniciliza el loading
+        /// Método que inicializa el loading
         /// </summary>
         /// <param name="gridMain"></param>
         /// <param name="loadingSpinner"></param>

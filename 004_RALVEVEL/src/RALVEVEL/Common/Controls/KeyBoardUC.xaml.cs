@@ -56,8 +56,8 @@ namespace RALVEVEL.Common.Controls
                 int actualStart = control.SelectionStart;
                 int actualLength = control.SelectionLength;
                 string actualContent = control.Text;
-                string textAfterInsetIndex;
-                bool lastCaracter = false;
+                string textAfterInsertIndex;
+                bool lastCharacter = false;
                 string actualText;
 
                 // True when the caret sits after the last character with nothing selected,
@@ -65,7 +65,7 @@ namespace RALVEVEL.Common.Controls
                 // the end.
                 if ((actualStart == 0 && actualLength == 0 && actualContent.Length == 0)
                     || (actualStart == actualContent.Length && actualLength == 0))
-                    lastCaracter = true;
+                    lastCharacter = true;
 
                 // With no selection the key is placed at the caret: prepended at 0, inserted in
                 // the middle, or appended at the end.
@@ -80,9 +80,9 @@ namespace RALVEVEL.Common.Controls
                     }
                     else if (actualStart > 0 && actualStart < actualContent.Length)
                     {
-                        var textBeforeInsetIndex = actualContent.Substring(0, actualStart);
-                        textAfterInsetIndex = actualContent.Substring(actualStart);
-                        actualText = textBeforeInsetIndex + ((Button)sender).Content?.ToString() + textAfterInsetIndex;
+                        var textBeforeInsertIndex = actualContent.Substring(0, actualStart);
+                        textAfterInsertIndex = actualContent.Substring(actualStart);
+                        actualText = textBeforeInsertIndex + ((Button)sender).Content?.ToString() + textAfterInsertIndex;
 
                         if (ControlFocus is TextBox)
                             ((TextBox)ControlFocus).Text = actualText;
@@ -99,9 +99,9 @@ namespace RALVEVEL.Common.Controls
                 }
                 else //CON SELECCION DE TEXTO
                 {
-                    var textBeforeInsetIndex = actualContent.Substring(0, actualStart);
-                    textAfterInsetIndex = actualContent.Substring(actualStart + actualLength);
-                    actualText = textBeforeInsetIndex + ((Button)sender).Content?.ToString() + textAfterInsetIndex;
+                    var textBeforeInsertIndex = actualContent.Substring(0, actualStart);
+                    textAfterInsertIndex = actualContent.Substring(actualStart + actualLength);
+                    actualText = textBeforeInsertIndex + ((Button)sender).Content?.ToString() + textAfterInsertIndex;
 
                     if (ControlFocus is TextBox)
                         ((TextBox)ControlFocus).Text = actualText;
@@ -113,12 +113,12 @@ namespace RALVEVEL.Common.Controls
                 CtrlContent.Text = ControlFocus is TextBox ? ((TextBox)ControlFocus).Text : ((PasswordBox)ControlFocus).Password;
 
                 //CAMBIANDO LA POSICION DEL CURSOR A LA LETRA NUEVA 
-                control.SelectionStart = lastCaracter ? (control.Text.Length + 1) : actualStart + (((Button)sender).Content?.ToString() ?? "").Length;
+                control.SelectionStart = lastCharacter ? (control.Text.Length + 1) : actualStart + (((Button)sender).Content?.ToString() ?? "").Length;
                 // Replacing Text moves the caret, so it is set again after the write. Typing at
                 // the end puts it past the new character; elsewhere it moves from actualStart to
                 // just past the inserted character. For example, "ab" with the caret at 1 and key
                 // X gives "aXb" with the caret at 2, so the next key follows the X.
-                CtrlContent.SelectionStart = lastCaracter ? (CtrlContent.Text.Length + 1) : actualStart + (((Button)sender).Content?.ToString() ?? "").Length;
+                CtrlContent.SelectionStart = lastCharacter ? (CtrlContent.Text.Length + 1) : actualStart + (((Button)sender).Content?.ToString() ?? "").Length;
             }
             else if (ControlFocus is PasswordBox)
             {
@@ -146,7 +146,7 @@ namespace RALVEVEL.Common.Controls
                 int actualLength = control.SelectionLength;
                 string actualContent = control.Text;
 
-                string textAfterInsetIndex;
+                string textAfterInsertIndex;
                 string actualText;
 
                 if (actualLength == 0)//SIN SELECCION DE TEXTO
@@ -155,9 +155,9 @@ namespace RALVEVEL.Common.Controls
                     {
                         // Example: "hola" with the caret at 2 becomes "hla" and the caret moves to
                         // 1.
-                        var textBeforeInsetIndex = actualContent.Substring(0, actualStart - 1);
-                        textAfterInsetIndex = actualContent.Substring(actualStart);
-                        actualText = textBeforeInsetIndex + textAfterInsetIndex;
+                        var textBeforeInsertIndex = actualContent.Substring(0, actualStart - 1);
+                        textAfterInsertIndex = actualContent.Substring(actualStart);
+                        actualText = textBeforeInsertIndex + textAfterInsertIndex;
 
                         positionCursor = (actualStart - 1);
 
@@ -180,9 +180,9 @@ namespace RALVEVEL.Common.Controls
                 }
                 else //CON SELECCION DE TEXTO
                 {
-                    var textBeforeInsetIndex = actualContent.Substring(0, actualStart);
-                    textAfterInsetIndex = actualContent.Substring(actualStart + actualLength);
-                    actualText = textBeforeInsetIndex + textAfterInsetIndex;
+                    var textBeforeInsertIndex = actualContent.Substring(0, actualStart);
+                    textAfterInsertIndex = actualContent.Substring(actualStart + actualLength);
+                    actualText = textBeforeInsertIndex + textAfterInsertIndex;
 
                     // After deleting a selection the caret lands where the selection began.
                     positionCursor = actualStart;

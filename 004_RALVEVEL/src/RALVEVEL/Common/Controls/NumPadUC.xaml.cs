@@ -61,7 +61,7 @@ namespace RALVEVEL.Common.Controls
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             var btnSender = (Button)sender;
-            var txtSender = btnSender.Content;
+            var buttonContent = btnSender.Content;
             var value = string.Empty;
 
             if (ControlFocus is TextBox)
@@ -75,7 +75,7 @@ namespace RALVEVEL.Common.Controls
 
             // A second point is ignored, but in replace mode a point is let through because it
             // will overwrite the existing text.
-            if (ShowPointButton && Convert.ToString(txtSender) == "." && value.Contains(".") && !IsReplaceAtFirstTime)
+            if (ShowPointButton && Convert.ToString(buttonContent) == "." && value.Contains(".") && !IsReplaceAtFirstTime)
             {
                 return;
             }
@@ -88,13 +88,13 @@ namespace RALVEVEL.Common.Controls
 
                 if (ControlFocus is TextBox)
                 {
-                    ((TextBox)ControlFocus).Text = Convert.ToString(txtSender);
+                    ((TextBox)ControlFocus).Text = Convert.ToString(buttonContent);
                     return;
                 }
 
                 if (ControlFocus is PasswordBox)
                 {
-                    ((PasswordBox)ControlFocus).Password = Convert.ToString(txtSender);
+                    ((PasswordBox)ControlFocus).Password = Convert.ToString(buttonContent);
                     return;
                 }
                 return;
@@ -103,13 +103,13 @@ namespace RALVEVEL.Common.Controls
             // Appends to the end of the text regardless of the caret position.
             if (ControlFocus is TextBox)
             {
-                ((TextBox)ControlFocus).Text += txtSender == null ? null : txtSender.ToString();
+                ((TextBox)ControlFocus).Text += buttonContent == null ? null : buttonContent.ToString();
                 return;
             }
 
             if (ControlFocus is PasswordBox)
             {
-                ((PasswordBox)ControlFocus).Password += txtSender == null ? null : txtSender.ToString();
+                ((PasswordBox)ControlFocus).Password += buttonContent == null ? null : buttonContent.ToString();
             }
         }
         /// <summary>

@@ -7,12 +7,12 @@ namespace RALVEVEL.Common.Controls
 {
     public partial class TopBarUC : UserControl, IDisposable
     {
-        public delegate void MinutedCompletedEventHandler();
+        public delegate void MinuteCompletedEventHandler();
         /// <summary>
         /// Raised from the clock tick whose local time has seconds equal to zero, roughly once per
         /// minute.
         /// </summary>
-        public event MinutedCompletedEventHandler MinutedCompleted;
+        public event MinuteCompletedEventHandler MinuteCompleted;
 
         public static readonly DependencyProperty UserNameProperty = DependencyProperty.Register("UserName", typeof(string), typeof(TopBarUC), new FrameworkPropertyMetadata(""));
         public static readonly DependencyProperty SubsidiaryNameProperty = DependencyProperty.Register("SubsidiaryName", typeof(string), typeof(TopBarUC), new FrameworkPropertyMetadata(""));
@@ -74,9 +74,9 @@ namespace RALVEVEL.Common.Controls
         private void SetHour(object sender, EventArgs e)
         {
             lbHour.Content = DateTime.Now.ToString("HH:mm:ss");
-            if (DateTime.Now.Second == 0 && MinutedCompleted != null)
+            if (DateTime.Now.Second == 0 && MinuteCompleted != null)
             {
-                MinutedCompleted();
+                MinuteCompleted();
             }
         }
         /// <summary>
