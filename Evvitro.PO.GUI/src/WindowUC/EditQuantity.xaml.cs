@@ -27,8 +27,8 @@ namespace Evvitro.PO.GUI.WindowUC {
         private MessageType messageType { get; set; }
 
         /// <summary>
-        /// WindowId 1 makes the dialog read and write QuantityProduced and takes priority over
-        /// every flag.
+        /// WindowId SubProductInProcess makes the dialog read and write QuantityProduced and takes
+        /// priority over every flag.
         /// </summary>
         public EditQuantity(SubProduct subProduct, MessageType messageType, Window parent, UtilWindowUC.WindowId windowId) {
             InitializeComponent();
@@ -55,9 +55,9 @@ namespace Evvitro.PO.GUI.WindowUC {
         }
 
         /// <summary>
-        /// WindowId 2 overrides the product-detail branch and edits QuantityScanned instead; other
-        /// ids fall back to AllowPartialLoadPO, which picks QuantityToProduce over
-        /// QuantityProduced.
+        /// WindowId SubProductTransferScannedDetail overrides the product-detail branch and edits
+        /// QuantityScanned instead; other ids fall back to AllowPartialLoadPO, which picks
+        /// QuantityToProduce over QuantityProduced.
         /// </summary>
         public EditQuantity(DetailBatch subProductBatch, MessageType messageType, Window parent, bool allowPartialLoadPO = false, UtilWindowUC.WindowId windowId = 0) {
             InitializeComponent();
